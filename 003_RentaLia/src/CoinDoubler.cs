@@ -1,0 +1,10 @@
+using UnityEngine;
+using WCLibNetwork;
+
+/// <summary>
+/// A currency type with no behaviour beyond CurrencyBase.
+/// </summary>
+public class CoinDoubler : CurrencyBase
+{
+	
+}
