@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using I2.Loc;
-using ArabicSupport;
 
 /// <summary>
 /// Base for menu controls: every pointer handler is an empty virtual, so subclasses override only

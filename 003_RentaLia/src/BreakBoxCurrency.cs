@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using WCLibNetwork;
 using UnityEngine;
 
 #region Break box currency

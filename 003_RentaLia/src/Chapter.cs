@@ -134,6 +134,6 @@ public class ChapterInventoryRequirements : InventoryItemRequirements
     public override bool AcqusitionRequirementsMet()
     {
         return base.AcqusitionRequirementsMet()
-            && LevelDataObject.GetAllStars(exactCheck: false) >= starsRequired;
+            && LevelDataObject.GetAllStars(false) >= starsRequired;
     }
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using WCLibNetwork;
 
 /// <summary>
 /// A currency type with no behaviour beyond CurrencyBase.

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class DestructibleObject : MonoBehaviour
 {
-	public enum DestructionSource { FALL, BALL, EXPLOSION, COLLISION };
+	public enum DestructionSource { FALL, BALL, EXPLOSION, COLLISION, CLEANUP };
 	public delegate void ReceivedDestructiveForce(DestructionSource source, ExplosionSpawner.ExplosionParameters explosionParams);
 	public event ReceivedDestructiveForce onForceRecieve; 
 

@@ -1,6 +1,7 @@
 using System.Collections;
 
 using UnityEngine;
+using DestructibleStructure;
 
 using System.Collections.Generic;
 

@@ -1,6 +1,3 @@
-using Cartoon;
-using DownloadSegmentation;
-using Question;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,5 +1,3 @@
-using CommandsServer.Shared;
-using Model.Tools;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using ArabicSupport;
 using I2.Loc;
 using UnityIAP;
 using ads;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PhysSFX;
 
 [DLCGroupByType]
 public class PhysSfx : MonoBehaviour

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
 using UnityEngine.Events;
-using Extensions;
 
 [ExecuteInEditMode]
 public class SquishButton : BasicButton, IDragHandler

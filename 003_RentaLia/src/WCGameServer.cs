@@ -10,7 +10,6 @@ using SecPlayerPrefs;
 using System.Text;
 using RentaLia.Client.Commands;
 using RentaLia.Client;
-using RentaLia.Client.Auth;
 using System.Collections.Generic;
 using RentaLia.Client.Auth2;
 

@@ -1730,7 +1730,7 @@ namespace DestructibleStructure
         {
 			if( internalStress)
 			{
-				return (towerStressThreshold * blockMat[listindex].materialObject.stabiltyModifier * towerStabilityModifier) - force;
+				return (towerStressThreshold * this.blockMat[listindex].materialObject.stabiltyModifier * towerStabilityModifier) - force;
 			}            
 
 			BlockMaterial blockMat = this.blockMat[listindex];

@@ -385,7 +385,7 @@ namespace RentaLia.Client.Commands
 
                // Sweet, we actually got a response and it was valid
                // Now let's kill whatever commands were processed by the server
-               for (int i = 0; i < serverResponse.ProcessedCommandsCount - (sentCommands.Count - sentPromises.Count); ++i)
+               for (int i = 0; i < (long)serverResponse.ProcessedCommandsCount - (sentCommands.Count - sentPromises.Count); ++i)
                   sentPromises.Dequeue().Resolve();
 
                // Yo our commands weren't processed, so we need to find out what went wrong!

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[DLCGroupByType]
+public class DataGameModeBreakBox : DataGameMode
+{
+    /// <summary>
+    /// The rewards screen (UIBreakBoxRewards) shown over the HUD when the boxes are collected.
+    /// </summary>
+    public UniqueIDRef VictoryHUDMenu;
+}

@@ -1,0 +1,721 @@
+// The content the game's scenes and asset bundles would hold, built into the engine stand-in (placeholder art).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public static class GameContent
+    {
+        public const string BootScene = "bootup", GlobalScene = "Global", MenusScene = "Menus", IntroScene = "Intro";
+        public const string ChapterBundle = "chapter1";
+
+        /// Bootup's bundles, in the order it loads them, plus the boot manifest and the chapter's level bundle.
+        static readonly string[] Bundles =
+        {
+            "menucommon", "fonts2", "title", "localization", "music", "sfx", "effects", "character", "structures",
+            "unassigned", "levelcommon", "global", "menus", "menus_scene", "levelcommonscenes", "inventory", "intro", ChapterBundle,
+        };
+
+        /// The crew (PlayerThrowable data prefabs); the first is granted on first boot.
+        public static IReadOnlyList<PlayerThrowable> Crew => s_crew;
+        /// The levels of the chapter built by Build (data prefabs, in chapter order).
+        public static readonly List<LevelDataObject> Levels = new List<LevelDataObject>();
+        /// Common level scenes (manager, HUD...) the SceneLoader loads with every level; the level builder fills it.
+        public static readonly List<UniqueIDRef> LevelCommonScenes = new List<UniqueIDRef>();
+        /// Builds a level's scene; the default holds only the LevelData.
+        public static Action<LevelDataObject> LevelSceneBuilder = level =>
+            new GameObject("Level Data").AddComponent<LevelData>().levelDataObjectRef = level.GetComponent<UniqueID>();
+
+        static readonly Dictionary<string, List<Object>> s_bundles = new Dictionary<string, List<Object>>();
+        static string s_serverUrl;
+
+        /// Resets the engine and the game's static state, then registers the boot scene, the bundles and their scenes.
+        public static void Build(string serverUrl)
+        {
+            Engine.Reset();
+            ResetStatics();
+            s_serverUrl = serverUrl;
+            s_bundles.Clear();
+            Levels.Clear();
+            foreach (var b in Bundles) s_bundles[b] = new List<Object>();
+            Engine.AddResource("MetricsConfig", new TextAsset("{\"batch_size\":20,\"flush_seconds\":60}"));
+            I2.Loc.LocalizationManager.AddTranslation("PrivacyPolicyURL", "https://privacy.example/");
+            I2.Loc.LocalizationManager.AddTranslation("SupportURL", "https://support.example/");
+            I2.Loc.LocalizationManager.AddTranslation("MoreGamesURL", "https://games.example/[PLATFORM]?source=[SOURCE]&id=[AD_ID]");
+
+            BuildInventory();
+            BuildTitle();
+            BuildMenus();
+            Engine.AddScene(null, BootScene, BuildBootScene);
+            Engine.AddScene("global", GlobalScene, BuildGlobalScene);
+            Engine.AddScene("menus_scene", MenusScene, BuildMenusScene);
+            Engine.AddScene("intro", IntroScene, BuildIntroScene);
+
+            foreach (var pair in s_bundles) Engine.AddBundle(pair.Key, pair.Value.ToArray());
+            var manifest = string.Join(",", Bundles.Select(b => "{\"name\":\"" + b + "\",\"hash\":\"1\"}"));
+            Engine.AddBundle("boot", new TextAsset("[" + manifest + "]"));
+        }
+
+        /// Loads the boot scene, as the player starting the app.
+        public static void Boot() => SceneManager.LoadScene(BootScene);
+
+        public static TitleScreen Title => Object.FindObjectOfType<TitleScreen>();
+
+        /// True once Bootup has finished and the title screen shows its play label.
+        public static bool TitleReady()
+        {
+            var t = Title;
+            return t != null && !Bootup.IsBooting && t.playLabel.activeSelf;
+        }
+
+        /// Static fields a fresh app start would have at their initial values.
+        static void ResetStatics()
+        {
+            MenuStateMachine.menuPrefabs = null;
+            MenuStateMachine.RememberCurrentMenu = true;
+            MenuManager.startingMenu = "Chapter Select";
+            MenuManager.menuParameters = null;
+            MenuManager.loadLastMenuOnStart = false;
+            ChapterSelect.lastSelectedChapter = default;
+            Chapter.CurrentChapter = null;
+            Bootup.IsBooting = false;
+            WCGameServer.AutoBeginServer = true;
+            AuthClientManager_visible(false);
+        }
+
+        static void AuthClientManager_visible(bool v) =>
+            Type.GetType("AuthClientManager, RentaLia").GetField("visible").SetValue(null, v);
+
+        // ---- helpers ----
+
+        static UniqueIDRef Ref(string id) => new UniqueIDRef { ID = id };
+        static UniqueIDRef Ref(Component c) => c.GetComponent<UniqueID>();
+
+        static GameObject Prefab(string bundle, string name, string id)
+        {
+            var go = Engine.NewPrefab(name);
+            go.AddComponent<RectTransform>();
+            if (id != null) go.AddComponent<UniqueID>().ID = id;
+            if (bundle != null) s_bundles[bundle].Add(go);
+            return go;
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<RectTransform>();
+            if (parent != null) go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        static T Add<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
+
+        static Sprite Art(string name) => Sprite.Create(new Texture2D(64, 64) { name = name }, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
+        static AudioClip Sound(string name) => AudioClip.Create(name, 44100, 1, 44100, false);
+        static T Scriptable<T>(Action<T> fill) where T : ScriptableObject { var s = ScriptableObject.CreateInstance<T>(); fill(s); return s; }
+
+        static Animator Anim(GameObject go, params string[] clips)
+        {
+            var a = go.AddComponent<Animator>();
+            a.runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                animationClips = clips.Select(c => new AnimationClip { name = c, length = 0.25f }).ToArray(),
+            };
+            return a;
+        }
+
+        static TextMeshProUGUI Label(GameObject parent, string name, string text = "")
+        {
+            var l = Add<TextMeshProUGUI>(parent, name);
+            l.text = text;
+            return l;
+        }
+
+        /// A squish button as the menus use them; onClick is wired as the editor would (kept by Instantiate).
+        static SquishButton Button(GameObject parent, string name, UnityAction onClick)
+        {
+            var go = Child(parent, name);
+            go.AddComponent<Image>();
+            Anim(go, "Normal");
+            var b = go.AddComponent<SquishButton>();
+            b.clickSound = Sound("click");
+            if (onClick != null) b.onClick.AddPersistentListener(onClick);
+            return b;
+        }
+
+        static Image[] Stars(GameObject parent) =>
+            Enumerable.Range(1, 3).Select(i => Add<Image>(parent, "Star " + i)).ToArray();
+
+        /// An inventory item granted on first boot (acquisition: the player does not have it yet).
+        static InventoryItemRequirements Grant(GameObject item, int amount)
+        {
+            var r = item.AddComponent<InventoryItemRequirements>();
+            r.amountGained = amount;
+            r.acquisitionRequirements.Add(new InventoryRequirement
+            {
+                requiredItem = item.GetComponent<PlayerInventoryItemType>(),
+                condition = InventoryRequirement.Condition.NotFound,
+            });
+            return r;
+        }
+
+        static Price Cost(int amount, Component currency) => new Price { amount = amount, currencyRef = Ref(currency) };
+
+        /// Stands in for the animation events of an Animator's clips: when a parameter turns on (or, with none, once
+        /// the object has started) and the clip's time has passed at non-zero speed, the method is sent to the object.
+        public class AnimationEvents : MonoBehaviour
+        {
+            [Serializable]
+            public class Event { public string parameter; public bool trigger; public string method; public float time = 0.25f; }
+            public List<Event> events = new List<Event>();
+            readonly Dictionary<Event, float> m_running = new Dictionary<Event, float>();
+            readonly HashSet<Event> m_done = new HashSet<Event>();
+
+            void LateUpdate()
+            {
+                var anim = GetComponent<Animator>();
+                foreach (var e in events.ToArray())
+                {
+                    if (e.parameter != null && !anim.GetBool(e.parameter)) { m_done.Remove(e); m_running.Remove(e); continue; }
+                    if (m_done.Contains(e) || anim.speed == 0f) continue;
+                    float t = m_running.TryGetValue(e, out var v) ? v + Time.deltaTime : 0f;
+                    if (t < e.time) { m_running[e] = t; continue; }
+                    m_running.Remove(e);
+                    if (e.trigger) anim.ResetTrigger(e.parameter); else m_done.Add(e);
+                    SendMessage(e.method);
+                }
+            }
+        }
+
+        static void Events(GameObject go, params (string parameter, bool trigger, string method)[] events)
+        {
+            var a = go.AddComponent<AnimationEvents>();
+            foreach (var e in events) a.events.Add(new AnimationEvents.Event { parameter = e.parameter, trigger = e.trigger, method = e.method });
+        }
+
+        // ---- boot scene ----
+
+        static void BuildBootScene()
+        {
+            var canvas = Child(null, "Canvas");
+            canvas.AddComponent<Canvas>();
+            canvas.AddComponent<GraphicRaycaster>();
+            var loading = Label(canvas, "Loading Text", "LOADING");
+
+            var bootup = new GameObject("Bootup").AddComponent<Bootup>();
+            bootup.globalScene = Ref(GlobalScene);
+            bootup.titleScreenRef = Ref("title-screen");
+            bootup.canvas = canvas.transform;
+            bootup.LoadingText = loading.gameObject;
+
+            var auth = new GameObject("AuthClient");
+            auth.AddComponent<AuthClientPlugin>();
+            auth.AddComponent(Type.GetType("AuthClientManager, RentaLia"));
+        }
+
+        // ---- title (bundle "title") and intro ----
+
+        static void BuildTitle()
+        {
+            var go = Prefab("title", "Title", "title-screen");
+            var anim = Anim(go, "Title");
+            anim.runtimeAnimatorController.animationClips[0].length = 2f;
+            var title = go.AddComponent<TitleScreen>();
+            title.loading = Child(go, "Loading");
+            var play = Child(go, "Play");
+            play.AddComponent<Image>();
+            play.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(title.GoToMenu);
+            title.playLabel = play;
+            var privacy = Child(go, "Privacy Policy");
+            privacy.AddComponent<Image>();
+            privacy.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(title.PrivacyPolicy);
+            title.privacyPolicyURL = "PrivacyPolicyURL";
+            title.music = Sound("title music");
+            title.IntroStoryScene = Ref(IntroScene);
+        }
+
+        static void BuildIntroScene()
+        {
+            var cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            cam.AddComponent<IntroStory>().musicToPlayAfter = Sound("menu music");
+        }
+
+        // ---- global scene ----
+
+        static void BuildGlobalScene()
+        {
+            var inv = new GameObject("PlayerInventory");
+            inv.AddComponent<PlayerInventory>();
+            var types = inv.AddComponent<InventoryTypes>();
+            types.gold = s_coins.gameObject;
+            types.energy = s_energy.gameObject;
+            types.diamonds = s_diamonds.gameObject;
+
+            var loader = new GameObject("SceneLoader").AddComponent<SceneLoader>();
+            loader.menusScene = Ref(MenusScene);
+            loader.levelCommonScenes = LevelCommonScenes.ToArray();
+
+            new GameObject("GlobalTimer").AddComponent<GlobalTimer>();
+            new GameObject("AudioManager").AddComponent<AudioManager>();
+
+            var server = new GameObject("GameServer");
+            var wc = server.AddComponent<WCGameServer>();
+            wc.AllowConnect = true;
+            wc.PopupRef = Ref("popup");
+            wc.DLCUpdatePopupRef = Ref("popup-dlc-update");
+            server.AddComponent<BriraTorServer>().ServerInfos.Add(new BriraTorServer.ServerConnectionInfo
+            {
+                serverType = BriraTorServer.ServerType.Production, serverURL = s_serverUrl, authURL = s_serverUrl,
+            });
+
+            new GameObject("IAP").AddComponent<UnityIAP.UnityIAPHandler>().bundles = s_storeBundles.ToList();
+            var ads = new GameObject("Ads");
+            ads.AddComponent<AdSupport>();
+            ads.AddComponent<ads.UnityAdManager>();
+            ads.AddComponent<AdDataRequester>();
+            new GameObject("Facebook").AddComponent<FacebookManager>();
+        }
+
+        // ---- inventory items (bundle "inventory") ----
+
+        static Coins s_coins;
+        static Diamonds s_diamonds;
+        static Energy s_energy;
+        static readonly List<PlayerThrowable> s_crew = new List<PlayerThrowable>();
+        static readonly List<Bundle> s_storeBundles = new List<Bundle>();
+
+        static T Item<T>(string name, string id, int granted = -1) where T : PlayerInventoryItemType
+        {
+            var go = Prefab("inventory", name, id);
+            var item = go.AddComponent<T>();
+            item.DisplayName = name;
+            if (granted >= 0) Grant(go, granted);
+            return item;
+        }
+
+        static T Currency<T>(string name, string id, int granted) where T : CurrencyBase
+        {
+            var c = Item<T>(name, id, granted);
+            c.icon = Art(name + " icon");
+            c.iconLarge = Art(name + " icon large");
+            return c;
+        }
+
+        static UpgradesData Upgrades(GameObject go)
+        {
+            var u = go.AddComponent<UpgradesData>();
+            u.upgradeThresholds = new[] { 2, 5, 8 };
+            u.upgradeMax = 10;
+            u.upgradeScoreIncrease = 100;
+            u.upgradeEnergyIncrease = 5;
+            u.scoreForNotShooting = 500;
+            Price[] Prices() => Enumerable.Range(1, 10).Select(i => Cost(50 * i, s_coins)).ToArray();
+            u.windUpgradePrices = Prices(); u.luckUpgradePrices = Prices(); u.powerUpgradePrices = Prices();
+            u.specialUpgradePrices = Prices(); u.frequencyUpgradePrices = Prices();
+            return u;
+        }
+
+        static void BuildInventory()
+        {
+            Item<PlayerInventoryItemType>("Game Options", "game-options", 1).gameObject.AddComponent<GameOptions>();
+            Item<PlayerInventoryItemType>("Saved Level States", "saved-level-states", 1).gameObject.AddComponent<LevelSerializer.SavedLevelStates>();
+
+            s_coins = Currency<Coins>("Coins", "coins", 200);
+            s_diamonds = Currency<Diamonds>("Diamonds", "diamonds", 20);
+            var wind = Item<PlayerInventoryItemType>("Wind Resistance", "wind-resistance", 1).gameObject;
+            wind.AddComponent<WindResistance>().upgradesData = Upgrades(wind);
+            s_energy = Currency<Energy>("Energy", "energy", 20);
+            s_energy.baseMaxAmount = 20;
+            s_energy.minutesPerEnergy = 3;
+            s_energy.windResistanceRef = Ref("wind-resistance");
+            foreach (var rarity in (BreakBoxCurrency.RarityTier.Rarity[])Enum.GetValues(typeof(BreakBoxCurrency.RarityTier.Rarity)))
+            {
+                var box = Currency<BreakBoxCurrency>(rarity + " Break Box", "break-box-" + rarity.ToString().ToLower(), 0);
+                box.AllowZero = true;
+                box.rarity = new BreakBoxCurrency.RarityTier { rarityId = rarity, percentageToSpawn = 40f / (1 + (int)rarity), hudIcon = Art("box"), hudIconLg = Art("box"), sizeScale = 1f };
+            }
+
+            s_crew.Clear();
+            string[] crewNames = { "Bruiser", "Driller", "Boomer" };
+            for (int i = 0; i < crewNames.Length; i++)
+            {
+                var crew = Item<PlayerThrowable>(crewNames[i], "crew-" + crewNames[i].ToLower(), i == 0 ? 1 : -1);
+                crew.type = (PlayerThrowable.BallType)i;
+                crew.upgradesData = Upgrades(crew.gameObject);
+                crew.icon = Art(crewNames[i]);
+                crew.iconLarge = Art(crewNames[i]);
+                crew.crewNameTerm = "Crew/" + crewNames[i];
+                crew.selectSound = Sound("select");
+                var model = crew.gameObject.AddComponent<CharacterModel>();
+                model.characterModelPrefab = Prefab(null, crewNames[i] + " Model", null);
+                Anim(model.characterModelPrefab, "Menu Idle");
+                model.characterModelPrefab.AddComponent<SkinnedMeshRenderer>();
+                model.characterController = new AnimatorOverrideController();
+                s_crew.Add(crew);
+            }
+
+            var chapters = new[] { BuildChapter(1, 0, 4), BuildChapter(2, 6, 3) };
+            var list = Prefab("inventory", "Chapter List", "chapter-list").AddComponent<ChapterList>();
+            list.chapterRefs = chapters.Select(c => Ref(c)).ToList();
+
+            var coinsPack = Prefab("menus", "Coins Pack", "bundle-coins-small").AddComponent<Bundle>();
+            coinsPack.background = Art("bundle background");
+            coinsPack.bundleImage = Art("coins pack");
+            coinsPack.price = Cost(10, s_diamonds);
+            coinsPack.rewards = new[] { Cost(100, s_coins) };
+            s_storeBundles.Clear();
+            s_storeBundles.Add(coinsPack);
+        }
+
+        /// A chapter with its levels; chapter 1 and its first level are granted on first boot, later ones unlock by stars.
+        static Chapter BuildChapter(int number, int starsRequired, int levelCount)
+        {
+            var chapter = Item<Chapter>("Chapter " + number, "chapter-" + number, number == 1 ? 1 : -1);
+            chapter.starsRequired = starsRequired;
+            chapter.chapterIcon = Art("chapter icon");
+            chapter.panelSprites = new[] { Art("chapter panel") };
+            chapter.goldPerStar = new[] { 10, 20, 30 };
+            chapter.goldEarnedPerBlock = 5;
+            chapter.goldBlockReward = 50;
+            chapter.suburbSize = 2;
+            chapter.suburbEnergyCost = new[] { 5, 10 };
+            chapter.backgroundMusic = Sound("chapter music");
+            chapter.levelsAssetBundle = ChapterBundle;
+            chapter.levelRefs = new List<UniqueIDRef>();
+            for (int i = 1; i <= levelCount; i++)
+            {
+                string scene = "Level " + number + "-" + i;
+                var level = Item<LevelDataObject>(scene, "level-" + number + "-" + i, number == 1 && i == 1 ? 1 : -1);
+                level.levelScene = Ref(scene);
+                level.ballRefs = s_crew.Select(c => Ref(c)).ToList();
+                level.twoStarBallsLeft = 1;
+                level.threeStarBallsLeft = 2;
+                chapter.levelRefs.Add(Ref(level));
+                if (number == 1) Levels.Add(level);
+                Engine.AddScene(ChapterBundle, scene, () => LevelSceneBuilder(level));
+            }
+            return chapter;
+        }
+
+        // ---- menus (bundle "menus") ----
+
+        static readonly List<(string name, string id)> s_menus = new List<(string, string)>();
+
+        static GameObject Menu(string name, string id)
+        {
+            var go = Prefab("menus", name, id);
+            go.AddComponent<LocalizeTerm>().term = name;
+            s_menus.Add((name, id));
+            return go;
+        }
+
+        static void BuildMenus()
+        {
+            s_menus.Clear();
+            var locked = Scriptable<FontColour>(f => f.colour = Color.grey);
+            var unlocked = Scriptable<FontColour>(f => f.colour = Color.white);
+
+            // Chapter Select: a swipe area of pooled chapter panels.
+            var panelGo = Prefab(null, "Chapter Panel", null);
+            panelGo.AddComponent<AutoImage>();
+            var panel = panelGo.AddComponent<ChapterPanel>();
+            panel.titleLabel = Label(panelGo, "Title");
+            panel.titleLabel.gameObject.AddComponent<TextColour>();
+            panel.titleLockedColour = locked;
+            panel.titleUnlockedColour = unlocked;
+            panel.chapterNumberTerm = "Chapter {0}";
+            panel.levelImage = Add<AutoImage>(panelGo, "Icon");
+            panel.stars = Stars(Child(panelGo, "Stars"));
+            panel.starsRequired = Label(panelGo, "Stars Required");
+            panel.levelsComplete = Label(panelGo, "Levels Complete");
+            panel.playButton = Button(panelGo, "Play", panel.Play).gameObject;
+            panel.panelSprite = Art("chapter panel");
+            panel.panelGrey = Art("chapter panel grey");
+            panel.lockedObjects = new[] { Child(panelGo, "Lock") };
+            panel.unlockedObjects = new[] { panel.levelsComplete.gameObject };
+
+            var chapterSelectGo = Menu("Chapter Select", "menu-chapter-select");
+            var chapterSelect = chapterSelectGo.AddComponent<ChapterSelect>();
+            chapterSelect.chapterSwipeArea = Add<ChapterSwipeArea>(chapterSelectGo, "Swipe Area");
+            chapterSelect.chapterSwipeArea.chapterPanelPrefab = panelGo;
+
+            // Level Select: one panel per level of the chapter.
+            var levelPanelGo = Prefab(null, "Level Panel", null);
+            var levelPanel = levelPanelGo.AddComponent<LevelPanel>();
+            levelPanel.levelNumber = Label(levelPanelGo, "Number");
+            levelPanel.energyCost = Label(levelPanelGo, "Energy");
+            levelPanel.stars = Stars(Child(levelPanelGo, "Stars"));
+            levelPanel.playButton = Button(levelPanelGo, "Play", levelPanel.Play);
+            levelPanel.lockedObjects = new[] { Child(levelPanelGo, "Lock") };
+            levelPanel.unlockedObjects = new[] { levelPanel.stars[0].transform.parent.gameObject };
+
+            var levelSelectGo = Menu("Level Select", "menu-level-select");
+            var levelSelect = levelSelectGo.AddComponent<LevelSelect>();
+            levelSelect.levelPanelPrefab = levelPanelGo;
+            levelSelect.levelList = Child(levelSelectGo, "Levels").transform;
+
+            BuildStoreMenu();
+            BuildCrewMenu();
+            BuildPopups();
+            BuildOptions();
+        }
+
+        static void BuildStoreMenu()
+        {
+            var storePanelGo = Prefab(null, "Store Panel", null);
+            var sp = storePanelGo.AddComponent<StorePanel>();
+            sp.background = storePanelGo.AddComponent<AutoImage>();
+            sp.currencyIcon = Add<AutoImage>(Child(storePanelGo, "Reward"), "Icon");
+            sp.currencyAmount = Label(sp.currencyIcon.transform.parent.gameObject, "Amount");
+            sp.bundleImage = Add<AutoImage>(storePanelGo, "Bundle Image");
+            sp.priceLabel = Label(storePanelGo, "Price");
+            sp.priceCurrency = Child(storePanelGo, "Price Currency");
+            Add<AutoImage>(sp.priceCurrency, "Icon");
+            Label(sp.priceCurrency, "Amount");
+            sp.topDescLabel = Label(Child(storePanelGo, "Top Desc"), "Label");
+            Button(storePanelGo, "Buy", sp.Purchase);
+
+            var storeGo = Menu("Store", "menu-store");
+            var store = storeGo.AddComponent<StoreMenu>();
+            store.rightPanel = true;
+            store.storeList = Add<StoreList>(storeGo, "Store List");
+            var listGo = store.storeList.gameObject;
+            store.storeList.highlight = Child(listGo, "Highlight");
+            store.storeList.buttons = Child(listGo, "Buttons");
+            store.storeList.icons = Child(listGo, "Icons");
+            store.storeList.saleIndicator = Child(listGo, "Sale");
+            foreach (var page in new[] { "Special", "Diamonds", "Coins", "Break Boxes" })
+            {
+                var item = Add<MenuListItem>(store.storeList.buttons, page);
+                Anim(item.gameObject, "Normal");
+                item.clickSound = Sound("click");
+            }
+            store.coinsPanel = Add<CoinsPanel>(storeGo, "Coins Panel");
+            store.coinsPanel.panelPrefab = storePanelGo;
+            store.coinsPanel.content = Child(store.coinsPanel.gameObject, "Content").transform;
+            store.bundleLists = Enumerable.Range(0, (int)StoreMenu.BundleType.COUNT).Select(i => new StoreMenu.BundleList
+            {
+                bundleList = i == (int)StoreMenu.BundleType.COINS ? s_storeBundles.ToList() : new List<Bundle>(),
+            }).ToArray();
+        }
+
+        static StatWidget Stat(GameObject parent, string name)
+        {
+            var w = Add<StatWidget>(parent, name);
+            w.icon = Add<Image>(w.gameObject, "Icon");
+            w.ticks = Child(w.gameObject, "Ticks").transform;
+            for (int i = 0; i < 5; i++) Add<Image>(Child(w.ticks.gameObject, "Tick " + i), "Fill");
+            w.iconTickBase = Art("tick");
+            w.iconTickPowerUp = Art("tick power-up");
+            w.extraPowerUpTickPrefab = Prefab(null, "Extra Ticks", null);
+            Label(w.extraPowerUpTickPrefab, "Label");
+            w.titleTerm = "Stats/" + name;
+            w.descriptionTerm = "Stats/" + name + " Description";
+            w.clickSound = Sound("click");
+            return w;
+        }
+
+        static void BuildCrewMenu()
+        {
+            var go = Menu("Crew Upgrades", "menu-crew-upgrades");
+            var menu = go.AddComponent<CrewUpgrade>();
+            menu.rightPanel = true;
+            menu.crewRefs = s_crew.Select(c => Ref(c)).ToList();
+            var list = menu.crewTabs = Add<CrewList>(go, "Crew List");
+            list.buttonPrefab = Prefab(null, "Crew Button", null);
+            list.buttonPrefab.AddComponent<MenuListItem>().clickSound = Sound("click");
+            Anim(list.buttonPrefab, "Normal");
+            list.iconPrefab = Prefab(null, "Crew Icon", null);
+            Add<AutoImage>(list.iconPrefab, "Icon");
+            list.highlight = Child(list.gameObject, "Highlight");
+            list.buttons = Child(list.gameObject, "Buttons");
+            list.icons = Child(list.gameObject, "Icons");
+
+            var stats = menu.statsPanel = Add<StatsPanel>(go, "Crew Member Panel");
+            var scene = stats.crewImageScene = Add<CrewImageScene>(stats.gameObject, "Crew Image");
+            Anim(scene.gameObject, "Idle");
+            scene.modelHolder = Child(scene.gameObject, "Model").transform;
+            scene.oldModel = Child(scene.gameObject, "Old Model").transform;
+            stats.nameLabel = Label(stats.gameObject, "Name");
+            stats.statsHighlight = Add<Image>(stats.gameObject, "Highlight");
+            stats.statsBase = Child(stats.gameObject, "Stats");
+            stats.windStat = Stat(stats.statsBase, "Wind");
+            stats.luckStat = Stat(stats.statsBase, "Luck");
+            stats.powerStat = Stat(stats.statsBase, "Power");
+            stats.specialStat = Stat(stats.statsBase, "Special");
+            var desc = stats.statDescription = Add<StatDescription>(stats.gameObject, "Description");
+            desc.titleLabel = Label(desc.gameObject, "Title");
+            desc.destriptionLabel = Label(desc.gameObject, "Description");
+            desc.statIcon = Add<Image>(desc.gameObject, "Icon");
+            var upgrade = Button(desc.gameObject, "Upgrade", stats.PurchaseUpgrade).gameObject;
+            desc.priceLabel = Label(upgrade, "Price");
+            desc.priceIcon = Add<AutoImage>(upgrade, "Price Icon");
+            stats.highlightMoveTime = 0.2f;
+            stats.silhouetteMaterial = new Material((Shader)null);
+            stats.upgradeSound = Sound("upgrade");
+            stats.tooltipTitleTerm = "Tooltip/Title";
+            stats.tooltipDescTerm = "Tooltip/Description";
+            stats.questionMarksTerm = "???";
+            stats.lockedTerm = "Locked";
+            stats.lockedDescTerm = "Locked Description";
+        }
+
+        static T Content<T>(string name, string id) where T : PopupContent => Prefab("menucommon", name, id).AddComponent<T>();
+
+        static void BuildPopups()
+        {
+            var popupGo = Prefab("menucommon", "Popup", "popup");
+            var popup = popupGo.AddComponent<Popup>();
+            popup.popupImage = Add<AutoImage>(popupGo, "Popup Image");
+            popup.popup = Child(popupGo, "Panel");
+            popup.closeButton = Child(popup.popup, "Close");
+
+            var offline = Content<OffLinePopup>("Offline", "popup-offline");
+            offline.popupImage = Art("offline");
+            var intro = Content<OffLinePopup>("Break Box Intro", "popup-break-box-intro");
+            intro.popupImage = Art("break box intro");
+            var dlc = Content<DLCUpdatePopup>("DLC Update", "popup-dlc-update");
+            dlc.popupImage = Art("dlc update");
+            Button(dlc.gameObject, "Yes", dlc.OnChoiceUpdateYes);
+            Button(dlc.gameObject, "No", dlc.OnChoiceUpdateNo);
+            var quit = Content<QuitGame>("Quit Game", "popup-quit");
+            quit.popupImage = Art("quit");
+            Button(quit.gameObject, "Quit", quit.Quit);
+            Button(quit.gameObject, "Cancel", quit.OnDismissPopup);
+            foreach (var (name, id) in new[] { ("Refill Energy", "popup-refill-energy"), ("Not Enough Energy", "popup-not-enough-energy") })
+            {
+                var refill = Content<RefillEnergy>(name, id);
+                refill.popupImage = Art("energy");
+                refill.energyPrice = Cost(10, s_diamonds);
+                refill.storePopupRef = Ref("popup-buy-diamonds");
+                refill.icon = Add<AutoImage>(refill.gameObject, "Icon");
+                refill.label = Label(refill.gameObject, "Price");
+                Button(refill.gameObject, "Buy", refill.BuyButton);
+            }
+            var buy = Content<BuyDiamonds>("Buy Diamonds", "popup-buy-diamonds");
+            buy.popupImage = Art("diamonds");
+            var go = Content<GoToDiamonds>("Go To Diamonds", "popup-go-to-diamonds");
+            Button(go.gameObject, "Go", go.Go);
+            Content<PurchaseFailed>("Purchase Failed", "popup-purchase-failed");
+            var showAd = Content<ShowAdPopup>("Show Ad", "popup-show-ad");
+            showAd.popupImage = Art("show ad");
+        }
+
+        static void BuildOptions()
+        {
+            var creditsGo = Prefab("menus", "Credits", null);
+            Anim(creditsGo, "In");
+            Events(creditsGo, ("Out", false, "AnimDone"));
+            var credits = creditsGo.AddComponent<Credits>();
+            credits.headingPrefab = Prefab(null, "Heading", null);
+            credits.headingPrefab.AddComponent<TextMeshProUGUI>();
+            credits.namePrefab = Prefab(null, "Name", null);
+            credits.namePrefab.AddComponent<TextMeshProUGUI>();
+            credits.fillerImagePrefab = Prefab(null, "Filler Image", null);
+            credits.fillerImagePrefab.AddComponent<AutoImage>();
+            credits.creditList = Child(creditsGo, "Credit List").transform;
+            credits.image = Add<AutoImage>(creditsGo, "Image");
+            credits.BGImage = Add<Image>(creditsGo, "Background");
+            credits.sectionSpacing = 40;
+            credits.speed = 100;
+            credits.imageTime = 2;
+            credits.fadeTime = 1;
+            credits.images = new[] { Art("credits 1"), Art("credits 2") };
+            credits.credits = new[]
+            {
+                new Credits.CreditsSection { heading = "Credits/Design", names = new[] { "Credits/Designer" }, image = Art("team") },
+                new Credits.CreditsSection { heading = "Credits/Programming", names = new[] { "Credits/Programmer" } },
+            };
+
+            var optionsGo = Prefab("menus", "Options", "menu-options");
+            Anim(optionsGo, "In", "Out");
+            Events(optionsGo, (null, false, "MenuIn"), ("Out", true, "MenuOut"));
+            var menu = optionsGo.AddComponent<OptionsMenu>();
+            menu.menuIn = Sound("menu in");
+            menu.menuOut = Sound("menu out");
+            menu.creditsPrefab = creditsGo;
+            menu.supportURLTerm = "SupportURL";
+            menu.moreGamesURLTerm = "MoreGamesURL";
+            var options = optionsGo.AddComponent<Options>();
+            options.musicOn = Child(Button(optionsGo, "Music", options.ToggleMusic).gameObject, "On");
+            options.soundOn = Child(Button(optionsGo, "Sound", options.ToggleSound).gameObject, "On");
+            Button(optionsGo, "Credits", menu.Credits);
+            Button(optionsGo, "Support", menu.Support);
+            Button(optionsGo, "More Games", menu.MoreGames);
+            Button(optionsGo, "Restore Purchases", menu.RestorePurchases);
+            Button(optionsGo, "Account", menu.UIAccountManagement);
+            Button(optionsGo, "Close", menu.Close);
+        }
+
+        // ---- menus scene ----
+
+        static void BuildMenusScene()
+        {
+            var canvas = Child(null, "Menu Canvas");
+            canvas.AddComponent<Canvas>();
+            canvas.AddComponent<GraphicRaycaster>();
+            canvas.AddComponent<TouchScreen>();
+            var manager = canvas.AddComponent<MenuManager>();
+
+            var machineGo = Child(canvas, "Menus");
+            Anim(machineGo, "Idle", "Transition");
+            var machine = machineGo.AddComponent<MenuStateMachine>();
+            Events(machineGo, ("Transition", true, "MenuTransitionDone"));
+            machine.menuTitle = Label(canvas, "Menu Title");
+            machine.rightSideAnimator = Anim(Child(canvas, "Right Side"), "Out", "In");
+            machine.menuNames = s_menus.Select(m => m.name).ToList();
+            machine.menuRefIDs = s_menus.Select(m => Ref(m.id)).ToList();
+            machine.openSound = Sound("open");
+            machine.closeSound = Sound("close");
+
+            var tabs = Add<LeftTabs>(canvas, "Left Tabs");
+            tabs.menuStateMachine = machine;
+            foreach (var name in new[] { "Chapter Select", "Crew Upgrades", "Store" })
+            {
+                var tab = Add<Tab>(tabs.gameObject, name);
+                Anim(tab.gameObject, "Normal");
+                tab.gameObject.AddComponent<MenuRef>().menuName = name;
+                tab.pressSound = Sound("tab");
+            }
+            tabs.levelSelectTab = tabs.transform.GetChild(0).gameObject;
+
+            var storeButtons = Child(canvas, "Store Buttons");
+            manager.purchaseCoinsHudButton = Button(storeButtons, "Coins", manager.CoinsBarClick);
+            manager.purchaseDiamondsHudButton = Button(storeButtons, "Diamonds", manager.DiamondBarClick);
+            Button(storeButtons, "Energy", manager.EnergyBarClick);
+            Button(canvas, "Options Button", manager.ShowOptions);
+            Button(canvas, "Back Button", machine.BackButton);
+            var tooltipGo = Prefab(null, "Tooltip", null);
+            Anim(tooltipGo, "In");
+            var tooltip = tooltipGo.AddComponent<Tooltip>();
+            tooltip.labelTitle = Label(tooltipGo, "Title");
+            tooltip.labelDesc = Label(tooltipGo, "Description");
+            Add<TooltipHandler>(canvas, "Tooltips").tooltipPrefab = tooltipGo;
+
+            manager.menuStateMachine = machine;
+            manager.leftTabs = tabs;
+            manager.menuMusic = Sound("menu music");
+            manager.optionsMenuRef = Ref("menu-options");
+            manager.popupRef = Ref("popup");
+            manager.refillEnergyRef = Ref("popup-refill-energy");
+            manager.notEnoughRef = Ref("popup-not-enough-energy");
+            manager.OfflinePopupRef = Ref("popup-offline");
+            manager.BreakBoxIntroPopupRef = Ref("popup-break-box-intro");
+            manager.BreakBoxShowAdPopupRef = Ref("popup-show-ad");
+            manager.DLCUpdatePopupRef = Ref("popup-dlc-update");
+            manager.goToDiamondsRef = Ref("popup-go-to-diamonds");
+            manager.purchaseFailedRef = Ref("popup-purchase-failed");
+            manager.quitGameRef = Ref("popup-quit");
+            manager.tutorialPlayerThrowable = Ref(s_crew[0]);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+// Stands in for the remote-config (LiveTune) service: experiments start at once and carry no remote settings.
+public class UnityServiceLiveTuneManager
+{
+    public static UnityServiceLiveTuneManager Instance { get; } = new UnityServiceLiveTuneManager();
+
+    public string CurrentExperiment { get; private set; }
+
+    /// <summary>True from StartExperiment until EndExperiment.</summary>
+    public bool IsReady { get; private set; }
+
+    public void StartExperiment(string name)
+    {
+        CurrentExperiment = name;
+        IsReady = true;
+    }
+
+    /// <summary>There are no remote settings, so the game keeps its own values.</summary>
+    public void ApplySettings()
+    {
+    }
+
+    public void EndExperiment()
+    {
+        CurrentExperiment = null;
+        IsReady = false;
+    }
+}
