@@ -29,9 +29,13 @@ namespace Host
         public static readonly List<LevelDataObject> Levels = new List<LevelDataObject>();
         /// Common level scenes (manager, HUD...) the SceneLoader loads with every level; the level builder fills it.
         public static readonly List<UniqueIDRef> LevelCommonScenes = new List<UniqueIDRef>();
-        /// Builds a level's scene; the default holds only the LevelData.
+        /// Builds a level's scene; the default holds only a main camera and the LevelData.
         public static Action<LevelDataObject> LevelSceneBuilder = level =>
+        {
+            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+            cam.AddComponent<Camera>();
             new GameObject("Level Data").AddComponent<LevelData>().levelDataObjectRef = level.GetComponent<UniqueID>();
+        };
 
         static readonly Dictionary<string, List<Object>> s_bundles = new Dictionary<string, List<Object>>();
         static string s_serverUrl;
@@ -243,8 +247,7 @@ namespace Host
 
         static void BuildIntroScene()
         {
-            var cam = new GameObject("Main Camera");
-            cam.tag = "MainCamera";
+            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
             cam.AddComponent<Camera>();
             cam.AddComponent<IntroStory>().musicToPlayAfter = Sound("menu music");
         }
@@ -360,6 +363,11 @@ namespace Host
                 Anim(model.characterModelPrefab, "Menu Idle");
                 model.characterModelPrefab.AddComponent<SkinnedMeshRenderer>();
                 model.characterController = new AnimatorOverrideController();
+                var ball = Engine.NewPrefab(crewNames[i] + " Ball");
+                ball.AddComponent<Rigidbody>();
+                ball.AddComponent<SphereCollider>();
+                crew.playerballPrefab = ball.AddComponent<PlayerBall>();
+                crew.playerballPrefab.type = crew.type;
                 s_crew.Add(crew);
             }
 

@@ -425,7 +425,7 @@ public class Manager : MonoBehaviour
 		{
 			PlayerInventory.Instance.AddItem(next.gameObject, 1);
 		}
-		SendLevelEnd("level_complete");
+		SendLevelEnd();
 	}
 
 	public void RestartGame()
@@ -464,16 +464,17 @@ public class Manager : MonoBehaviour
 	void LeaveLevel()
 	{
 		PauseTime(false);
-		SendLevelEnd(null);
+		SendLevelEnd();
 		PlayerInventory.Instance.SaveInventory();
 	}
 
-	void SendLevelEnd(string eventName)
+	void SendLevelEnd()
 	{
 		if (levelEndSent || !gameMode || gameMode.GetGameGoalProgress() == null) return;
 		levelEndSent = true;
 		GoalProgress progress = gameMode.GetGameGoalProgress();
-		levelStats.sendLevelMetrics(eventName ?? (progress.GameOver ? "level_failed" : "level_quit"), levelData, gameMode, hud.crewSelect.GetRemainingCrew(), FinalWindVector);
+		string eventName = progress.playerWon ? "level_complete" : progress.GameOver ? "level_failed" : "level_quit";
+		levelStats.sendLevelMetrics(eventName, levelData, gameMode, hud.crewSelect.GetRemainingCrew(), FinalWindVector);
 	}
 
 	/// <summary>
