@@ -29,13 +29,8 @@ namespace Host
         public static readonly List<LevelDataObject> Levels = new List<LevelDataObject>();
         /// Common level scenes (manager, HUD...) the SceneLoader loads with every level; the level builder fills it.
         public static readonly List<UniqueIDRef> LevelCommonScenes = new List<UniqueIDRef>();
-        /// Builds a level's scene; the default holds only a main camera and the LevelData.
-        public static Action<LevelDataObject> LevelSceneBuilder = level =>
-        {
-            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
-            cam.AddComponent<Camera>();
-            new GameObject("Level Data").AddComponent<LevelData>().levelDataObjectRef = level.GetComponent<UniqueID>();
-        };
+        /// Builds a level's scene (LevelData, towers, the level's mode and targets); a test may swap it before loading a level.
+        public static Action<LevelDataObject> LevelSceneBuilder = BuildLevelScene;
 
         static readonly Dictionary<string, List<Object>> s_bundles = new Dictionary<string, List<Object>>();
         static string s_serverUrl;
@@ -50,11 +45,15 @@ namespace Host
             Levels.Clear();
             foreach (var b in Bundles) s_bundles[b] = new List<Object>();
             Engine.AddResource("MetricsConfig", new TextAsset("{\"batch_size\":20,\"flush_seconds\":60}"));
+            RentaLia.BI.Metrics.EndpointBaseUrl = serverUrl + "/metrics";
             I2.Loc.LocalizationManager.AddTranslation("PrivacyPolicyURL", "https://privacy.example/");
             I2.Loc.LocalizationManager.AddTranslation("SupportURL", "https://support.example/");
             I2.Loc.LocalizationManager.AddTranslation("MoreGamesURL", "https://games.example/[PLATFORM]?source=[SOURCE]&id=[AD_ID]");
+            I2.Loc.LocalizationManager.AddTranslation("ShareURL", "https://share.example/wreckingcrew");
+            I2.Loc.LocalizationManager.AddTranslation("ShareDescription", "Chapter {0} level {1}: {2} points, {3} stars");
 
             BuildInventory();
+            BuildLevelContent();
             BuildTitle();
             BuildMenus();
             Engine.AddScene(null, BootScene, BuildBootScene);
@@ -91,7 +90,16 @@ namespace Host
             Chapter.CurrentChapter = null;
             Bootup.IsBooting = false;
             WCGameServer.AutoBeginServer = true;
+            GlobalTimer.DebugTimeOffset = 0;
             AuthClientManager_visible(false);
+            // The level's static events and listener lists, which a level's objects leave on OnDestroy.
+            foreach (var (type, field) in new[] { (typeof(Manager), "onLevelStart"), (typeof(GameLevelEvictionTarget), "onEvicted"),
+                (typeof(DestructibleStructure.DestructibleTower), "onBlockLoosened"), (typeof(DestructibleStructure.Block), "blockDestroyListeners"),
+                (typeof(DestructibleStructure.Block), "blockScoredListeners") })
+            {
+                var f = type.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f.GetValue(null) is System.Collections.IList list) list.Clear(); else f.SetValue(null, null);
+            }
         }
 
         static void AuthClientManager_visible(bool v) =>
@@ -285,7 +293,16 @@ namespace Host
             ads.AddComponent<AdSupport>();
             ads.AddComponent<ads.UnityAdManager>();
             ads.AddComponent<AdDataRequester>();
-            new GameObject("Facebook").AddComponent<FacebookManager>();
+            BuildMaterialTypes();
+            var facebook = new GameObject("Facebook").AddComponent<FacebookManager>();
+            facebook.shareURLTerm = "ShareURL";
+            facebook.shareTitleTerm = "ShareTitle";
+            facebook.shareDescriptionTerm = "ShareDescription";
+            var notifications = new GameObject("Notifications").AddComponent<QuadaLor.SOLVEDEXNotificationManager>();
+            notifications.notificationsConfig = new[] { new QuadaLor.SOLVEDEXNotificationManager.NotificationType
+            {
+                ID = "energy", mode = QuadaLor.SOLVEDEXNotificationManager.NotificationType.MODE.ALWAYS_OVERWRITE,
+            } };
         }
 
         // ---- inventory items (bundle "inventory") ----
@@ -321,6 +338,7 @@ namespace Host
             u.upgradeScoreIncrease = 100;
             u.upgradeEnergyIncrease = 5;
             u.scoreForNotShooting = 500;
+            u.ballWindResistanceMax = 0.9f;
             Price[] Prices() => Enumerable.Range(1, 10).Select(i => Cost(50 * i, s_coins)).ToArray();
             u.windUpgradePrices = Prices(); u.luckUpgradePrices = Prices(); u.powerUpgradePrices = Prices();
             u.specialUpgradePrices = Prices(); u.frequencyUpgradePrices = Prices();
@@ -366,6 +384,7 @@ namespace Host
                 var ball = Engine.NewPrefab(crewNames[i] + " Ball");
                 ball.AddComponent<Rigidbody>();
                 ball.AddComponent<SphereCollider>();
+                ball.AddComponent<PhysicsPlaybackBall>();
                 crew.playerballPrefab = ball.AddComponent<PlayerBall>();
                 crew.playerballPrefab.type = crew.type;
                 s_crew.Add(crew);
@@ -380,8 +399,19 @@ namespace Host
             coinsPack.bundleImage = Art("coins pack");
             coinsPack.price = Cost(10, s_diamonds);
             coinsPack.rewards = new[] { Cost(100, s_coins) };
+            var diamondsPack = Prefab("menus", "Diamonds Pack", "bundle-diamonds-small").AddComponent<Bundle>();
+            diamondsPack.background = Art("bundle background");
+            diamondsPack.bundleImage = Art("diamonds pack");
+            diamondsPack.productID = "diamonds_small";
+            diamondsPack.price = new Price();
+            diamondsPack.rewards = new[] { Cost(100, s_diamonds) };
+            UnityEngine.Purchasing.PurchasingStandIn.Catalog.Add(new UnityEngine.Purchasing.ProductCatalogItem
+            {
+                id = diamondsPack.productID, type = UnityEngine.Purchasing.ProductType.Consumable, title = "Diamonds", price = 0.99m,
+            });
             s_storeBundles.Clear();
             s_storeBundles.Add(coinsPack);
+            s_storeBundles.Add(diamondsPack);
         }
 
         /// A chapter with its levels; chapter 1 and its first level are granted on first boot, later ones unlock by stars.
@@ -399,6 +429,7 @@ namespace Host
             chapter.backgroundMusic = Sound("chapter music");
             chapter.levelsAssetBundle = ChapterBundle;
             chapter.levelRefs = new List<UniqueIDRef>();
+            if (number == 1) s_chapter1 = chapter;
             for (int i = 1; i <= levelCount; i++)
             {
                 string scene = "Level " + number + "-" + i;
@@ -408,10 +439,260 @@ namespace Host
                 level.twoStarBallsLeft = 1;
                 level.threeStarBallsLeft = 2;
                 chapter.levelRefs.Add(Ref(level));
-                if (number == 1) Levels.Add(level);
+                if (number == 1) { Levels.Add(level); ConfigureLevel(level, i); }
                 Engine.AddScene(ChapterBundle, scene, () => LevelSceneBuilder(level));
             }
             return chapter;
+        }
+
+        // ---- levels: the common level scene (bundle "levelcommonscenes") and chapter 1's level scenes ----
+
+        public const string LevelCommonScene = "Level Common";
+        static Chapter s_chapter1;
+        static WindTemplate s_wind;
+        static BlockMaterialType s_wood;
+
+        /// Loads a level of chapter 1 as Level Select's Play does (its chapter current) and steps frames until
+        /// Manager.onLevelStart; returns the level's Manager, or null if it never started. Needs a booted game.
+        public static Manager PlayLevel(LevelDataObject level, int maxFrames = 900)
+        {
+            bool started = false;
+            Action onStart = () => started = true;
+            Manager.onLevelStart += onStart;
+            Chapter.CurrentChapter = DataManager.Instance.LoadObjectSYNC<Chapter>(Ref(s_chapter1));
+            SceneLoader.Instance.LoadLevel(level);
+            Engine.RunUntil(() => { System.Threading.Thread.Sleep(1); return started; }, maxFrames);
+            Manager.onLevelStart -= onStart;
+            return started ? Manager.Instance : null;
+        }
+
+        /// The level data each chapter-1 level holds: 1-1 the fire tutorial, 1-2 the eviction mode (from its mode data),
+        /// 1-3 wind with its tutorial, 1-4 none; the others carry a clean-slate mode in their scene (half the blocks).
+        static void ConfigureLevel(LevelDataObject level, int index)
+        {
+            if (index == 1) level.tutorialObjectsRef = new[] { Ref("tutorial-fire") };
+            if (index == 2) level.GameMode = Ref("mode-eviction");
+            if (index == 3) level.tutorialObjectsRef = new[] { Ref("tutorial-wind") };
+        }
+
+        /// A tower of width x height blocks of wood at x, as a level scene holds it.
+        static DestructibleStructure.DestructibleTower Tower(string name, float x, int width, int height)
+        {
+            var go = new GameObject(name);
+            go.transform.position = new Vector3(x, 0f, 10f);
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<PhysicsPlayback>();
+            var tower = go.AddComponent<DestructibleStructure.DestructibleTower>();
+            tower.structuredimensions = new Vector3(width, height, 1);
+            for (int y = 0; y < height; y++)
+                for (int i = 0; i < width; i++)
+                {
+                    var b = new GameObject("Block " + i + "," + y);
+                    b.transform.SetParent(go.transform, false);
+                    b.transform.localPosition = new Vector3(i, y, 0) * DestructibleStructure.DestructibleTowerBlock.CellSize;
+                    b.AddComponent<BoxCollider>().size = Vector3.one * DestructibleStructure.DestructibleTowerBlock.CellSize;
+                    b.AddComponent<BlockMaterial>().materialObject = s_wood;
+                    b.AddComponent<DestructibleStructure.DestructibleTowerBlock>().gridPos = new DestructibleStructure.DestructibleTowerBlock.GridPos(i, y, 0);
+                }
+            return tower;
+        }
+
+        static void BuildLevelScene(LevelDataObject level)
+        {
+            int index = Levels.IndexOf(level) + 1;
+            var data = new GameObject("Level Data").AddComponent<LevelData>();
+            data.levelDataObjectRef = level.GetComponent<UniqueID>();
+            Tower("Tower", 0f, 3, 4);
+            if (index == 2)
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    var target = new GameObject("Eviction Robot " + i).AddComponent<GameLevelEvictionTarget>();
+                    target.transform.position = new Vector3(-2f + 4f * i, 0f, 10f);
+                    target.canBallDestroy = true;
+                    target.bounceSound = Sound("bounce");
+                    target.characterPivot = Child(target.gameObject, "Pivot").transform;
+                    var character = new GameObject("Character");
+                    character.transform.SetParent(target.transform, false);
+                    character.AddComponent<Rigidbody>();
+                    character.AddComponent<PhysicsPlayback>();
+                    character.AddComponent<CapsuleCollider>();
+                    Child(character, "CenterPoint");
+                    target.characterColl = character.AddComponent<EvictionTargetCollider>();
+                    character.AddComponent<GameLevelEvictionCharacter>();
+                }
+            }
+            if (index == 3)
+            {
+                data.windTemplate = s_wind;
+                data.WindDataPerLevel = new WindTemplate.WindDefinitionPerLevel { mainDirection = Vector3.right };
+            }
+            if (index != 2) new GameObject("Game Mode").AddComponent<GameLevelModeCleanSlate>().percentageToWin = 50f;
+        }
+
+        static GameObject HudPrefab(string name, string bundle = null, string id = null)
+        {
+            var go = Prefab(bundle, name, id);
+            Anim(go, "In", "Out");
+            return go;
+        }
+
+        static GameObject GoalPrefab<T>(string name) where T : GoalBar
+        {
+            var go = HudPrefab(name);
+            go.AddComponent<ValueRoller>().valueLabel = Label(go, "Value");
+            var goal = go.AddComponent<T>();
+            goal.shaker = Add<Shake>(go, "Shaker");
+            goal.burstEffect = Child(go, "Burst");
+            Add<ParticleSystem>(goal.burstEffect, "Particles");
+            goal.burstEffect.SetActive(false);
+            goal.burstSound = Sound("burst");
+            return go;
+        }
+
+        static void BuildLevelContent()
+        {
+            s_wood = Prefab("structures", "Wood", "material-wood").AddComponent<BlockMaterialType>();
+            s_wood.matId = BlockMaterial.BlockMaterialId.Wood;
+            s_wood.tierSettings = new[] { new BlockMatTierSettings { tier = 0, materialLook = new BlockLook() } };
+            s_wind = Scriptable<WindTemplate>(w => w.windDefinition = new WindTemplate.WindDefinition { windStrenth = 5f, DisplayLabel = "Wind/Breeze" });
+
+            var mode = Prefab(null, "Eviction Mode", null).AddComponent<GameLevelModeEviction>();
+            Prefab("levelcommon", "Eviction", "mode-eviction").AddComponent<DataGameMode>().gameModePrefab = mode;
+            HudPrefab("Fire Tutorial", "levelcommon", "tutorial-fire").AddComponent<FireTutorial>();
+            HudPrefab("Wind Tutorial", "levelcommon", "tutorial-wind").AddComponent<WindTutorial>();
+            var moreShots = Content<RefillEnergy>("Get More Shots", "popup-get-more-shots");
+            moreShots.popupImage = Art("more shots");
+            moreShots.energyPrice = Cost(5, s_diamonds);
+            moreShots.storePopupRef = Ref("popup-buy-diamonds");
+            moreShots.icon = Add<AutoImage>(moreShots.gameObject, "Icon");
+            moreShots.label = Label(moreShots.gameObject, "Price");
+            moreShots.refillShots = true;
+
+            LevelCommonScenes.Clear();
+            LevelCommonScenes.Add(Ref(LevelCommonScene));
+            Engine.AddScene("levelcommonscenes", LevelCommonScene, BuildLevelCommonScene);
+        }
+
+        /// The material types every level's blocks look up as they wake (so in the Global scene, loaded before any level).
+        static void BuildMaterialTypes()
+        {
+            var lookup = new GameObject("Material Types").AddComponent<GameMaterialTypesLookup>();
+            var loose = Engine.NewPrefab("Loose Block");
+            loose.AddComponent<Rigidbody>();
+            loose.AddComponent<BoxCollider>();
+            loose.AddComponent<PhysicsPlayback>();
+            loose.AddComponent<BlockMaterial>();
+            lookup.looseBlockPrefab = loose.AddComponent<DestructibleStructure.LooseBlock>();
+            // Any ball breaks any material at any tier (one setting per ball type, per tier and material).
+            lookup.globalTierConfig = Scriptable<BlockTierConfig>(t => t.materialBreakThresholds = Enumerable.Range(0, 5)
+                .Select(i => new BlockTierConfig.ballSetting { minPowerRequired = new List<int>(new int[6]) }).ToList());
+            lookup.SingleMeshMatForRelease = new Material((Shader)null);
+            lookup.blockTexture = new Texture2D(256, 256) { name = "blocks" };
+            lookup.Materials.Add(s_wood);
+            // Gold blocks reward the chapter's goldBlockReward in coins.
+            var gold = lookup.GoldBlockMat = Engine.NewPrefab("Gold Block Mat").AddComponent<GoldBlockMat>();
+            gold.adherence = 1;
+            gold.blockLook = new BlockLook();
+            gold.goldCurrencyItem = s_coins;
+            gold.destroyEffectPrefeb = gold.destroyLuckyEffectPrefeb = Engine.NewPrefab("Gold Burst");
+            gold.destroySfx = gold.luckyDestroySfx = Sound("gold block");
+        }
+
+        static void BuildLevelCommonScene()
+        {
+            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+            cam.AddComponent<Camera>();
+            cam.transform.position = new Vector3(0f, 2f, 0f);
+
+
+            new GameObject("FPS Tracker").AddComponent<FPSTracker>();
+            new GameObject("Explosions").AddComponent<ExplosionSpawner>();
+            new GameObject("Physics Effects").AddComponent<PhysicsEffectManager>();
+            var score = new GameObject("Score Area");
+            score.transform.position = new Vector3(0f, -10f, 10f);
+            var zone = score.AddComponent<BoxCollider>();
+            zone.isTrigger = true;
+            zone.size = new Vector3(100f, 1f, 100f);
+            score.AddComponent<ScoreArea>();
+
+            // The HUD canvas: the HUD, its aim area and the sling it animates.
+            var canvas = Child(null, "HUD Canvas");
+            canvas.AddComponent<Canvas>();
+            canvas.AddComponent<GraphicRaycaster>();
+            canvas.AddComponent<TouchScreen>();
+            var drag = Child(canvas, "Sling Drag Area");
+            drag.AddComponent<Image>();
+            drag.AddComponent<SlingDragArea>();
+            var hudGo = Child(canvas, "HUD");
+            Anim(hudGo, "HUD Show");
+            var hud = hudGo.AddComponent<HUD>();
+            hud.crewSelect = Add<CrewSelect>(hudGo, "Crew");
+            hud.crewSelect.currentCrewIcon = Add<AutoImage>(hud.crewSelect.gameObject, "Icon");
+            hud.crewSelect.remainingLabel = Label(hud.crewSelect.gameObject, "Remaining");
+            hud.cancelArea = Add<CancelArea>(hudGo, "Cancel Area");
+            var cancelRect = (RectTransform)hud.cancelArea.transform;
+            cancelRect.position = new Vector3(Screen.width / 2f, Screen.height - 150f, 0f);
+            cancelRect.sizeDelta = new Vector2(Screen.width, 300f);
+            hud.goal = Child(hudGo, "Goal");
+            hud.scoreWidget = Add<ValueRoller>(hudGo, "Score");
+            hud.scoreWidget.valueLabel = Label(hud.scoreWidget.gameObject, "Value");
+            hud.BreakBoxIcon = Add<BreakBoxHudIcon>(hudGo, "Break Box Icon");
+            hud.BreakBoxIcon.BreakBoxIcon = Child(hud.BreakBoxIcon.gameObject, "Icon");
+            hud.BreakBoxIcon.BreakBoxIcon.AddComponent<Image>();
+            hud.windIndicator = Add<WindIndicator>(hudGo, "Wind");
+            hud.windIndicator.arrow = Child(hud.windIndicator.gameObject, "Arrow").transform;
+            hud.windIndicator.label = Label(hud.windIndicator.gameObject, "Label");
+            hud.windIndicator.particles = Add<ParticleSystem>(hud.windIndicator.gameObject, "Particles");
+            hud.slingAnimator = Anim(Child(hudGo, "Sling Button"), "In", "Out");
+            hud.storeButtonsAnimator = Anim(Child(hudGo, "Store Buttons"), "Show");
+            hud.gotoUpgradeTutorialPrefab = HudPrefab("Go To Upgrade Tutorial").AddComponent<GoToUpgradeTutorial>();
+            hud.popupRef = Ref("popup");
+            hud.getMoreShotsRef = Ref("popup-get-more-shots");
+            hud.notEnoughRef = Ref("popup-not-enough-energy");
+
+            var percent = GoalPrefab<PercentGoal>("Percent Goal");
+            var pg = percent.GetComponent<PercentGoal>();
+            pg.fillBar = Add<FillBar>(percent, "Bar");
+            pg.fillBar.barMask = (RectTransform)Child(pg.fillBar.gameObject, "Mask").transform;
+            pg.goalPosition = (RectTransform)Child(percent, "Goal Marker").transform;
+            pg.barParticles = Add<ParticleSystem>(percent, "Bar Particles");
+            hud.percentGoalPrefab = percent;
+            var evict = GoalPrefab<EvictGoal>("Evict Goal");
+            var eg = evict.GetComponent<EvictGoal>();
+            eg.amountLabel = Label(evict, "Amount");
+            eg.evictIcon = Add<AutoImage>(evict, "Icon");
+            eg.greenRobotSprite = Art("green robot");
+            eg.blueRobotSprite = Art("blue robot");
+            hud.evictGoalPrefab = evict;
+            hud.victoryPrefab = HudPrefab("Victory");
+            hud.victoryPrefab.AddComponent<Victory>();
+            hud.gameOverPrefab = HudPrefab("Game Over");
+            hud.gameOverPrefab.AddComponent<GameOver>();
+            hud.pausePrefab = HudPrefab("Pause");
+
+            var slingCanvas = Child(null, "Sling Canvas");
+            var uiCam = new GameObject("Sling Camera").AddComponent<Camera>();
+            uiCam.transform.SetParent(slingCanvas.transform, false);
+            slingCanvas.AddComponent<Canvas>().worldCamera = uiCam;
+            var sling = Add<Sling>(slingCanvas, "Sling");
+            sling.transform.position = new Vector3(0f, 1f, 2f);
+            GameObject Post(string name, float x)
+            {
+                var post = Child(sling.gameObject, name);
+                post.transform.localPosition = new Vector3(x, 0f, 0f);
+                Anim(post, "Idle");
+                Child(post, "top").transform.localPosition = new Vector3(0f, 0.5f, 0f);
+                Child(post, "bottom").transform.localPosition = new Vector3(0f, 0.3f, 0f);
+                return post;
+            }
+            sling.LeftSlingPost = Post("Left Post", -0.5f);
+            sling.RightSlingPost = Post("Right Post", 0.5f);
+            sling.SlingMesh = Add<MeshFilter>(sling.gameObject, "Band");
+            sling.canvas = slingCanvas.GetComponent<Canvas>();
+            sling.reloadSound = Sound("reload");
+
+            new GameObject("Manager").AddComponent<Manager>();
         }
 
         // ---- menus (bundle "menus") ----
@@ -512,7 +793,8 @@ namespace Host
             store.coinsPanel.content = Child(store.coinsPanel.gameObject, "Content").transform;
             store.bundleLists = Enumerable.Range(0, (int)StoreMenu.BundleType.COUNT).Select(i => new StoreMenu.BundleList
             {
-                bundleList = i == (int)StoreMenu.BundleType.COINS ? s_storeBundles.ToList() : new List<Bundle>(),
+                // Real-money bundles (a productID) are on the Diamonds page, the others on the Coins page.
+                bundleList = s_storeBundles.Where(b => i == (int)(string.IsNullOrEmpty(b.productID) ? StoreMenu.BundleType.COINS : StoreMenu.BundleType.DIAMONDS)).ToList(),
             }).ToArray();
         }
 
@@ -611,6 +893,9 @@ namespace Host
             }
             var buy = Content<BuyDiamonds>("Buy Diamonds", "popup-buy-diamonds");
             buy.popupImage = Art("diamonds");
+            buy.bundle = s_storeBundles.First(b => b.productID == "diamonds_small");
+            buy.priceLabel = Label(buy.gameObject, "Price");
+            Button(buy.gameObject, "Buy", buy.Purchase);
             var go = Content<GoToDiamonds>("Go To Diamonds", "popup-go-to-diamonds");
             Button(go.gameObject, "Go", go.Go);
             Content<PurchaseFailed>("Purchase Failed", "popup-purchase-failed");

@@ -169,7 +169,6 @@ public class Manager : MonoBehaviour
 		hud.ShowWind(levelData.windTemplate != null);
 		if (levelData.ShouldPresentWind) hud.ReadyWindPresent();
 
-		IsWarmingUp = true;
 		DestructibleTower.TowersAreSettled = false;
 		if (levelData.overrideTicksToSettle)
 		{
@@ -352,8 +351,17 @@ public class Manager : MonoBehaviour
 		ball.GetComponent<Rigidbody>().velocity = direction * (aim.magnitude * maxLaunchSpeed);
 
 		levelStats.startShot(throwable.type, gameMode.GetGameGoalProgress().GetTotalScore());
-		if (onBallFired != null) onBallFired(ball, hud.crewSelect.RemainingCrew());
+		StartCoroutine(BallFired(ball, hud.crewSelect.RemainingCrew()));
 		StartCoroutine(Reload());
+	}
+
+	/// <summary>
+	/// The ball's own scripts (a cluster ball) subscribe in Start, so they hear of the throw a frame later.
+	/// </summary>
+	IEnumerator BallFired(PlayerBall ball, int crewLeft)
+	{
+		yield return null;
+		if (onBallFired != null) onBallFired(ball, crewLeft);
 	}
 
 	public void AllowThrowing(bool allow)

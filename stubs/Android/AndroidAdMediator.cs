@@ -15,6 +15,9 @@ namespace UnityEngine
         /// <summary>True once mediation data has been answered, until it is cleared.</summary>
         public static bool MediationReady { get; private set; }
 
+        /// <summary>The params string of each mediation data request, in order.</summary>
+        public static readonly List<string> MediationRequests = new List<string>();
+
         /// <summary>Placements shown so far, in order.</summary>
         public static readonly List<string> ShownPlacements = new List<string>();
 
@@ -22,6 +25,7 @@ namespace UnityEngine
         {
             MediationReady = false;
             ShownPlacements.Clear();
+            MediationRequests.Clear();
         }
 
         /// <summary>A static call on one of the Java classes; unknown calls do nothing and return null.</summary>
@@ -31,6 +35,7 @@ namespace UnityEngine
             switch (javaClass + "." + method)
             {
                 case "com/rentalia/ads/SOLVEDEXMediator.getMediationData":
+                    MediationRequests.Add(args[1] as string);
                     StandInLater.Run(() =>
                     {
                         MediationReady = true;

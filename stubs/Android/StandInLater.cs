@@ -20,7 +20,6 @@ namespace UnityEngine
                 AndroidAdMediator.Reset();
                 AndroidJavaObject.MetaData.Clear();
                 UnityCommon.Util.VFS.Reset();
-                Networking.UnityWebRequest.HostRedirects.Clear();
                 Facebook.Unity.FB.Reset();
                 UnityServiceLiveTuneManager.Instance.EndExperiment();
             };

@@ -1,4 +1,4 @@
-// Stands in for the Facebook Unity SDK: init succeeds, nobody is logged in, login and share answer cancelled, Graph calls answer an error.
+// Stands in for the Facebook Unity SDK: init succeeds, nobody is logged in until a login (which succeeds), "/me" answers the player once logged in, a share answers cancelled.
 using System;
 using System.Collections.Generic;
 
@@ -30,6 +30,7 @@ namespace Facebook.Unity
         public bool Cancelled { get; set; }
 
         public static Result Cancel() => new Result { Cancelled = true, RawResult = "{\"cancelled\":true}" };
+        public static Result Ok() => new Result { RawResult = "{}" };
     }
 
     public static class FB
@@ -37,7 +38,14 @@ namespace Facebook.Unity
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get; private set; }
 
-        internal static void Reset() => IsInitialized = IsLoggedIn = false;
+        /// <summary>The links shared so far (stand-in only).</summary>
+        public static readonly List<Uri> SharedLinks = new List<Uri>();
+
+        internal static void Reset()
+        {
+            IsInitialized = IsLoggedIn = false;
+            SharedLinks.Clear();
+        }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
@@ -47,7 +55,8 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
-            callback?.Invoke(Result.Cancel());
+            IsLoggedIn = true;
+            callback?.Invoke(Result.Ok());
         }
 
         public static void LogOut()
@@ -57,12 +66,22 @@ namespace Facebook.Unity
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
+            if (IsLoggedIn && query.StartsWith("/me"))
+            {
+                var me = Result.Ok();
+                me.ResultDictionary["id"] = "1000";
+                me.ResultDictionary["name"] = "Test Player";
+                me.ResultDictionary["first_name"] = "Test";
+                callback?.Invoke(me);
+                return;
+            }
             const string error = "An active access token must be used to query information about the current user.";
             callback?.Invoke(new Result { Error = error, RawResult = "{\"error\":{\"message\":\"" + error + "\",\"code\":2500}}" });
         }
 
         public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null)
         {
+            SharedLinks.Add(contentURL);
             callback?.Invoke(Result.Cancel());
         }
     }

@@ -43,9 +43,13 @@ namespace GameServerStandIn
 
         public string Url { get; private set; }
         public int Port { get; private set; }
-        public int MetricsBatches { get; private set; }
+        readonly List<string> metricsBatches = new List<string>();
+        /// <summary>The bodies of the POSTs received under /metrics/, in order.</summary>
+        public IReadOnlyList<string> MetricsBatches { get { lock (gate) return metricsBatches.ToList(); } }
         /// <summary>Receives one line per request when set.</summary>
         public Action<string> Log;
+        /// <summary>The next this many requests with a token are answered 401, as for an expired token.</summary>
+        public int RefuseTokens;
 
         /// <summary>Serves http://127.0.0.1:port (0 picks a free port) until disposed.</summary>
         public static Server Start(int port)
@@ -121,9 +125,9 @@ namespace GameServerStandIn
         {
             string[] path = request.Url.AbsolutePath.Trim('/').Split('/');
             bool post = request.HttpMethod == "POST", get = request.HttpMethod == "GET";
-            if (post && path.Length == 1 && path[0] == "metrics")
+            if (post && path[0] == "metrics")
             {
-                MetricsBatches++;
+                metricsBatches.Add(Encoding.UTF8.GetString(body));
                 return (200, "");
             }
 
@@ -131,6 +135,11 @@ namespace GameServerStandIn
             string token = auth.StartsWith("Bearer ") ? auth.Substring(7).Trim() : "";
             if (token.Length == 0)
                 return (401, "missing bearer token");
+            if (RefuseTokens > 0)
+            {
+                RefuseTokens--;
+                return (401, "token refused");
+            }
 
             if (get && path.Length == 1 && path[0] == "accountID")
                 return playerByToken.TryGetValue(token, out var known) ? (200, known) : (404, "no player for this account");

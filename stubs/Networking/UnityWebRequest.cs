@@ -62,9 +62,6 @@ namespace UnityEngine.Networking
             Timeout = Timeout.InfiniteTimeSpan,
         };
 
-        /// <summary>Stand-in only: requests to a host listed here go to the given base URL instead (like a hosts file, for hard-coded hosts).</summary>
-        public static readonly Dictionary<string, string> HostRedirects = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-
         readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         CancellationTokenSource cancel;
         volatile bool done, aborted;
@@ -138,10 +135,7 @@ namespace UnityEngine.Networking
 
         HttpRequestMessage BuildMessage()
         {
-            var target = new Uri(url);
-            if (HostRedirects.TryGetValue(target.Host, out var redirect))
-                target = new Uri(new Uri(redirect), target.PathAndQuery);
-            var message = new HttpRequestMessage(new HttpMethod(method), target);
+            var message = new HttpRequestMessage(new HttpMethod(method), new Uri(url));
             string contentType = null;
             foreach (var h in requestHeaders)
             {

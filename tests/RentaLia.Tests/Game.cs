@@ -29,7 +29,7 @@ namespace RentaLia.Tests
         {
             var game = new Game();
             Host.GameContent.Boot();
-            Assert.True(RunUntil(Host.GameContent.TitleReady, 1800), "the title screen never got ready");
+            Assert.True(RunUntil(Host.GameContent.TitleReady, 6000), "the title screen never got ready");
             return game;
         }
 

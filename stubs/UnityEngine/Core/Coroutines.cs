@@ -45,8 +45,8 @@ namespace UnityEngine
         {
             get
             {
-                if (m_until < 0f) m_until = Time.realtimeSinceStartup + waitTime;
-                bool w = Time.realtimeSinceStartup < m_until;
+                if (m_until < 0f) m_until = Time.unscaledTime + waitTime;
+                bool w = Time.unscaledTime < m_until;
                 if (!w) m_until = -1f;
                 return w;
             }

@@ -1,4 +1,5 @@
-// Stands in for UnityEngine.Time: a fixed-step clock advanced by Engine.Step.
+// Stands in for UnityEngine.Time: a fixed-step clock advanced by Engine.Step; realtimeSinceStartup is the wall clock,
+// which the game compares with the device clock.
 namespace UnityEngine
 {
     public static class Time
@@ -11,7 +12,8 @@ namespace UnityEngine
         public static float deltaTime => inFixedTimeStep ? fixedDeltaTime : s_delta;
         public static float unscaledTime => s_unscaled;
         public static float unscaledDeltaTime => s_unscaledDelta;
-        public static float realtimeSinceStartup => s_unscaled;
+        static readonly System.Diagnostics.Stopwatch s_real = System.Diagnostics.Stopwatch.StartNew();
+        public static float realtimeSinceStartup => (float)s_real.Elapsed.TotalSeconds;
         public static float timeSinceLevelLoad => s_time - levelLoadTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime => s_fixedTime;
@@ -28,6 +30,7 @@ namespace UnityEngine
         {
             s_time = s_unscaled = s_delta = s_unscaledDelta = s_fixedTime = levelLoadTime = 0f;
             s_timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0; inFixedTimeStep = false;
+            s_real.Restart();
         }
         internal static void BeginFrame(float dt)
         {

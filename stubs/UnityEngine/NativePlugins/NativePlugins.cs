@@ -26,6 +26,9 @@ namespace UnityEngine
                     continue;
                 if (NativeLibrary.TryGetExport(handle, "UnityPluginSetSendMessage", out var setter))
                     ((delegate* unmanaged[Cdecl]<delegate* unmanaged[Cdecl]<byte*, byte*, byte*, void>, void>)setter)(&UnitySendMessage);
+                // A reset engine is a fresh install: the plugin's saved account goes with the app's data.
+                if (NativeLibrary.TryGetExport(handle, name + "_ClearSaveData", out var clear))
+                    Engine.Resetting += () => ((delegate* unmanaged[Cdecl]<void>)clear)();
             }
         }
 
