@@ -412,6 +412,7 @@ namespace Host
             s_storeBundles.Clear();
             s_storeBundles.Add(coinsPack);
             s_storeBundles.Add(diamondsPack);
+            BuildBreakBoxItems();
         }
 
         /// A chapter with its levels; chapter 1 and its first level are granted on first boot, later ones unlock by stars.
@@ -568,6 +569,7 @@ namespace Host
             moreShots.icon = Add<AutoImage>(moreShots.gameObject, "Icon");
             moreShots.label = Label(moreShots.gameObject, "Price");
             moreShots.refillShots = true;
+            BuildLevelEndPopups(moreShots);
 
             LevelCommonScenes.Clear();
             LevelCommonScenes.Add(Ref(LevelCommonScene));
@@ -665,11 +667,7 @@ namespace Host
             eg.greenRobotSprite = Art("green robot");
             eg.blueRobotSprite = Art("blue robot");
             hud.evictGoalPrefab = evict;
-            hud.victoryPrefab = HudPrefab("Victory");
-            hud.victoryPrefab.AddComponent<Victory>();
-            hud.gameOverPrefab = HudPrefab("Game Over");
-            hud.gameOverPrefab.AddComponent<GameOver>();
-            hud.pausePrefab = HudPrefab("Pause");
+            BuildLevelEnd(hud);
 
             var slingCanvas = Child(null, "Sling Canvas");
             var uiCam = new GameObject("Sling Camera").AddComponent<Camera>();
@@ -756,6 +754,7 @@ namespace Host
             BuildCrewMenu();
             BuildPopups();
             BuildOptions();
+            BuildEnvironmentMenu();
         }
 
         static void BuildStoreMenu()
@@ -865,8 +864,12 @@ namespace Host
         {
             var popupGo = Prefab("menucommon", "Popup", "popup");
             var popup = popupGo.AddComponent<Popup>();
+            Overlay(popupGo);
             popup.popupImage = Add<AutoImage>(popupGo, "Popup Image");
-            popup.popup = Child(popupGo, "Panel");
+            popup.popup = Child(popupGo, "Popup");
+            var backing = Child(popup.popup, "Backing");
+            Add<Image>(backing, "Left");
+            Add<Image>(backing, "Right");
             popup.closeButton = Child(popup.popup, "Close");
 
             var offline = Content<OffLinePopup>("Offline", "popup-offline");
@@ -901,6 +904,7 @@ namespace Host
             Content<PurchaseFailed>("Purchase Failed", "popup-purchase-failed");
             var showAd = Content<ShowAdPopup>("Show Ad", "popup-show-ad");
             showAd.popupImage = Art("show ad");
+            Button(showAd.gameObject, "Confirm", showAd.Confirm);
         }
 
         static void BuildOptions()
@@ -949,6 +953,178 @@ namespace Host
             Button(optionsGo, "Close", menu.Close);
         }
 
+        // ---- break boxes, power-ups and the environment upgrades (bundles "inventory", "levelcommon", "menus") ----
+
+        static GameObject s_starterPack, s_dailyBoxUpgrade;
+
+        /// The break-box state items (granted), the starter pack and the daily-box upgrade (not granted), a timed power-up,
+        /// an extra ball, the rewards config of a box level, and one environment block (a break block: levels place no special
+        /// blocks of that type) with its images.
+        static void BuildBreakBoxItems()
+        {
+            Item<PlayerInventoryItemType>("Break Box Data", "break-box-data", 1).gameObject.AddComponent<BreakBoxData>();
+            var big = Item<PlayerInventoryItemType>("Big Break Box Data", "big-break-box-data", 1).gameObject.AddComponent<BigBreakBoxData>();
+            big.BigBreakBoxChapterRef = new UniqueIDRef();
+            s_starterPack = Item<PlayerInventoryItemType>("Starter Pack", "starter-pack").gameObject;
+            s_dailyBoxUpgrade = Item<PlayerInventoryItemType>("Daily Break Box Upgrade", "upgrade-daily-break-box").gameObject;
+            var better = Item<PlayerInventoryItemType>("Better Break Boxes", "upgrade-better-break-boxes").gameObject;
+
+            var boost = Item<PlayerInventoryTimedItem>("Power Boost", "power-up-power");
+            boost.durationInMinutes = 0.1f;
+            var stat = boost.gameObject.AddComponent<BreakBoxRewardBallStat>();
+            stat.effectsStatType = PlayerThrowable.StatType.POWER;
+            stat.CardIcon = Art("power boost");
+            var ball = Item<PlayerInventoryItemType>("Extra Driller", "extra-ball-driller").gameObject.AddComponent<BreakBoxRewardAdditionalBall>();
+            ball.throwableRef = Ref(s_crew[1]);
+
+            var config = Prefab("levelcommon", "Break Box Rewards", "break-box-rewards").AddComponent<BreakBoxRewardsConfig>();
+            config.BetterBreakBoxesUpgrade = better;
+            BreakBoxRewardsConfig.RewardRarity Tier(float chance, params BreakBoxRewardsConfig.Reward[] rewards) => new BreakBoxRewardsConfig.RewardRarity
+            {
+                rewardChance = chance, CurrencyRewards = rewards.ToList(), PowerUpRewards = new List<BreakBoxRewardsConfig.Reward>(),
+            };
+            config.CommonRewards = Tier(0.6f, new BreakBoxRewardsConfig.Reward { text = "Coins", inventoryItemRef = Ref(s_coins), numberToReward = 50 });
+            config.UncommonRewards = Tier(0.25f, new BreakBoxRewardsConfig.Reward { text = "Power Boost", inventoryItemRef = Ref(boost) });
+            config.RareRewards = Tier(0.1f, new BreakBoxRewardsConfig.Reward { text = "Extra Driller", inventoryItemRef = Ref(ball), unique = true });
+            config.EpicRewards = Tier(0.05f, new BreakBoxRewardsConfig.Reward { text = "Diamonds", inventoryItemRef = Ref(s_diamonds), numberToReward = 10 });
+
+            var images = Prefab("inventory", "Break Block Images", "block-images-break").AddComponent<BlockImages>();
+            images.icon = Art("break block icon");
+            images.image = Art("break block");
+            var block = Item<PlayerInventoryItemType>("Break Block", "block-break", 1).gameObject.AddComponent<PlayerBlock>();
+            block.blockType = PlayerBlock.BlockType.BREAK_BLOCK;
+            block.upgradesData = Upgrades(block.gameObject);
+            block.blockImagesRef = Ref(images);
+            block.powerUpRef = new UniqueIDRef();
+            block.blockNameTerm = "Blocks/Break Block";
+            block.blockUpgradeDesc = "Blocks/Break Block Upgrade";
+        }
+
+        /// The environment upgrades menu: the blocks and wind resistance on the left, the selected one's stat on the right.
+        static void BuildEnvironmentMenu()
+        {
+            var go = Menu("Environment Upgrades", "menu-environment-upgrades");
+            var menu = go.AddComponent<EnvironmentMenu>();
+            menu.rightPanel = true;
+            menu.playerBlocksRefs = new List<UniqueIDRef> { Ref("block-break") };
+            var list = menu.blocksTabs = Add<BlockList>(go, "Block List");
+            list.buttonPrefab = Prefab(null, "Block Button", null);
+            list.buttonPrefab.AddComponent<Image>();
+            list.buttonPrefab.AddComponent<MenuListItem>().clickSound = Sound("click");
+            Anim(list.buttonPrefab, "Normal");
+            list.iconPrefab = Prefab(null, "Block Icon", null);
+            Add<AutoImage>(list.iconPrefab, "Icon");
+            list.windSprite = Art("wind");
+            list.windResistanceRef = Ref("wind-resistance");
+            list.highlight = Child(list.gameObject, "Highlight");
+            list.buttons = Child(list.gameObject, "Buttons");
+            list.icons = Child(list.gameObject, "Icons");
+
+            var stats = menu.statsPanel = Add<BlockStatsPanel>(go, "Block Panel");
+            var display = stats.blockDisplay = Add<BlockDisplay>(stats.gameObject, "Block Image");
+            Anim(display.gameObject, "Transition");
+            display.outImage = Add<AutoImage>(display.gameObject, "Out");
+            display.inImage = Add<AutoImage>(display.gameObject, "In");
+            stats.nameLabel = Label(stats.gameObject, "Name");
+            stats.statsHighlight = Add<Image>(stats.gameObject, "Highlight");
+            stats.windStat = Stat(stats.gameObject, "Wind");
+            stats.frequencyStat = Stat(stats.gameObject, "Frequency");
+            var desc = stats.statDescription = Add<StatDescription>(stats.gameObject, "Description");
+            desc.titleLabel = Label(desc.gameObject, "Title");
+            desc.destriptionLabel = Label(desc.gameObject, "Description");
+            desc.statIcon = Add<Image>(desc.gameObject, "Icon");
+            var upgrade = Button(desc.gameObject, "Upgrade", stats.PurchaseUpgrade).gameObject;
+            desc.priceLabel = Label(upgrade, "Price");
+            desc.priceIcon = Add<AutoImage>(upgrade, "Price Icon");
+            stats.upgradeSound = Sound("upgrade");
+            stats.windImage = Art("wind");
+            stats.questionMarksTerm = "???";
+            stats.lockedTerm = "Locked";
+            stats.lockedDescTerm = "Locked Description";
+        }
+
+        /// The menus' break-box corner: the daily free box, the feature's unlock reveal, and the power-up tray with the
+        /// timed power-ups (buff bar) and the extra balls (extra squad).
+        static void BuildBreakBoxCorner(GameObject canvas)
+        {
+            var free = Add<FreeBreakBoxTimer>(canvas, "Free Break Box");
+            GameObject Part(GameObject parent, string name) => Child(parent, name);
+            free.LabelFreeBreakBox = Part(free.gameObject, "Free Label");
+            free.LabelTimer = Label(free.gameObject, "Timer");
+            free.LabelCollectNow = Label(free.gameObject, "Collect Now");
+            free.ImageBreakBoxIcon = Part(free.gameObject, "Icon");
+            free.ImageBreakBoxIconUncommon = Part(free.gameObject, "Icon Uncommon");
+            free.CollectingFreeBreakBoxObj = Part(free.gameObject, "Collecting");
+            Part(free.CollectingFreeBreakBoxObj, "bg");
+            free.CollectingFreeBreakBoxObj.SetActive(false);
+            free.LockOutGO = Part(free.gameObject, "Locked");
+            free.UnLockOutGO = Part(free.gameObject, "Unlocked");
+            free.ImagePlayBreakBox = Add<Image>(free.gameObject, "Collect");
+            free.ButtonPlayBreakBox = free.ImagePlayBreakBox.gameObject.AddComponent<UnityEngine.UI.Button>();
+            free.ButtonPlayBreakBox.onClick.AddPersistentListener(free.UIOnCollect);
+            free.TreasureAnimImageCommon = Part(free.gameObject, "Treasure Common");
+            free.TreasureAnimImageUncommon = Part(free.gameObject, "Treasure Uncommon");
+            free.GreyScaleMat = new Material((Shader)null);
+            free.NumberCounterGO = Part(free.gameObject, "Counter");
+            free.RefillBar = Add<Image>(free.gameObject, "Refill Bar");
+            free.BreakBoxDataRef = Ref("break-box-data");
+            free.StarterPackInventoryItem = s_starterPack;
+            free.DailyBreakBoxUpgrade = s_dailyBoxUpgrade;
+
+            var revealGo = Child(canvas, "Break Box Revealer");
+            revealGo.AddComponent<CanvasGroup>();
+            revealGo.AddComponent<Image>();
+            var reveal = revealGo.AddComponent<BreakBoxRevealer>();
+            revealGo.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(reveal.OnPress);
+            reveal.bigBreakBoxDataRef = Ref("big-break-box-data");
+            reveal.StarterPack = s_starterPack;
+            reveal.Camera3DCharacterDisplay = Child(revealGo, "Character Display");
+            Anim(Child(reveal.Camera3DCharacterDisplay, "Robot"), "Reveal");
+            reveal.ExplosionPrefab = Prefab(null, "Reveal Explosion", null);
+            reveal.ExplosionPrefab.AddComponent<PSDespawnOnDone>();
+            reveal.CharacterRenderImage = Child(revealGo, "Character Render");
+            reveal.CharacterRenderImage.AddComponent<RawImage>();
+
+            var trayGo = Child(canvas, "Power Up Tray");
+            Anim(trayGo, "In", "Out");
+            var tray = trayGo.AddComponent<PowerUpTray>();
+            tray.fadeAnim = Anim(Child(trayGo, "Fade"), "In", "Out");
+            tray.screenCaster = canvas.GetComponent<GraphicRaycaster>();
+            tray.buffScroll = Add<BuffScrollList>(trayGo, "Buff Scroll");
+            tray.starterPackInventoryItem = s_starterPack;
+
+            var buffGo = Child(trayGo, "Buff Bar");
+            Anim(buffGo, "In", "Out");
+            var buff = buffGo.AddComponent<BuffBarMenu>();
+            buff.pTray = tray;
+            buff.listSpawnPoint = Child(buffGo, "List").transform;
+            buff.layoutGroup = buff.listSpawnPoint.gameObject.AddComponent<VerticalLayoutGroup>();
+            buff.noBuffsLabel = Child(buffGo, "No Buffs");
+            var entryGo = Prefab(null, "Power Up Entry", null);
+            var entry = entryGo.AddComponent<TimedPowerupEntry>();
+            entry.EffectedObjectIcon = Add<Image>(entryGo, "Crew Icon");
+            entry.EffectedStatIcon = Add<Image>(entryGo, "Stat Icon");
+            entry.amountText = Label(entryGo, "Amount", "x{0}");
+            entry.timeText = Label(entryGo, "Time", "{0} min");
+            entry.ballStatIcons = Enum.GetNames(typeof(PlayerThrowable.StatType)).Select(Art).ToArray();
+            buff.powerUpPrefab = entry;
+
+            var squadGo = Child(trayGo, "Extra Squad");
+            Anim(squadGo, "In", "Out");
+            var squad = squadGo.AddComponent<ExtraSquadMenu>();
+            squad.powerUpTray = tray;
+            var squadEntryGo = Prefab(null, "Extra Ball Entry", null);
+            var squadEntry = squadEntryGo.AddComponent<ExtraSquadUIEntry>();
+            squadEntry.icon = Add<Image>(squadEntryGo, "Icon");
+            squadEntry.text = Label(squadEntryGo, "Amount", "x{0}");
+            squad.extraSquadMenuPrefab = squadEntry;
+            var next = Button(squadGo, "Next Squad", squad.ToggleCollapseList).gameObject;
+            squad.nextSquad = Add<ExtraSquadUIEntry>(next, "Next");
+            squad.nextSquad.icon = Add<Image>(squad.nextSquad.gameObject, "Icon");
+            squad.nextSquad.text = Label(squad.nextSquad.gameObject, "Amount", "x{0}");
+            squad.squadList = Child(squadGo, "List").transform;
+        }
+
         // ---- menus scene ----
 
         static void BuildMenusScene()
@@ -985,6 +1161,9 @@ namespace Host
             manager.purchaseCoinsHudButton = Button(storeButtons, "Coins", manager.CoinsBarClick);
             manager.purchaseDiamondsHudButton = Button(storeButtons, "Diamonds", manager.DiamondBarClick);
             Button(storeButtons, "Energy", manager.EnergyBarClick);
+            var energyTimer = Add<EnergyTimer>(storeButtons, "Energy Timer");
+            Anim(energyTimer.gameObject, "Show");
+            energyTimer.timerLabel = Label(energyTimer.gameObject, "Time");
             Button(canvas, "Options Button", manager.ShowOptions);
             Button(canvas, "Back Button", machine.BackButton);
             var tooltipGo = Prefab(null, "Tooltip", null);
@@ -1009,6 +1188,193 @@ namespace Host
             manager.purchaseFailedRef = Ref("popup-purchase-failed");
             manager.quitGameRef = Ref("popup-quit");
             manager.tutorialPlayerThrowable = Ref(s_crew[0]);
+            BuildBreakBoxCorner(canvas);
+        }
+
+        // ---- end of a level: pause, victory, game over, more shots, the rate prompt, the energy-use effect ----
+
+        /// A screen's own canvas: it takes touches while the canvas under it is screened (TouchScreen turns its raycaster off).
+        static void Overlay(GameObject go)
+        {
+            go.AddComponent<Canvas>();
+            go.AddComponent<GraphicRaycaster>();
+        }
+
+        /// The HUD's end-of-level parts: coin, energy and star counters among its store buttons (the energy one with the
+        /// bolt the energy-use effect starts from), the pause, victory and game-over screens, the upgrade-tutorial popup.
+        static void BuildLevelEnd(HUD hud)
+        {
+            hud.transform.parent.gameObject.AddComponent<Camera>();
+            var store = hud.storeButtonsAnimator.gameObject;
+            ValueRoller Counter(string name, Component currency)
+            {
+                var roller = Add<ValueRoller>(store, name);
+                roller.valueLabel = Label(roller.gameObject, "Value");
+                var sync = roller.gameObject.AddComponent<SyncInventoryAmount>();
+                sync.valueRoller = roller;
+                sync.inventoryItemRef = Ref(currency);
+                return roller;
+            }
+            hud.coinsValueRoller = Counter("Coins", s_coins);
+            hud.energyValueRoller = Counter("Energy", s_energy);
+            Child(Child(Child(hud.energyValueRoller.gameObject, "Backing"), "Icon"), "Bolt");
+            var stars = Add<ValueRoller>(store, "Stars");
+            stars.valueLabel = Label(stars.gameObject, "Value");
+            stars.gameObject.AddComponent<SyncStars>();
+            hud.energyUseEffectRef = Ref("effect-energy-use");
+            hud.rateGamePopupRef = Ref("popup-love-game");
+            hud.rateGameLevelNumber = 2;
+
+            var tutorial = hud.gotoUpgradeTutorialPrefab;
+            tutorial.throwableToUpgrade = Ref(s_crew[0]);
+            tutorial.upgradeTutorialRef = Ref("upgrade-tutorial");
+            Button(tutorial.gameObject, "Go", tutorial.GoToMenus);
+
+            // The energy label and its icon, the path the screens' PlayLevel calls start the effect from.
+            TextMeshProUGUI EnergyButton(GameObject parent, string name, UnityAction onClick)
+            {
+                var energy = Child(Button(parent, name, onClick).gameObject, "Energy");
+                Child(energy, "Icon");
+                return Label(energy, "Label");
+            }
+
+            var pauseGo = HudPrefab("Pause");
+            Overlay(pauseGo);
+            var pause = pauseGo.AddComponent<Pause>();
+            var pauseButtons = Child(pauseGo, "Buttons");
+            Button(pauseButtons, "Resume", pause.Close);
+            pause.retryEnergyLabel = EnergyButton(Child(pauseButtons, "ReplayLayout"), "Replay", pause.Restart);
+            pause.replayButton = pause.retryEnergyLabel.transform.parent.parent.gameObject;
+            pause.collectRewardButton = Child(pauseButtons, "Collect Reward");
+            Button(pauseButtons, "Quit", pause.Quit);
+            pause.menuIn = Sound("menu in");
+            pause.menuOut = Sound("menu out");
+            hud.pausePrefab = pauseGo;
+
+            var overGo = HudPrefab("Game Over");
+            Overlay(overGo);
+            var over = overGo.AddComponent<GameOver>();
+            over.image = Add<AutoImage>(overGo, "Image");
+            over.cleanSlateImage = Art("clean slate lost");
+            over.evictionImage = Art("eviction lost");
+            over.loseMusic = Sound("lose");
+            over.loseMusicLoop = Sound("lose loop");
+            var overButtons = Child(overGo, "Buttons");
+            over.retryEnergyLabel = EnergyButton(overButtons, "Replay", over.Retry);
+            Button(overButtons, "Quit", over.Quit);
+            hud.gameOverPrefab = overGo;
+
+            var vicGo = HudPrefab("Victory");
+            Overlay(vicGo);
+            var vic = vicGo.AddComponent<Victory>();
+            vic.scoreRoller = Add<ValueRoller>(vicGo, "Score");
+            vic.scoreRoller.valueLabel = Label(vic.scoreRoller.gameObject, "Value");
+            vic.stars = Stars(Child(vicGo, "Stars"));
+            vic.winMusic = Sound("win");
+            vic.winMusicLoop = Sound("win loop");
+            vic.bronzeStar = vic.silverStar = vic.goldStar = Sound("star");
+            vic.rewardSound = vic.coinStreamSound = vic.buttonsUpSound = vic.doublerInSound = Sound("reward");
+            var rewards = vic.rewards = Add<Rewards>(vicGo, "Rewards");
+            var rewardGo = Prefab(null, "Reward", null);
+            Anim(rewardGo, "In");
+            var reward = rewardGo.AddComponent<Reward>();
+            reward.backing = Add<AutoImage>(rewardGo, "Backing");
+            reward.icon = Add<AutoImage>(rewardGo, "Icon");
+            reward.currencyIcon = Add<AutoImage>(rewardGo, "Currency Icon");
+            reward.amount = Add<ValueRoller>(rewardGo, "Amount");
+            reward.amount.valueLabel = Label(reward.amount.gameObject, "Value");
+            reward.AmountObj = reward.amount.gameObject;
+            reward.breakBoxAnchor = (RectTransform)Child(rewardGo, "Break Box Anchor").transform;
+            reward.energyBacking = Art("energy backing");
+            reward.breakBoxBacking = Art("break box backing");
+            rewards.rewardPrefab = vic.rewardPrefab = rewardGo;
+            rewards.plusPrefab = vic.plusPrefab = Prefab(null, "Plus", null);
+            Anim(rewards.plusPrefab, "In");
+            rewards.coinDoubler = Prefab(null, "Coin Doubler", null);
+            Anim(rewards.coinDoubler, "In").runtimeAnimatorController.animationClips[0].length = 1.25f;
+            rewards.mergeEffect = Prefab(null, "Merge Effect", null);
+            rewards.starSprites = new[] { Art("bronze"), Art("silver"), Art("gold") };
+            rewards.blockSprite = vic.blockSprite = Art("block");
+            rewards.destructionSprite = vic.destructionSprite = Art("destruction");
+            rewards.coinSprite = Art("coin");
+            rewards.rewardSound = rewards.mergeSound = Sound("reward");
+            rewards.spacing = 10f;
+            rewards.divide = 20f;
+            rewards.collapseTime = rewards.splitTime = 0.25f;
+            var streams = vic.crewStreamSpawner = Add<CrewStreamSpawner>(vicGo, "Crew Streams");
+            streams.path = Add<Spline>(vicGo, "Crew Path");
+            for (int i = 0; i < 3; i++) Child(streams.path.gameObject, "Node " + i).transform.localPosition = new Vector3(100f * i, 50f * i, 0f);
+            var streamGo = Prefab(null, "Crew Stream", null);
+            Anim(streamGo, "Stream");
+            var stream = streamGo.AddComponent<CrewStream>();
+            stream.splineDrawer = Add<SplineDrawer>(streamGo, "Trail");
+            stream.splineFollower = Add<SplineFollow>(streamGo, "Head");
+            stream.icon = Add<AutoImage>(stream.splineFollower.gameObject, "Icon");
+            streams.streamPrefabs = streamGo;
+            streams.timeBetween = 0.2f;
+            streams.streamSound = Sound("stream");
+            vic.coinsPathEnd = Child(vicGo, "Coins Path End");
+            vic.watchAdFailPopupPrefab = Prefab(null, "Ad Failed", null);
+            vic.energyStreamStartNodes = new[] { Child(vicGo, "Energy Stream Start").transform };
+            vic.coinStreamStartNodes = new[] { Child(vicGo, "Coins Stream Start").transform };
+            vic.coinDoublerRef = Ref("coin-doubler");
+            var vicButtons = Child(vicGo, "Buttons");
+            vic.replayEnergyLabel = EnergyButton(vicButtons, "Replay", vic.Replay);
+            vic.nextEnergyLabel = EnergyButton(vicButtons, "Next", vic.Next);
+            vic.nextEnergyBanner = vic.nextEnergyLabel.transform.parent.gameObject;
+            vic.nextImage = Add<AutoImage>(vic.nextEnergyBanner.transform.parent.gameObject, "Image");
+            vic.chapterSprite = Art("chapter select");
+            Button(vicButtons, "Quit", vic.Quit);
+            Button(vicButtons, "Facebook", vic.FacebookShare);
+            Button(Child(vicGo, "Watch Ad"), "Button", vic.WatchAd);
+            hud.victoryPrefab = vicGo;
+        }
+
+        /// The get-more-shots popup's free item, buttons and ad panel; the coin doubler; the energy-use effect; the rate
+        /// prompt's three popups.
+        static void BuildLevelEndPopups(RefillEnergy moreShots)
+        {
+            moreShots.freeRefillRewardItemRef = Ref(Item<PlayerInventoryItemType>("Free Shots", "free-shots"));
+            Button(moreShots.gameObject, "Buy", moreShots.BuyButton);
+            Button(moreShots.gameObject, "No", moreShots.Cancel);
+            var adGo = Prefab(null, "More Shots Ad", null);
+            Anim(adGo, "In");
+            var ad = adGo.AddComponent<WatchAdPanel>();
+            ad.adPlacementString = AdSupport.SQUAD_REFILL_PLACEMENT;
+            ad.watchAdFailPopupPrefab = Prefab(null, "Ad Failed", null);
+            Button(adGo, "Watch", ad.WatchAd);
+            moreShots.adPanelPrefab = adGo;
+
+            Currency<CoinDoubler>("Coin Doubler", "coin-doubler", -1);
+
+            var effectGo = Prefab("levelcommon", "Energy Use Effect", "effect-energy-use");
+            effectGo.AddComponent<Camera>();
+            var effect = effectGo.AddComponent<EnergyUseEffect>();
+            var textGo = Prefab(null, "Energy Text", null);
+            textGo.AddComponent<Text>();
+            effect.text = textGo.AddComponent<AnimatedText>();
+            effect.lineRenderer = Add<LineRenderer>(effectGo, "Lightning");
+            effect.orbObj = Child(effectGo, "Orb");
+            effect.explosionObj = Child(effectGo, "Explosion");
+            effect.lightningSound = Sound("lightning");
+            effect.burstSound = Sound("burst");
+
+            var love = Content<LoveGame>("Love Game", "popup-love-game");
+            love.popupImage = Art("love game");
+            love.rateGameRef = Ref("popup-rate-game");
+            love.whatWhatRef = Ref("popup-whatwhat");
+            Button(love.gameObject, "Yes", love.HeckYes);
+            Button(love.gameObject, "No", love.HeckNo);
+            var rate = Content<RateGame>("Rate Game", "popup-rate-game");
+            rate.popupImage = Art("rate game");
+            Button(rate.gameObject, "Rate", rate.RateTheGame);
+            Button(rate.gameObject, "No Thanks", rate.NoThanks);
+            var what = Content<Whatwhat>("Whatwhat", "popup-whatwhat");
+            what.popupImage = Art("whatwhat");
+            what.backingSprite = Art("whatwhat backing");
+            what.supportURLTerm = "SupportURL";
+            Button(what.gameObject, "Contact Support", what.ContactSupport);
+            Button(what.gameObject, "No Thanks", what.NoThanks);
         }
     }
 }

@@ -33,6 +33,7 @@ public class AdDataRequester : MonoBehaviour
 
 	private void Start()
 	{
+		StartCoroutine(RequestMediation());
 	}
 	private IEnumerator RequestMediation()
 	{

@@ -1,3 +1,5 @@
+using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace RentaLia.Tests
@@ -9,9 +11,40 @@ namespace RentaLia.Tests
         {
             using (var game = Game.Boot())
             {
+                var title = Host.GameContent.Title;
+                Assert.False(title.loading.activeSelf);
+                Assert.False(Object.FindObjectOfType<Bootup>().LoadingText.activeSelf);
+                var loaded = AssetBundle.GetAllLoadedAssetBundles().Select(b => b.name).ToList();
+                Assert.All(new[] { "menucommon", "title", "localization", "levelcommon", "global", "menus", "menus_scene", "inventory", "intro" },
+                    b => Assert.Contains(b, loaded));
                 Assert.True(PlayerInventory.Instance.IsReadyToUse);
-                Assert.True(Game.RunUntil(() => game.Server.PlayerIds.Count == 1), "never connected");
+                Assert.True(PlayerInventory.Instance.HasItem(Host.GameContent.Levels[0].gameObject));
+                Assert.True(Game.RunUntil(() => game.Server.PlayerIds.Count == 1 && WCGameServer.Instance.IsConnected), "never connected");
+                Assert.True(Game.RunUntil(() => StorePrice("bundle-diamonds-small") == "$0.99"), "purchasing never started");
+                Assert.True(Game.RunUntil(() =>
+                {
+                    var logos = title.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0);
+                    return logos.IsName("Title") && logos.normalizedTime >= 1f;
+                }, 300), "the logos never played to their end");
             }
         }
+
+        /// A returning player whose save skips a level (1-3 owned, 1-2 not): boot fills the gap below the furthest level.
+        [Fact]
+        public void BootUnlocksALevelSkippedBelowTheFurthestOwnedOne()
+        {
+            using (var game = Game.Content())
+            {
+                SecPlayerPrefs.SecurePlayerPrefs.SetString("PlayerInventory",
+                    "{\"version\":2,\"items\":[{\"amount\":1,\"ID\":\"level-1-3\"}]}");
+                Host.GameContent.Boot();
+                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 1800), "the title screen never got ready");
+                var owned = Host.GameContent.Levels.Select(l => PlayerInventory.Instance.HasItem(l.gameObject));
+                Assert.Equal(new[] { true, true, true, false }, owned);
+            }
+        }
+
+        static string StorePrice(string bundleId) =>
+            DataManager.Instance.LoadObjectSYNC<Bundle>(new UniqueIDRef { ID = bundleId }).GetLocalizedPrice();
     }
 }

@@ -26,9 +26,15 @@ namespace UnityEngine
                     continue;
                 if (NativeLibrary.TryGetExport(handle, "UnityPluginSetSendMessage", out var setter))
                     ((delegate* unmanaged[Cdecl]<delegate* unmanaged[Cdecl]<byte*, byte*, byte*, void>, void>)setter)(&UnitySendMessage);
-                // A reset engine is a fresh install: the plugin's saved account goes with the app's data.
+                // The plugin's saved account belongs to the app's data folder: a reset onto another folder is a fresh install.
+                string dataPath = Engine.PersistentDataPath;
                 if (NativeLibrary.TryGetExport(handle, name + "_ClearSaveData", out var clear))
-                    Engine.Resetting += () => ((delegate* unmanaged[Cdecl]<void>)clear)();
+                    Engine.Resetting += () =>
+                    {
+                        if (Engine.PersistentDataPath == dataPath) return;
+                        dataPath = Engine.PersistentDataPath;
+                        ((delegate* unmanaged[Cdecl]<void>)clear)();
+                    };
             }
         }
 
