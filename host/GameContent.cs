@@ -54,6 +54,7 @@ namespace Host
 
             BuildInventory();
             BuildLevelContent();
+            BuildBreakBoxLevels();
             BuildTitle();
             BuildMenus();
             Engine.AddScene(null, BootScene, BuildBootScene);
@@ -362,7 +363,7 @@ namespace Host
             {
                 var box = Currency<BreakBoxCurrency>(rarity + " Break Box", "break-box-" + rarity.ToString().ToLower(), 0);
                 box.AllowZero = true;
-                box.rarity = new BreakBoxCurrency.RarityTier { rarityId = rarity, percentageToSpawn = 40f / (1 + (int)rarity), hudIcon = Art("box"), hudIconLg = Art("box"), sizeScale = 1f };
+                box.rarity = new BreakBoxCurrency.RarityTier { rarityId = rarity, percentageToSpawn = 40f / (1 + (int)rarity), hudIcon = Art("box"), hudIconLg = Art("box"), sizeScale = 1f, modelPrefab = BoxModel() };
             }
 
             s_crew.Clear();
@@ -528,7 +529,7 @@ namespace Host
                 data.windTemplate = s_wind;
                 data.WindDataPerLevel = new WindTemplate.WindDefinitionPerLevel { mainDirection = Vector3.right };
             }
-            if (index != 2) new GameObject("Game Mode").AddComponent<GameLevelModeCleanSlate>().percentageToWin = 50f;
+            if (!level.GameMode) new GameObject("Game Mode").AddComponent<GameLevelModeCleanSlate>().percentageToWin = 50f;
         }
 
         static GameObject HudPrefab(string name, string bundle = null, string id = null)
@@ -560,6 +561,15 @@ namespace Host
 
             var mode = Prefab(null, "Eviction Mode", null).AddComponent<GameLevelModeEviction>();
             Prefab("levelcommon", "Eviction", "mode-eviction").AddComponent<DataGameMode>().gameModePrefab = mode;
+            // The weekly big break box level, whose board is saved between visits.
+            var bigMode = Prefab("levelcommon", "Big Break Box", "mode-big-break-box").AddComponent<DataGameModeBigBreakBox>();
+            bigMode.gameModePrefab = Prefab(null, "Big Break Box Mode", null).AddComponent<GameLevelModeBigBreakBox>();
+            bigMode.BigBreakBoxDataref = Ref("big-break-box-data");
+            var bigLevel = Item<LevelDataObject>("Big Break Box Level", "level-big-break-box");
+            bigLevel.levelScene = Ref("Big Break Box Level");
+            bigLevel.ballRefs = new List<UniqueIDRef> { Ref(s_crew[0]) };
+            bigLevel.GameMode = Ref(bigMode);
+            Engine.AddScene(ChapterBundle, "Big Break Box Level", () => LevelSceneBuilder(bigLevel));
             HudPrefab("Fire Tutorial", "levelcommon", "tutorial-fire").AddComponent<FireTutorial>();
             HudPrefab("Wind Tutorial", "levelcommon", "tutorial-wind").AddComponent<WindTutorial>();
             var moreShots = Content<RefillEnergy>("Get More Shots", "popup-get-more-shots");
@@ -586,6 +596,15 @@ namespace Host
             loose.AddComponent<PhysicsPlayback>();
             loose.AddComponent<BlockMaterial>();
             lookup.looseBlockPrefab = loose.AddComponent<DestructibleStructure.LooseBlock>();
+            // The tower and block a saved level state is rebuilt from.
+            var towerGo = Engine.NewPrefab("Tower");
+            towerGo.AddComponent<Rigidbody>();
+            towerGo.AddComponent<PhysicsPlayback>();
+            lookup.towerPrefab = towerGo.AddComponent<DestructibleStructure.DestructibleTower>();
+            var blockGo = Engine.NewPrefab("Block");
+            blockGo.AddComponent<BoxCollider>().size = Vector3.one * DestructibleStructure.DestructibleTowerBlock.CellSize;
+            blockGo.AddComponent<BlockMaterial>();
+            lookup.blockPrefab = blockGo.AddComponent<DestructibleStructure.DestructibleTowerBlock>();
             // Any ball breaks any material at any tier (one setting per ball type, per tier and material).
             lookup.globalTierConfig = Scriptable<BlockTierConfig>(t => t.materialBreakThresholds = Enumerable.Range(0, 5)
                 .Select(i => new BlockTierConfig.ballSetting { minPowerRequired = new List<int>(new int[6]) }).ToList());
@@ -836,11 +855,12 @@ namespace Host
             scene.oldModel = Child(scene.gameObject, "Old Model").transform;
             stats.nameLabel = Label(stats.gameObject, "Name");
             stats.statsHighlight = Add<Image>(stats.gameObject, "Highlight");
-            stats.statsBase = Child(stats.gameObject, "Stats");
+            stats.statsBase = Child(Child(stats.gameObject, "Stats"), "Stats");
             stats.windStat = Stat(stats.statsBase, "Wind");
             stats.luckStat = Stat(stats.statsBase, "Luck");
             stats.powerStat = Stat(stats.statsBase, "Power");
             stats.specialStat = Stat(stats.statsBase, "Special");
+            Child(stats.powerStat.gameObject, "Button");
             var desc = stats.statDescription = Add<StatDescription>(stats.gameObject, "Description");
             desc.titleLabel = Label(desc.gameObject, "Title");
             desc.destriptionLabel = Label(desc.gameObject, "Description");
@@ -964,7 +984,8 @@ namespace Host
         {
             Item<PlayerInventoryItemType>("Break Box Data", "break-box-data", 1).gameObject.AddComponent<BreakBoxData>();
             var big = Item<PlayerInventoryItemType>("Big Break Box Data", "big-break-box-data", 1).gameObject.AddComponent<BigBreakBoxData>();
-            big.BigBreakBoxChapterRef = new UniqueIDRef();
+            big.BigBreakBoxChapterRef = Ref("chapter-big-break-box");
+            big.freeBigBoxReloadPowerup = Ref(Item<PlayerInventoryItemType>("Free Big Box Refill", "free-big-box-refill"));
             s_starterPack = Item<PlayerInventoryItemType>("Starter Pack", "starter-pack").gameObject;
             s_dailyBoxUpgrade = Item<PlayerInventoryItemType>("Daily Break Box Upgrade", "upgrade-daily-break-box").gameObject;
             var better = Item<PlayerInventoryItemType>("Better Break Boxes", "upgrade-better-break-boxes").gameObject;
@@ -977,7 +998,7 @@ namespace Host
             var ball = Item<PlayerInventoryItemType>("Extra Driller", "extra-ball-driller").gameObject.AddComponent<BreakBoxRewardAdditionalBall>();
             ball.throwableRef = Ref(s_crew[1]);
 
-            var config = Prefab("levelcommon", "Break Box Rewards", "break-box-rewards").AddComponent<BreakBoxRewardsConfig>();
+            var config = s_boxRewards = Prefab("levelcommon", "Break Box Rewards", "break-box-rewards").AddComponent<BreakBoxRewardsConfig>();
             config.BetterBreakBoxesUpgrade = better;
             BreakBoxRewardsConfig.RewardRarity Tier(float chance, params BreakBoxRewardsConfig.Reward[] rewards) => new BreakBoxRewardsConfig.RewardRarity
             {
@@ -1189,6 +1210,11 @@ namespace Host
             manager.quitGameRef = Ref("popup-quit");
             manager.tutorialPlayerThrowable = Ref(s_crew[0]);
             BuildBreakBoxCorner(canvas);
+            manager.breakBoxChapterRef = Ref("chapter-break-box");
+            manager.bigBreakBoxChapterRef = Ref("chapter-big-break-box");
+            manager.BigBreakBoxGetMoreShotsPopupRef = Ref("popup-big-break-box-more-shots");
+            Button(canvas, "Break Boxes", manager.AttemptToGoToBreakBoxLevel);
+            BuildBigBreakBoxTimer(canvas);
         }
 
         // ---- end of a level: pause, victory, game over, more shots, the rate prompt, the energy-use effect ----
@@ -1228,6 +1254,7 @@ namespace Host
             var tutorial = hud.gotoUpgradeTutorialPrefab;
             tutorial.throwableToUpgrade = Ref(s_crew[0]);
             tutorial.upgradeTutorialRef = Ref("upgrade-tutorial");
+            Overlay(tutorial.gameObject);
             Button(tutorial.gameObject, "Go", tutorial.GoToMenus);
 
             // The energy label and its icon, the path the screens' PlayLevel calls start the effect from.
@@ -1347,6 +1374,21 @@ namespace Host
 
             Currency<CoinDoubler>("Coin Doubler", "coin-doubler", -1);
 
+            // The upgrade tutorial the tutorial level's loss leads to (a Crew Upgrades menu parameter).
+            var upGo = Prefab("menus", "Upgrade Tutorial", "upgrade-tutorial");
+            var up = upGo.AddComponent<UpgradeTutorial>();
+            up.loonyToons = Add<LoonyToons>(upGo, "Loony Toons");
+            up.loonyToons.iris = (RectTransform)Child(up.loonyToons.gameObject, "Iris").transform;
+            up.loonyToons.iris.gameObject.SetActive(false);
+            up.upgradeBrakerPopup = Child(upGo, "Upgrade Popup");
+            Anim(up.upgradeBrakerPopup, "In", "Out");
+            up.upgradeBrakerPopup.SetActive(false);
+            up.returnToLevelPopup = Child(upGo, "Return To Level");
+            Button(up.returnToLevelPopup, "Play", up.ReturnPopupDismiss);
+            up.returnToLevelPopup.SetActive(false);
+            up.levelDataRef = Ref("level-1-4");
+            up.bundleStartTimerRef = Ref("bundle-coins-small");
+
             var effectGo = Prefab("levelcommon", "Energy Use Effect", "effect-energy-use");
             effectGo.AddComponent<Camera>();
             var effect = effectGo.AddComponent<EnergyUseEffect>();
@@ -1375,6 +1417,180 @@ namespace Host
             what.supportURLTerm = "SupportURL";
             Button(what.gameObject, "Contact Support", what.ContactSupport);
             Button(what.gameObject, "No Thanks", what.NoThanks);
+        }
+
+        // ---- break-box levels: the box-opening chapter and the weekly big break box (bundles "levelcommon", "menucommon") ----
+
+        static BreakBoxRewardsConfig s_boxRewards;
+
+        /// The model a break box shows (a unit cube's mesh).
+        static GameObject BoxModel()
+        {
+            var model = Engine.NewPrefab("Break Box Model");
+            model.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one) };
+            return model;
+        }
+
+        /// A level of a break-box chapter: its data (a mode, the first crew member) and its scene.
+        static LevelDataObject BoxLevel(string name, string mode, Action<GameObject> fill)
+        {
+            var level = Prefab("levelcommon", name, "level-" + name.ToLower().Replace(' ', '-')).AddComponent<LevelDataObject>();
+            level.DisplayName = name;
+            level.levelScene = Ref(name);
+            level.GameMode = Ref(mode);
+            level.ballRefs = new List<UniqueIDRef> { Ref(s_crew[0]) };
+            Engine.AddScene(ChapterBundle, name, () => fill(new GameObject("Level Data")));
+            return level;
+        }
+
+        static BreakBoxChapter BoxChapter(string id, params LevelDataObject[] levels)
+        {
+            var chapter = Prefab("inventory", id, id).AddComponent<BreakBoxChapter>();
+            chapter.isSpecialChapter = true;
+            chapter.levelsAssetBundle = ChapterBundle;
+            chapter.goldPerStar = new[] { 0, 0, 0 };
+            chapter.suburbSize = 1;
+            chapter.suburbEnergyCost = new[] { 0 };
+            chapter.levelRefs = levels.Select(l => Ref(l)).ToList();
+            return chapter;
+        }
+
+        /// The box-opening chapter (the level for n boxes is its n-th, the last for more): a level with one box placeholder
+        /// and one with four. The weekly chapter: two levels with a tower, half of it to break. Their mode data, the reward
+        /// cards and the big box's popups.
+        static void BuildBreakBoxLevels()
+        {
+            Action<GameObject> Boxes(int count) => data =>
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    var box = new GameObject("Break Box " + i);
+                    box.transform.position = new Vector3(-3f + 2f * i, 0.5f, 10f);
+                    box.AddComponent<Rigidbody>();
+                    box.AddComponent<BoxCollider>();
+                    box.AddComponent<DestructibleObject>().alwaysDestroyFromCharacterHit = true;
+                    var anchor = new GameObject("Model");
+                    anchor.transform.SetParent(box.transform, false);
+                    box.AddComponent<GameLevelBreakBoxModel>().childAnchor = anchor.transform;
+                    box.AddComponent<GameLevelBreakBoxReward>().rewardsConfig = s_boxRewards;
+                }
+            };
+            LevelDataObject Level(string name, string mode, Action<GameObject> fill)
+            {
+                LevelDataObject level = null;
+                level = BoxLevel(name, mode, data => { data.AddComponent<LevelData>().levelDataObjectRef = level.GetComponent<UniqueID>(); fill(data); });
+                return level;
+            }
+            BoxChapter("chapter-break-box", Level("Break Box 1", "mode-break-box", Boxes(1)), Level("Break Box 2", "mode-break-box", Boxes(4)));
+            Action<GameObject> tower = data => Tower("Tower", 0f, 3, 4);
+            BoxChapter("chapter-big-break-box", Level("Big Break Box 1", "mode-big-break-box", tower), Level("Big Break Box 2", "mode-big-break-box", tower));
+
+            var boxMode = Prefab("levelcommon", "Break Box Mode", "mode-break-box").AddComponent<DataGameModeBreakBox>();
+            boxMode.gameModePrefab = Prefab(null, "Break Box Mode", null).AddComponent<GameLevelModeBreakBox>();
+            var goal = GoalPrefab<BreakBoxChestGoal>("Break Box Goal");
+            goal.GetComponent<BreakBoxChestGoal>().amountLabel = Label(goal, "Amount");
+            goal.GetComponent<BreakBoxChestGoal>().boxIcon = Add<AutoImage>(goal, "Icon");
+            Label(Child(goal, "ImageCards"), "TextNum");
+            boxMode.goalMenuPrefab = goal;
+            boxMode.VictoryHUDMenu = Ref(RewardCards().transform);
+
+            var bigMode = Prefab("levelcommon", "Big Break Box Mode", "mode-big-break-box").AddComponent<DataGameModeBigBreakBox>();
+            var big = Prefab(null, "Big Break Box Mode", null).AddComponent<GameLevelModeBigBreakBox>();
+            big.percentageToWin = 50f;
+            bigMode.gameModePrefab = big;
+            bigMode.BigBreakBoxDataref = Ref("big-break-box-data");
+            bigMode.rewardData = s_boxRewards;
+            bigMode.loseUiPrefabRef = Ref("popup-big-break-box-fail");
+
+            var fail = Content<BigBreakBoxFailPopup>("Big Break Box Fail", "popup-big-break-box-fail");
+            var failGoal = GoalPrefab<PercentGoal>("Big Break Box Goal");
+            fail.goalPrefab = failGoal.GetComponent<PercentGoal>();
+            fail.goalPrefab.fillBar = Add<FillBar>(failGoal, "Bar");
+            fail.goalPrefab.fillBar.barMask = (RectTransform)Child(fail.goalPrefab.fillBar.gameObject, "Mask").transform;
+            fail.goalPrefab.goalPosition = (RectTransform)Child(failGoal, "Goal Marker").transform;
+            fail.goalPrefab.barParticles = Add<ParticleSystem>(failGoal, "Bar Particles");
+            fail.breakBoxIcon = Art("big break box");
+            fail.BigBreakBoxDataRef = Ref("big-break-box-data");
+            fail.storePopupRef = Ref("popup-buy-diamonds");
+            var yes = Button(fail.gameObject, "Yes", fail.PurchaseSquadRefill).gameObject;
+            fail.TextObjForPrice = Label(yes, "Price");
+            fail.priceTextObj = fail.TextObjForPrice.gameObject;
+            fail.freeTextObj = Child(yes, "Free");
+            Button(fail.gameObject, "No", fail.NoRefillChosen);
+            fail.TextDaysLeft = Label(fail.gameObject, "Days Left", "{0} days left");
+            fail.ballIcon1 = Add<Image>(fail.gameObject, "Crew 1");
+            fail.ballIcon2 = Add<Image>(fail.gameObject, "Crew 2");
+            fail.goalPos = Child(fail.gameObject, "Goal").transform;
+            fail.boxImagePos = Child(fail.gameObject, "Box").transform;
+
+            var more = Content<BigBreakBoxGetMoreShotsPopup>("Big Break Box More Shots", "popup-big-break-box-more-shots");
+            more.popupImage = Art("more crew");
+            more.storePopupRef = Ref("popup-buy-diamonds");
+            more.BigBreakBoxDataRef = Ref("big-break-box-data");
+            var get = Button(more.gameObject, "Get", more.OnGetMoreShots).gameObject;
+            more.TextObjForPrice = Label(get, "Price");
+            more.priceTextObj = more.TextObjForPrice.gameObject;
+            more.freeTextObj = Child(get, "Free");
+        }
+
+        /// The reward cards shown over the HUD: a face-down card template (a button that flips the pressed card) and Collect.
+        static GameObject RewardCards()
+        {
+            var go = Prefab("levelcommon", "Break Box Rewards Screen", "ui-break-box-rewards");
+            go.AddComponent<CanvasGroup>();
+            var ui = go.AddComponent<UIBreakBoxRewards>();
+            ui.titleText = Label(go, "Title");
+            ui.ScrollContent = (RectTransform)Child(go, "Content").transform;
+            var card = Child(ui.ScrollContent.gameObject, "Card");
+            card.AddComponent<Image>();
+            card.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(ui.UIPressCard);
+            card.AddComponent<UIBreakBoxRewardCard>();
+            var face = Child(card, "CardImage");
+            face.AddComponent<Image>();
+            Label(Child(face, "CounterImage"), "CounterText");
+            Add<Image>(face, "TopImage");
+            var bottom = Child(face, "BottomImage");
+            Add<Image>(bottom, "icon");
+            Label(bottom, "textNum");
+            Label(face, "MidLowerText");
+            Add<Image>(face, "CenterImage");
+            Label(face, "LowerText");
+            Child(card, "CardHidden");
+            ui.ScrollContentRow1 = (RectTransform)card.transform;
+            ui.flipSfx = Enumerable.Range(0, 4).Select(i => new UIBreakBoxRewards.AudioClipVariants { clips = new List<AudioClip> { Sound("flip") } }).ToList();
+            ui.flipParticles = new GameObject[4];
+            ui.SpriteCoin = Art("coin");
+            ui.SpriteDiamonds = Art("diamond");
+            ui.ButtonCollect = Button(go, "Collect", ui.UIButtonCollect).gameObject;
+            return go;
+        }
+
+        /// The menus' weekly big break box: its play button, the daily crew timer and refill bar, the box's health bar.
+        static void BuildBigBreakBoxTimer(GameObject canvas)
+        {
+            var go = Child(canvas, "Big Break Box");
+            go.AddComponent<Image>();
+            var t = go.AddComponent<BigBreakBoxTimer>();
+            t.LabelFreeBreakBox = Child(go, "Free Label");
+            t.LabelNewBreakBox = Child(go, "New Label");
+            t.LabelTimer = Label(go, "Timer");
+            t.LabelAltdaysLeft = Label(go, "Alt Days Left");
+            t.LabelCollectNow = Label(go, "Collect Now");
+            t.ImageBreakBoxIcon = Child(go, "Icon");
+            t.LockOutGO = Child(go, "Locked");
+            t.UnLockOutGO = Child(go, "Unlocked");
+            t.ImagePlayBreakBox = Add<Image>(go, "Play");
+            t.ButtonPlayBreakBox = t.ImagePlayBreakBox.gameObject.AddComponent<UnityEngine.UI.Button>();
+            t.ButtonPlayBreakBox.onClick.AddPersistentListener(t.UIOnPlayBigBreakBox);
+            t.GreyScaleMat = new Material((Shader)null);
+            t.NumberCounterGO = Child(go, "Counter");
+            var frame = Child(go, "Refill");
+            frame.AddComponent<Image>();
+            t.RefillBar = Add<Image>(Child(Child(frame, "Back"), "Mask"), "Refill Bar");
+            t.ImageBigBreakBoxHealth = Add<Image>(Child(Child(go, "Health"), "Back"), "Health Bar");
+            t.LabelDaysLeft = Label(Child(go, "Days"), "Days Left");
+            t.BigBreakBoxDataRef = Ref("big-break-box-data");
+            t.StarterPackInventoryItem = s_starterPack;
         }
     }
 }

@@ -1,20 +1,14 @@
 /// <summary>
-/// The chapter holding the break box levels. Each level has room for a number of boxes, and the
-/// player's boxes go to the first level with room for all of them, or else to the last level.
+/// The chapter holding the break box levels, one for each number of boxes: the player's boxes go
+/// to the level at that position, or to the last level when they have more.
 /// </summary>
 public class BreakBoxChapter : Chapter
 {
-    public int[] boxesPerLevel = new int[0]; // The number of break box placeholders in each level of levelRefs, in the same order.
-
+    /// <summary>
+    /// totalBoxes is at least 1 (MenuManager loads nothing without boxes).
+    /// </summary>
     public UniqueIDRef GetSceneRef(int totalBoxes)
     {
-        for (int i = 0; i < levelRefs.Count - 1 && i < boxesPerLevel.Length; i++)
-        {
-            if (boxesPerLevel[i] >= totalBoxes)
-            {
-                return levelRefs[i];
-            }
-        }
-        return levelRefs[levelRefs.Count - 1];
+        return levelRefs[UnityEngine.Mathf.Min(totalBoxes, levelRefs.Count) - 1];
     }
 }

@@ -29,12 +29,10 @@ public class Bundle : MonoBehaviour
 	public GameObject panelPrefab;
 	public GameObject PrePurchasePopup;
 
-	[Tooltip("if checked, the offer runs only until the starter pack time set by StartTimer")]
-	public bool timeLimited;
+	/// <summary>
+	/// How long the starter pack runs once StartTimer is called.
+	/// </summary>
 	public float availableHours = 48f;
-
-	[Tooltip("if checked, the offer is gone once a reward item is held at its MaxAmount")]
-	public bool oneTimePurchase;
 
 	/// <summary>
 	/// Store purchases waiting for the store's answer, by product. Kept static because the handler
@@ -109,9 +107,14 @@ public class Bundle : MonoBehaviour
 		return product.metadata.localizedPriceString;
 	}
 
+	/// <summary>
+	/// The starter pack (the offer whose panel shows StarterPackDisplay) runs only until the end
+	/// StartTimer set. Any offer is gone once one of its rewards is held at its MaxAmount, as a
+	/// one-time item (a coin doubler) is after its purchase.
+	/// </summary>
 	public bool IsAvailable()
 	{
-		if (timeLimited)
+		if (panelPrefab != null && panelPrefab.GetComponent<StarterPackDisplay>() != null)
 		{
 			long endTicks = PlayerInventory.Instance.FindItemDataByType<GameOptions>().StarterPackAvailableTimeSpan;
 			if (new DateTime(endTicks) <= GlobalTimer.Instance.Now())
@@ -120,15 +123,12 @@ public class Bundle : MonoBehaviour
 			}
 		}
 
-		if (oneTimePurchase)
+		foreach (Price reward in rewards)
 		{
-			foreach (Price reward in rewards)
+			CurrencyBase currency = reward.GetCurrency();
+			if (currency.GetAmount() >= currency.MaxAmount)
 			{
-				CurrencyBase currency = reward.GetCurrency();
-				if (currency.GetAmount() >= currency.MaxAmount)
-				{
-					return false;
-				}
+				return false;
 			}
 		}
 

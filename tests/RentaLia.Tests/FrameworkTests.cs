@@ -36,7 +36,7 @@ namespace RentaLia.Tests
                 Assert.Equal(new[] { "Chapter 1", "Chapter 2", null }, chapters.Select(c => c == null ? null : c.DisplayName));
                 // An unloaded bundle's objects no longer resolve.
                 data.UnloadBundle("inventory");
-                Assert.Empty(data.GetIDsByType<Chapter>());
+                Assert.DoesNotContain(list.chapterRefs[0], data.GetIDsByType<Chapter>());
                 Assert.Null(data.LoadObjectSYNC(list.chapterRefs[0], false));
             }
         }

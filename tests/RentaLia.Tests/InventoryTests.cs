@@ -1,0 +1,307 @@
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace RentaLia.Tests
+{
+    /// <summary>Issue 5: inventory, currencies, crew data and the store, in the started game.</summary>
+    public class InventoryTests
+    {
+        [Fact]
+        public void WhatWasOwnedAndSavedComesBackAfterARestart()
+        {
+            using (var game = Game.Boot())
+            {
+                Coins.AdjustCoins(55);
+                PlayerThrowable.GetThrowable(Id("crew-bruiser")).powerUpgrades = 2;
+                PlayerInventory.Instance.AddItem(Host.GameContent.Crew[1], 1);
+                PlayerInventory.Instance.SaveInventory();
+                Coins.AdjustCoins(1000);
+
+                // The app starts again on the same device (same data folder).
+                Host.GameContent.Build(game.Server.Url);
+                Host.GameContent.Boot();
+                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 1800), "the second start never got ready");
+                Assert.Equal(255, Coins.GetCoins());
+                Assert.Equal(20, Diamonds.GetDiamonds());
+                Assert.Equal(2, PlayerThrowable.GetThrowable(Id("crew-bruiser")).powerUpgrades);
+                Assert.True(PlayerThrowable.GetThrowable(Id("crew-driller")).IsUnlocked);
+                Assert.False(PlayerThrowable.GetThrowable(Id("crew-boomer")).IsUnlocked);
+            }
+        }
+
+        [Fact]
+        public void APriceIsTakenOnlyWhenItCanBePaidAndReceiveGrantsIt()
+        {
+            using (var game = Game.Boot())
+            {
+                var diamonds = new Price { amount = 15, currencyRef = Diamonds.GetRef() };
+                Assert.True(diamonds.Purchase());
+                Assert.Equal(5, Diamonds.GetDiamonds());
+                Assert.False(diamonds.Purchase());
+                Assert.Equal(5, Diamonds.GetDiamonds());
+
+                var coins = new Price { amount = 300, currencyRef = Coins.GetRef() };
+                Assert.False(coins.Purchase());
+                Assert.Equal(200, Coins.GetCoins());
+                coins.Receive();
+                Assert.Equal(500, Coins.GetCoins());
+                Assert.True(coins.Purchase());
+                Assert.Equal(200, Coins.GetCoins());
+            }
+        }
+
+        [Fact]
+        public void StoreSellsCoinsForDiamondsSendsTheShortToDiamondsAndAnUnpaidStorePurchaseFails()
+        {
+            using (var game = Game.Boot())
+            {
+                var menus = ToMenus();
+                PlayerThrowable.GetThrowable(Id("crew-bruiser")).powerUpgrades = 1; // past the upgrade tutorial
+                Assert.True(Game.RunUntil(() => menus.purchaseCoinsHudButton.enabled));
+                Click(menus.transform.Find("Store Buttons/Coins").gameObject);
+                Assert.True(Game.RunUntil(() => menus.menuStateMachine.currentMenu is StoreMenu && Panel(menus) != null), "the coins page never opened");
+
+                Click(Find(Panel(menus).gameObject, "Buy"));
+                Assert.Equal(300, Coins.GetCoins());
+                Assert.Equal(10, Diamonds.GetDiamonds());
+
+                Diamonds.AdjustDiamonds(-5);
+                Click(Find(Panel(menus).gameObject, "Buy"));
+                GoToDiamonds go = null;
+                Assert.True(Game.RunUntil(() => (go = menus.GetComponentInChildren<GoToDiamonds>()) != null), "the go-to-diamonds popup never opened");
+                Assert.Equal(300, Coins.GetCoins());
+                Assert.Equal(5, Diamonds.GetDiamonds());
+
+                Click(Find(go.gameObject, "Go"));
+                Assert.True(Game.RunUntil(() => Panel(menus) != null && Panel(menus).priceLabel.gameObject.activeSelf), "the diamonds page never opened");
+                Click(Find(Panel(menus).gameObject, "Buy"));
+                Assert.True(Game.RunUntil(() => menus.GetComponentInChildren<PurchaseFailed>() != null), "the purchase-failed popup never opened");
+                Assert.Equal(5, Diamonds.GetDiamonds());
+            }
+        }
+
+        [Fact]
+        public void CoinsPayOneTickOfTheChosenCrewStatAndTooFewCoinsOpenTheStore()
+        {
+            using (var game = Game.Boot())
+            {
+                var menus = ToMenus();
+                Click(menus.transform.Find("Left Tabs/Crew Upgrades").gameObject);
+                Assert.True(Game.RunUntil(() => menus.menuStateMachine.currentMenu is CrewUpgrade), "Crew Upgrades never opened");
+                var panel = menus.GetComponentInChildren<StatsPanel>();
+                var upgrade = Find(panel.gameObject, "Upgrade");
+
+                Click(panel.luckStat.gameObject);
+                Click(upgrade);
+                var bruiser = PlayerThrowable.GetThrowable(Id("crew-bruiser"));
+                Assert.Equal(1, bruiser.luckUpgrades);
+                Assert.Equal(0, bruiser.powerUpgrades);
+                Assert.Equal(150, Coins.GetCoins());
+                Assert.Contains("\"luckUpgrades\": 1", SavedInventory());
+
+                Coins.AdjustCoins(-Coins.GetCoins());
+                Click(upgrade);
+                Assert.True(Game.RunUntil(() => menus.menuStateMachine.currentMenu is StoreMenu && Panel(menus) != null), "the store never opened");
+                Assert.Equal(1, bruiser.luckUpgrades);
+                Assert.False(Panel(menus).priceLabel.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void EnvironmentUpgradesRaiseBlockFrequencyAndWindResistanceAndThenTheEnergyMaximum()
+        {
+            using (var game = Game.Boot())
+            {
+                var menus = ToMenus();
+                BreakBoxLockOutChecker.SetUserHasUnlockedBreakBoxes(); // the host's block is a break block
+                Coins.AdjustCoins(100);
+                menus.menuStateMachine.ChangeMenu("Environment Upgrades");
+                Assert.True(Game.RunUntil(() => menus.menuStateMachine.currentMenu is EnvironmentMenu), "the environment menu never opened");
+                var menu = (EnvironmentMenu)menus.menuStateMachine.currentMenu;
+                var upgrade = Find(menu.statsPanel.gameObject, "Upgrade");
+                Assert.True(Game.RunUntil(() => Energy.GetMaxEnergy() == 20));
+
+                Click(upgrade);
+                Click(upgrade);
+                Assert.Equal(2, PlayerBlock.GetBlock(Id("block-break")).frequencyUpgrade);
+                Assert.Equal(20, Energy.GetMaxEnergy());
+
+                Click(menu.blocksTabs.buttons.transform.GetChild(1).gameObject);
+                Click(upgrade);
+                Click(upgrade);
+                var wind = PlayerInventory.Instance.FindItemDataByType<WindResistance>();
+                Assert.Equal(2, wind.windUpgrade);
+                Assert.Equal(0, Coins.GetCoins());
+                Assert.True(Game.RunUntil(() => Energy.GetMaxEnergy() == 25), "the energy maximum did not follow the upgrades");
+            }
+        }
+
+        [Fact]
+        public void EnergyComesBackOnePerIntervalOfTrustedServerTimeUpToTheMaxAndTheRefillFillsItForDiamonds()
+        {
+            using (var game = Game.Boot())
+            {
+                var menus = ToMenus();
+                Assert.True(Game.RunUntil(() => WCGameServer.Instance.IsTimeStateOk && Energy.GetMaxEnergy() == 20), "no trusted server time");
+                var timer = menus.GetComponentInChildren<EnergyTimer>();
+                Energy.AdjustEnergy(-5);
+                Assert.True(Game.RunUntil(() => timer.GetComponent<Animator>().GetBool("Show")), "the energy timer never showed");
+                Assert.Matches(@"^[0-3]:\d\d$", timer.timerLabel.text);
+
+                GlobalTimer.DebugTimeOffset = 7;
+                Assert.True(Game.RunUntil(() => Energy.GetEnergy() == 17, 1800), "two intervals gave no energy");
+                GlobalTimer.DebugTimeOffset = 7 + 60;
+                Assert.True(Game.RunUntil(() => Energy.GetEnergy() == 20, 1800), "energy never came back to the max");
+                Game.RunUntil(() => false, 30);
+                Assert.Equal(20, Energy.GetEnergy());
+                Assert.False(timer.GetComponent<Animator>().GetBool("Show"));
+
+                Energy.AdjustEnergy(-12);
+                Click(menus.transform.Find("Store Buttons/Energy").gameObject);
+                RefillEnergy refill = null;
+                Assert.True(Game.RunUntil(() => (refill = menus.GetComponentInChildren<RefillEnergy>()) != null), "the refill popup never opened");
+                Click(Find(refill.gameObject, "Buy"));
+                Assert.Equal(20, Energy.GetEnergy());
+                Assert.Equal(10, Diamonds.GetDiamonds());
+            }
+        }
+
+        [Fact]
+        public void TheFreeBreakBoxIsAddedOncePerServerDay()
+        {
+            using (var game = Game.Boot())
+            {
+                var menus = ToMenus();
+                BreakBoxLockOutChecker.SetUserHasUnlockedBreakBoxes();
+                Assert.True(Game.RunUntil(() => WCGameServer.Instance.IsTimeStateOk), "no trusted server time");
+                var button = menus.GetComponentInChildren<FreeBreakBoxTimer>().ButtonPlayBreakBox;
+                Assert.True(Game.RunUntil(() => button.enabled), "the free box stayed locked");
+                var collect = button.gameObject;
+
+                CollectThroughTheAd(menus, collect);
+                Assert.True(Game.RunUntil(() => BreakBoxCurrency.GetAmount(BreakBoxCurrency.RarityTier.Rarity.COMMON) == 1), "no box after the ad");
+                Click(collect);
+                Game.RunUntil(() => false, 60);
+                Assert.Null(menus.GetComponentInChildren<ShowAdPopup>());
+                Assert.Equal(1, BreakBoxCurrency.GetAmount(BreakBoxCurrency.RarityTier.Rarity.COMMON));
+
+                GlobalTimer.DebugTimeOffset = 24 * 60;
+                Assert.True(Game.RunUntil(() => WCGameServer.Instance.IsTimeStateOk, 1800), "the server time never synced again");
+                CollectThroughTheAd(menus, collect);
+                Assert.True(Game.RunUntil(() => BreakBoxCurrency.GetAmount(BreakBoxCurrency.RarityTier.Rarity.COMMON) == 2), "no box the next day");
+            }
+        }
+
+        [Fact]
+        public void BoxRewardsGrantCoinsATimedPowerUpAndAUniqueExtraBallListedInTheTray()
+        {
+            using (var game = Game.Boot())
+            {
+                var menus = ToMenus();
+                var config = DataManager.Instance.LoadObjectSYNC<BreakBoxRewardsConfig>(Id("break-box-rewards"));
+                void Open(BreakBoxCurrency.RarityTier.Rarity rarity)
+                {
+                    foreach (var reward in config.GenerateRewardsForBox(rarity, true)) reward.RewardToPlayer();
+                }
+
+                Open(BreakBoxCurrency.RarityTier.Rarity.COMMON);
+                Assert.Equal(250, Coins.GetCoins());
+                Open(BreakBoxCurrency.RarityTier.Rarity.UNCOMMON);
+                Assert.Equal(1, PlayerInventory.Instance.GetItemAmount(Id("power-up-power")));
+                Open(BreakBoxCurrency.RarityTier.Rarity.RARE);
+                Open(BreakBoxCurrency.RarityTier.Rarity.RARE);
+                Assert.Equal(1, PlayerInventory.Instance.GetItemAmount(Id("extra-ball-driller")));
+                Assert.Empty(config.GenerateRewardsForBox(BreakBoxCurrency.RarityTier.Rarity.RARE, true));
+
+                var buffs = menus.GetComponentInChildren<BuffBarMenu>();
+                var squad = menus.GetComponentInChildren<ExtraSquadMenu>();
+                buffs.Refresh();
+                squad.Refresh();
+                Game.RunUntil(() => false, 2);
+                Assert.Single(buffs.listSpawnPoint.GetComponentsInChildren<TimedPowerupEntry>());
+                Assert.True(squad.nextSquad.gameObject.activeSelf);
+                Assert.Equal(Host.GameContent.Crew[1].icon, squad.nextSquad.icon.sprite);
+
+                Assert.True(Game.RunUntil(() => PlayerInventory.Instance.FindItem(Id("power-up-power")) == null, 400), "the power-up never expired");
+                buffs.Refresh();
+                Game.RunUntil(() => false, 2);
+                Assert.Empty(buffs.listSpawnPoint.GetComponentsInChildren<TimedPowerupEntry>());
+                Assert.Equal(1, PlayerInventory.Instance.GetItemAmount(Id("extra-ball-driller")));
+            }
+        }
+
+        [Fact]
+        public void BreakBoxesStayLockedUntilTheUnlockConditionHoldsAndTheRevealIsPressed()
+        {
+            using (var game = Game.Boot())
+            {
+                var menus = ToMenus();
+                var reveal = menus.GetComponentInChildren<BreakBoxRevealer>();
+                var free = menus.GetComponentInChildren<FreeBreakBoxTimer>();
+                Game.RunUntil(() => false, 5);
+                Assert.True(BreakBoxLockOutChecker.IsLockedOut());
+                Assert.True(free.LockOutGO.activeSelf);
+                Assert.Equal(0f, reveal.GetComponent<CanvasGroup>().alpha);
+
+                PlayerInventory.Instance.AddItem((GameObject)DataManager.Instance.LoadObjectSYNC(Id("starter-pack")), 1);
+                Assert.True(Game.RunUntil(() => reveal.GetComponent<CanvasGroup>().alpha == 1f), "the reveal never showed");
+                Assert.True(BreakBoxLockOutChecker.IsLockedOut());
+
+                Click(reveal.gameObject);
+                Assert.False(BreakBoxLockOutChecker.IsLockedOut());
+                Assert.True(Game.RunUntil(() => menus.GetComponentInChildren<OffLinePopup>() != null), "the break-box intro never opened");
+                Assert.False(reveal.gameObject.activeSelf);
+                Assert.True(Game.RunUntil(() => !free.LockOutGO.activeSelf));
+                Assert.Equal(2, PlayerInventory.Instance.FindItemDataByType<BigBreakBoxData>().AvailableCharacters);
+            }
+        }
+
+        // ---- helpers ----
+
+        static UniqueIDRef Id(string id) => new UniqueIDRef { ID = id };
+
+        static string SavedInventory()
+        {
+            var json = new StringBuilder();
+            PlayerInventory.Instance.SaveInventory(json);
+            return json.ToString();
+        }
+
+        static StorePanel Panel(MenuManager menus) => menus.GetComponentInChildren<StorePanel>();
+
+        static GameObject Find(GameObject root, string name) =>
+            root.GetComponentsInChildren<Transform>().First(t => t.name == name).gameObject;
+
+        /// A tap once touch is open (menu transitions block it), then the frames a squish button takes.
+        static void Click(GameObject go)
+        {
+            Assert.True(Game.RunUntil(() => UIInput.Reachable(go)), go.name + " never became reachable");
+            Assert.True(UIInput.Click(go));
+            Game.RunUntil(() => false, 15);
+        }
+
+        /// The collect button asks to watch an ad; confirming shows it (the ad stand-in shows then dismisses it).
+        static void CollectThroughTheAd(MenuManager menus, GameObject collect)
+        {
+            Click(collect);
+            ShowAdPopup ad = null;
+            Assert.True(Game.RunUntil(() => (ad = menus.GetComponentInChildren<ShowAdPopup>()) != null), "the ad popup never opened");
+            Click(Find(ad.gameObject, "Confirm"));
+        }
+
+        /// A later launch: the intro was watched, so Play goes to the menus; returns once touch is open.
+        static MenuManager ToMenus()
+        {
+            PlayerInventory.Instance.FindItemDataByType<GameOptions>().IntroStoryWatched = true;
+            Assert.True(UIInput.Click(Host.GameContent.Title.playLabel));
+            MenuManager menus = null;
+            Assert.True(Game.RunUntil(() => (menus = Object.FindObjectOfType<MenuManager>()) != null
+                && menus.menuStateMachine.currentMenu != null && !SceneLoader.Instance.IsLoadingScenesCurrently
+                && UIInput.Reachable(menus.gameObject), 1200), "the menus never opened");
+            return menus;
+        }
+    }
+}

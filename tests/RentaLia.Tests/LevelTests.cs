@@ -1,0 +1,250 @@
+using System.Collections.Generic;
+using System.Linq;
+using DestructibleStructure;
+using Host;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace RentaLia.Tests
+{
+    /// <summary>
+    /// The level controller (issue 7): chapter 1's levels as the host builds them, started as Level Select's Play does.
+    /// </summary>
+    public class LevelTests
+    {
+        static readonly Vector2 Press = new Vector2(540f, 600f);
+
+        static Manager Play(int levelNumber)
+        {
+            var manager = GameContent.PlayLevel(GameContent.Levels[levelNumber - 1]);
+            Assert.NotNull(manager);
+            return manager;
+        }
+
+        /// A drag on the HUD's aim area from Press, released at to.
+        static bool Shoot(Vector2 to) =>
+            UIInput.Drag(Object.FindObjectOfType<SlingDragArea>().gameObject, Press, to);
+
+        static PlayerBall[] Balls() => Object.FindObjectsOfType<PlayerBall>();
+
+        /// Fires every crew member left (waiting for each reload), then lets the balls come to rest.
+        static void ShootAll(Manager m)
+        {
+            while (m.hud.crewSelect.RemainingCrew() > 0)
+            {
+                Assert.True(Game.RunUntil(m.isShootingAllowed, 120));
+                Assert.True(Shoot(Press - new Vector2(0f, 300f)));
+            }
+            foreach (var ball in Balls()) ball.GetComponent<Rigidbody>().Sleep();
+        }
+
+        static void DropInScoreArea(Manager m, Component thing) =>
+            Physics.DispatchTrigger(m.scoreArea.GetComponent<Collider>(), thing.GetComponent<Collider>());
+
+        [Fact]
+        public void LevelStartSetsUpTowersCrewGoalAndRaisesOnLevelStartOnceSettled()
+        {
+            using (Game.Boot())
+            {
+                int started = 0;
+                bool warmingAtStart = true;
+                System.Action onStart = () => { started++; warmingAtStart = Manager.Instance.IsWarmingUp; };
+                Manager.onLevelStart += onStart;
+                try
+                {
+                    var m = Play(4);
+                    Engine.Run(60);
+                    Assert.Equal(1, started);
+                    Assert.False(warmingAtStart);
+                    var tower = Object.FindObjectOfType<DestructibleTower>();
+                    Assert.Equal(12, tower.blockListCount);
+                    Assert.False(tower.GetComponent<Rigidbody>().isKinematic);
+                    Assert.IsType<GameLevelModeCleanSlate>(m.gameMode);
+                    Assert.Equal(12, m.gameMode.GetGameGoalProgress().goalTotal);
+                    Assert.Equal(new[] { "Bruiser", "Driller", "Boomer" }, m.hud.crewSelect.GetRemainingCrew().Select(c => c.DisplayName));
+                    Assert.Equal("3", m.hud.crewSelect.remainingLabel.text);
+                    Assert.NotNull(m.hud.goal.GetComponentInChildren<PercentGoal>());
+                    Assert.False(m.hud.GetComponent<Animator>().GetBool("Wind Show"));
+                    Assert.True(m.hud.GetComponent<Animator>().GetBool("HUD Show"));
+                    Assert.Equal(Sling.SlingState.STATE_READY, m.sling.getState());
+                }
+                finally { Manager.onLevelStart -= onStart; }
+            }
+        }
+
+        [Fact]
+        public void DragAimsReleaseLaunchesTheCurrentCrewAndReleaseOverCancelAreaCancels()
+        {
+            using (Game.Boot())
+            {
+                var m = Play(4);
+                // Pulled down 300 px of 1920: 0.156 of the screen, under maxPull 0.25, so 0.625 of full speed.
+                Assert.True(Shoot(Press - new Vector2(0f, 300f)));
+                var ball = Assert.Single(Balls());
+                Assert.Equal("Bruiser", ball.throwable.DisplayName);
+                Assert.Equal(0.625f * m.maxLaunchSpeed, ball.GetComponent<Rigidbody>().velocity.magnitude, 3);
+                Assert.True(ball.GetComponent<Rigidbody>().velocity.z > 0f);
+                Assert.Equal(2, m.hud.crewSelect.RemainingCrew());
+                Assert.Equal("Driller", m.hud.crewSelect.GetCurrentCrew().DisplayName);
+                Assert.Equal(Sling.SlingState.STATE_INACTIVE, m.sling.getState());
+
+                Assert.True(Game.RunUntil(() => m.sling.getState() == Sling.SlingState.STATE_READY, 60));
+                Assert.True(Shoot(new Vector2(540f, 1850f)));
+                Assert.Single(Balls());
+                Assert.Equal(2, m.hud.crewSelect.RemainingCrew());
+                Assert.Equal(Sling.SlingState.STATE_READY, m.sling.getState());
+                Assert.False(m.isBallLoadedInSling());
+            }
+        }
+
+        [Fact]
+        public void CleanSlateGoalRisesWithDestroyedBlocksAndPastTheTargetTheLevelIsWonWithStars()
+        {
+            using (Game.Boot())
+            {
+                var m = Play(4);
+                var blocks = Object.FindObjectsOfType<DestructibleTowerBlock>().Take(7).ToArray();
+                foreach (var block in blocks.Take(6)) DropInScoreArea(m, block);
+                var progress = m.gameMode.GetGameGoalProgress();
+                Assert.Equal(6, progress.goalValue);
+                Assert.Equal(50, m.hud.goal.GetComponentInChildren<PercentGoal>().GetComponent<ValueRoller>().Value);
+                Assert.False(progress.GameOver);
+
+                DropInScoreArea(m, blocks[6]);
+                Assert.True(progress.playerWon);
+                // 7 blocks (14 points) plus three unthrown crew at 500 each: past the three-star score.
+                Assert.Equal(14 + 3 * 500, progress.GetTotalScore());
+                Assert.Equal(3, progress.starsAchieved);
+                Assert.True(progress.starsEarnedByScore);
+                Assert.True(Game.RunUntil(() => m.hud.popupObj != null && m.hud.popupObj.GetComponent<Victory>() != null, 120));
+            }
+        }
+
+        [Fact]
+        public void EvictionLevelIsWonWhenEveryRobotIsKnockedOut()
+        {
+            using (Game.Boot())
+            {
+                var m = Play(2);
+                Assert.IsType<GameLevelModeEviction>(m.gameMode);
+                var goal = m.hud.goal.GetComponentInChildren<EvictGoal>();
+                Assert.Equal("0/2", goal.amountLabel.text);
+                var robots = Object.FindObjectsOfType<GameLevelEvictionTarget>();
+                foreach (var robot in robots)
+                {
+                    Assert.True(Game.RunUntil(m.isShootingAllowed, 120));
+                    Assert.True(Shoot(Press - new Vector2(0f, 300f)));
+                    Physics.DispatchCollision(Balls().Last().GetComponent<Collider>(), robot.characterColl.GetComponent<Collider>(), robot.transform.position, Vector3.forward * 10f);
+                }
+                Assert.Equal("2/2", goal.amountLabel.text);
+                Assert.True(m.gameMode.GetGameGoalProgress().playerWon);
+                Engine.Run(2);
+                Assert.Empty(Object.FindObjectsOfType<GameLevelEvictionTarget>());
+            }
+        }
+
+        [Fact]
+        public void OutOfCrewWithGoalUnmetLosesOnceTheBodiesSettle()
+        {
+            using (Game.Boot())
+            {
+                var m = Play(4);
+                ShootAll(m);
+                var progress = m.gameMode.GetGameGoalProgress();
+                Assert.False(progress.GameOver);
+                Assert.True(Game.RunUntil(() => m.hud.popupObj != null, 300));
+                Assert.True(progress.GameOver);
+                Assert.False(progress.playerWon);
+                // GameOverScreen first offers more shots.
+                Assert.NotNull(m.hud.popupObj.GetComponentInChildren<RefillEnergy>());
+            }
+        }
+
+        [Fact]
+        public void WindIsShownAndPushesABallLessAsItsWindResistanceRises()
+        {
+            using (Game.Boot())
+            {
+                var m = Play(3);
+                m.hud.popupObj.GetComponent<WindTutorial>().CloseAnimDone();
+                Assert.True(m.hud.GetComponent<Animator>().GetBool("Wind Show"));
+                Assert.Equal("WIND/BREEZE", m.hud.windIndicator.label.text);
+                Assert.Equal(5f, m.FinalWindVector.magnitude, 3);
+
+                float Drift()
+                {
+                    Assert.True(Game.RunUntil(m.isShootingAllowed, 120));
+                    Assert.True(Shoot(Press - new Vector2(0f, 300f)));
+                    var body = Balls().Last().GetComponent<Rigidbody>();
+                    var v0 = body.velocity;
+                    Engine.Run(15);
+                    return (body.velocity - v0).magnitude;
+                }
+                float none = Drift();
+                var next = m.hud.crewSelect.GetCurrentCrew();
+                next.windUpgrades = next.upgradesData.upgradeMax;
+                float upgraded = Drift();
+                Assert.True(none > 0f);
+                Assert.True(upgraded < none * 0.5f, upgraded + " vs " + none);
+            }
+        }
+
+        [Fact]
+        public void LevelTutorialsOpenOnceThroughTheHudPopupQueueWhenTheLevelStarts()
+        {
+            using (Game.Boot())
+            {
+                // Level 1-1 (the player's own copy) with the wind tutorial after its fire tutorial.
+                var level = PlayerInventory.Instance.FindItem(GameContent.Levels[0].gameObject).ItemType.GetComponent<LevelDataObject>();
+                level.tutorialObjectsRef = level.tutorialObjectsRef.Concat(GameContent.Levels[2].tutorialObjectsRef).ToArray();
+                var m = Play(1);
+                Engine.Run(30);
+                var fire = Assert.Single(Object.FindObjectsOfType<FireTutorial>(true));
+                var wind = Assert.Single(Object.FindObjectsOfType<WindTutorial>(true));
+                Assert.Same(fire.gameObject, m.hud.popupObj);
+                Assert.False(wind.gameObject.activeSelf);
+                Assert.False(Shoot(Press - new Vector2(0f, 300f)));
+
+                fire.CloseAnimDone();
+                Engine.Run(2);
+                Assert.Same(wind.gameObject, m.hud.popupObj);
+                Assert.True(wind.gameObject.activeSelf);
+                wind.CloseAnimDone();
+                Engine.Run(2);
+                Assert.Null(m.hud.popupObj);
+                Assert.Empty(Object.FindObjectsOfType<InGameTutorial>(true));
+                Assert.True(Shoot(Press - new Vector2(0f, 300f)));
+            }
+        }
+
+        [Fact]
+        public void LevelStatsRecordShotsFirstHitAndResultAndSendTheLevelEvent()
+        {
+            using (Game.Boot())
+            {
+                var log = new List<string>();
+                var previous = Engine.LogHandler;
+                Engine.LogHandler = (t, msg) => { log.Add(msg); previous(t, msg); };
+                var m = Play(4);
+                Assert.True(Shoot(Press - new Vector2(0f, 300f)));
+                var block = Object.FindObjectsOfType<DestructibleTowerBlock>().First();
+                string blockName = block.name;
+                Physics.DispatchCollision(Balls()[0].GetComponent<Collider>(), block.GetComponent<Collider>(), block.transform.position, Vector3.forward);
+                ShootAll(m);
+                Assert.True(Game.RunUntil(() => m.gameMode.GetGameGoalProgress().GameOver, 300));
+                m.QuitGame(true);
+
+                var sent = Assert.Single(log, l => l.StartsWith("Send Metrics: level_failed "));
+                var data = Newtonsoft.Json.Linq.JObject.Parse(sent.Substring("Send Metrics: level_failed ".Length));
+                var shots = (Newtonsoft.Json.Linq.JArray)data["shots"];
+                Assert.Equal(3, shots.Count);
+                Assert.Equal("DEFAULT", (string)shots[0]["ball_type"]);
+                Assert.Equal(blockName, (string)shots[0]["first_block"]);
+                Assert.Equal("none", (string)shots[1]["first_block"]);
+                Assert.Equal(4, (int)data["current_level"]["level"]);
+                Assert.Equal(12, (int)data["goal_target"]);
+            }
+        }
+    }
+}
