@@ -84,6 +84,8 @@ namespace Host
         {
             MenuStateMachine.menuPrefabs = null;
             MenuStateMachine.RememberCurrentMenu = true;
+            foreach (var field in new[] { "previousMenuName", "previousParameters", "currentMenuName", "currentParameters" })
+                typeof(MenuStateMachine).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
             MenuManager.startingMenu = "Chapter Select";
             MenuManager.menuParameters = null;
             MenuManager.loadLastMenuOnStart = false;
@@ -93,13 +95,14 @@ namespace Host
             WCGameServer.AutoBeginServer = true;
             GlobalTimer.DebugTimeOffset = 0;
             AuthClientManager_visible(false);
-            // The level's static events and listener lists, which a level's objects leave on OnDestroy.
+            // The level's static events and listener lists, which a level's objects leave on OnDestroy, and the box rewards' caches.
             foreach (var (type, field) in new[] { (typeof(Manager), "onLevelStart"), (typeof(GameLevelEvictionTarget), "onEvicted"),
                 (typeof(DestructibleStructure.DestructibleTower), "onBlockLoosened"), (typeof(DestructibleStructure.Block), "blockDestroyListeners"),
-                (typeof(DestructibleStructure.Block), "blockScoredListeners") })
+                (typeof(DestructibleStructure.Block), "blockScoredListeners"), (typeof(BreakBoxRewardAdditionalBall), "ballList"),
+                (typeof(BreakBoxRewardsConfig), "sortedRarities") })
             {
                 var f = type.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (f.GetValue(null) is System.Collections.IList list) list.Clear(); else f.SetValue(null, null);
+                if (f.GetValue(null) is System.Collections.IList list && !(list is Array)) list.Clear(); else f.SetValue(null, null);
             }
         }
 
@@ -380,12 +383,14 @@ namespace Host
                 var model = crew.gameObject.AddComponent<CharacterModel>();
                 model.characterModelPrefab = Prefab(null, crewNames[i] + " Model", null);
                 Anim(model.characterModelPrefab, "Menu Idle");
+                Child(model.characterModelPrefab, "CollisionPoint");
                 model.characterModelPrefab.AddComponent<SkinnedMeshRenderer>();
                 model.characterController = new AnimatorOverrideController();
                 var ball = Engine.NewPrefab(crewNames[i] + " Ball");
                 ball.AddComponent<Rigidbody>();
                 ball.AddComponent<SphereCollider>();
                 ball.AddComponent<PhysicsPlaybackBall>();
+                ball.AddComponent<SoundVariantGroup>().clips = new[] { Sound(crewNames[i] + " unlock") };
                 crew.playerballPrefab = ball.AddComponent<PlayerBall>();
                 crew.playerballPrefab.type = crew.type;
                 s_crew.Add(crew);
@@ -529,7 +534,20 @@ namespace Host
                 data.windTemplate = s_wind;
                 data.WindDataPerLevel = new WindTemplate.WindDefinitionPerLevel { mainDirection = Vector3.right };
             }
-            if (!level.GameMode) new GameObject("Game Mode").AddComponent<GameLevelModeCleanSlate>().percentageToWin = 50f;
+            var mode = index == 2 ? null : new GameObject("Game Mode").AddComponent<GameLevelModeCleanSlate>();
+            if (mode) mode.percentageToWin = 50f;
+            // Chapter 2's first level holds a break box on its tower, one its mode always keeps.
+            if (level.name == "Level 2-1")
+            {
+                mode.breakBoxSpawnChance = 1f;
+                var box = new GameObject("Break Box");
+                box.transform.position = new Vector3(DestructibleStructure.DestructibleTowerBlock.CellSize, 3f, 10f);
+                box.AddComponent<Rigidbody>();
+                box.AddComponent<BoxCollider>();
+                box.AddComponent<DestructibleObject>().alwaysDestroyFromCharacterHit = true;
+                box.AddComponent<GameLevelBreakBoxModel>().childAnchor = Child(box, "Model").transform;
+                box.AddComponent<GameLevelBreakBoxObject>();
+            }
         }
 
         static GameObject HudPrefab(string name, string bundle = null, string id = null)
@@ -561,15 +579,6 @@ namespace Host
 
             var mode = Prefab(null, "Eviction Mode", null).AddComponent<GameLevelModeEviction>();
             Prefab("levelcommon", "Eviction", "mode-eviction").AddComponent<DataGameMode>().gameModePrefab = mode;
-            // The weekly big break box level, whose board is saved between visits.
-            var bigMode = Prefab("levelcommon", "Big Break Box", "mode-big-break-box").AddComponent<DataGameModeBigBreakBox>();
-            bigMode.gameModePrefab = Prefab(null, "Big Break Box Mode", null).AddComponent<GameLevelModeBigBreakBox>();
-            bigMode.BigBreakBoxDataref = Ref("big-break-box-data");
-            var bigLevel = Item<LevelDataObject>("Big Break Box Level", "level-big-break-box");
-            bigLevel.levelScene = Ref("Big Break Box Level");
-            bigLevel.ballRefs = new List<UniqueIDRef> { Ref(s_crew[0]) };
-            bigLevel.GameMode = Ref(bigMode);
-            Engine.AddScene(ChapterBundle, "Big Break Box Level", () => LevelSceneBuilder(bigLevel));
             HudPrefab("Fire Tutorial", "levelcommon", "tutorial-fire").AddComponent<FireTutorial>();
             HudPrefab("Wind Tutorial", "levelcommon", "tutorial-wind").AddComponent<WindTutorial>();
             var moreShots = Content<RefillEnergy>("Get More Shots", "popup-get-more-shots");
@@ -618,6 +627,16 @@ namespace Host
             gold.goldCurrencyItem = s_coins;
             gold.destroyEffectPrefeb = gold.destroyLuckyEffectPrefeb = Engine.NewPrefab("Gold Burst");
             gold.destroySfx = gold.luckyDestroySfx = Sound("gold block");
+            // Crew capsules: a destroyed one adds a crew member to the level's queue.
+            var capsule = lookup.crewCapsuleMat = Engine.NewPrefab("Crew Capsule Mat").AddComponent<CrewCapsuleMat>();
+            capsule.adherence = 1f;
+            capsule.blockLook = new BlockLook();
+            capsule.guestBlockLook = new BlockLook();
+            capsule.destroyEffectPrefab = Engine.NewPrefab("Capsule Burst");
+            capsule.destroyGuestEffectPrefab = Engine.NewPrefab("Guest Capsule Burst");
+            capsule.destroyLuckyEffectPrefab = Engine.NewPrefab("Lucky Capsule Burst");
+            capsule.LuckyVortexEffectPrefab = Engine.NewPrefab("Lucky Vortex");
+            capsule.destroySfx = capsule.luckyDestroySfx = Sound("crew capsule");
         }
 
         static void BuildLevelCommonScene()
@@ -661,6 +680,14 @@ namespace Host
             hud.BreakBoxIcon = Add<BreakBoxHudIcon>(hudGo, "Break Box Icon");
             hud.BreakBoxIcon.BreakBoxIcon = Child(hud.BreakBoxIcon.gameObject, "Icon");
             hud.BreakBoxIcon.BreakBoxIcon.AddComponent<Image>();
+            // A crew member from a capsule: the popup, and the unlock animation the popup plays.
+            hud.crewUnlockPrefab = HudPrefab("Crew Unlock");
+            hud.crewUnlockPrefab.AddComponent<CrewUnlock>();
+            var unlockGo = Child(canvas, "Crew Unlock Anim");
+            Anim(unlockGo, "Unlock");
+            hud.crewUnlockAnim = unlockGo.AddComponent<CrewUnlockAnim>();
+            hud.crewUnlockAnim.crewUnlockSpawn = Child(unlockGo, "Spawn").transform;
+            hud.crewUnlockAnim.characterSpeed = Enumerable.Repeat(1f, Enum.GetNames(typeof(PlayerThrowable.BallType)).Length).ToArray();
             hud.windIndicator = Add<WindIndicator>(hudGo, "Wind");
             hud.windIndicator.arrow = Child(hud.windIndicator.gameObject, "Arrow").transform;
             hud.windIndicator.label = Label(hud.windIndicator.gameObject, "Label");

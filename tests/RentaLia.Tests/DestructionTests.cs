@@ -184,6 +184,79 @@ namespace RentaLia.Tests
         }
 
         [Fact]
+        public void CrewCapsuleHitByALuckyBallUnlocksItsCrewMemberTwiceOnePopupAfterTheOther()
+        {
+            using (Game.Boot())
+            {
+                // The player has crew capsules (their capsule block; the host has none, as a second block type would
+                // change the all-blocks energy bonus), and level 1-4's data places one.
+                var capsules = Engine.NewPrefab("Crew Capsule");
+                capsules.AddComponent<UniqueID>().ID = "block-crew-capsule";
+                capsules.AddComponent<PlayerInventoryItemType>();
+                capsules.AddComponent<PlayerBlock>().blockType = PlayerBlock.BlockType.CREW_CAPSULE;
+                PlayerInventory.Instance.AddItem(capsules, 1);
+                var level = Host.GameContent.Levels[3];
+                level.crewCapsuleConfig.SpawnMinBlocks = level.crewCapsuleConfig.SpawnMaxBlocks = 1;
+                var m = Host.GameContent.PlayLevel(level);
+                var block = Object.FindObjectsOfType<CrewCapsule>().Single().GetComponent<DestructibleTowerBlock>();
+
+                // Luck at its top makes the lucky find certain: the capsule rewards twice, the second time lucky.
+                var crew = m.hud.crewSelect.GetCurrentCrew();
+                crew.luckUpgrades = crew.upgradesData.upgradeMax;
+                crew.playerballPrefab.luckMax = 1f;
+                var ball = Throw(m);
+                Physics.DispatchCollision(ball.GetComponent<Collider>(), block.boxColl, block.transform.position, -ball.GetComponent<Rigidbody>().velocity);
+                Engine.Run(2);
+                Assert.True(block == null, "the capsule is gone");
+                Assert.Equal(new[] { crew, crew }, m.hud.crewSelect.GetRemainingCrew().Skip(2));
+
+                // Each unlock plays in the HUD's popup, the lucky one (its vortex) once the first one's animation is done.
+                var anim = m.hud.crewUnlockAnim;
+                Assert.True(Game.RunUntil(anim.IsAnimActive, 10), "the unlock never played");
+                Assert.NotNull(m.hud.popupObj.GetComponent<CrewUnlock>());
+                Assert.DoesNotContain(anim.crewUnlockSpawn.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Lucky Vortex"));
+                anim.Done();
+                Assert.True(Game.RunUntil(anim.IsAnimActive, 10), "the lucky unlock never played");
+                Assert.Contains(anim.crewUnlockSpawn.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Lucky Vortex"));
+                anim.Done();
+                Engine.Run(2);
+                Assert.True(m.hud.popupObj == null, "the popups are closed");
+            }
+        }
+
+        [Fact]
+        public void BreakBoxRestsOnItsTowerFallsWhenTheTowerGoesAndCountsForTheModeWhenABallBreaksIt()
+        {
+            using (Game.Boot())
+            {
+                // Chapter 2's first level holds a break box over its tower (3 wide, 4 rows of 0.5).
+                Chapter.CurrentChapter = DataManager.Instance.LoadObjectSYNC<Chapter>(new UniqueIDRef { ID = "chapter-2" });
+                SceneLoader.Instance.LoadLevel(DataManager.Instance.LoadObjectSYNC<LevelDataObject>(new UniqueIDRef { ID = "level-2-1" }));
+                Assert.True(Game.RunUntil(() => Manager.Instance && Manager.Instance.isShootingAllowed()), "the level never started");
+                var m = Manager.Instance;
+                var box = Object.FindObjectOfType<GameLevelBreakBoxObject>();
+                var body = box.GetComponent<Rigidbody>();
+                Assert.Equal(1.75f, box.GetComponent<BoxCollider>().bounds.min.y, 3);
+                Assert.True(body.isKinematic, "held on the tower");
+
+                // The ball is on its way while the whole tower goes into the score area: the box drops.
+                var ball = Throw(m);
+                var zone = m.scoreArea.GetComponent<Collider>();
+                foreach (var block in Object.FindObjectsOfType<DestructibleTowerBlock>()) Physics.DispatchTrigger(zone, block.boxColl);
+                Assert.True(Game.RunUntil(() => !body.isKinematic, 10), "the box stayed up");
+                Assert.Null(box.GetComponent<DestructibleBond>());
+
+                var tier = box.breakBox;
+                Physics.DispatchCollision(ball.GetComponent<Collider>(), box.GetComponent<Collider>(), box.transform.position, -ball.GetComponent<Rigidbody>().velocity);
+                Engine.Run(1);
+                Assert.True(box == null, "the box is broken");
+                Assert.Equal(1, m.gameMode.GetGameGoalProgress().ObtainedInventory.GetItemAmount(tier.gameObject));
+                Assert.True(m.hud.BreakBoxIcon.BreakBoxIcon.activeSelf, "the HUD shows the box found");
+                Assert.Same(tier.rarity.hudIcon, m.hud.BreakBoxIcon.BreakBoxIcon.GetComponent<UnityEngine.UI.Image>().sprite);
+            }
+        }
+
+        [Fact]
         public void BlockFallingIntoTheScoreZoneIsScoredOnceAndDestroyed()
         {
             using var heard = new Heard();
