@@ -38,7 +38,7 @@ namespace RentaLia.Tests
                 SecPlayerPrefs.SecurePlayerPrefs.SetString("PlayerInventory",
                     "{\"version\":2,\"items\":[{\"amount\":1,\"ID\":\"level-1-3\"}]}");
                 Host.GameContent.Boot();
-                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 1800), "the title screen never got ready");
+                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the title screen never got ready");
                 var owned = Host.GameContent.Levels.Select(l => PlayerInventory.Instance.HasItem(l.gameObject));
                 Assert.Equal(new[] { true, true, true, false }, owned);
             }

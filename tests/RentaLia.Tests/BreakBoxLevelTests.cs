@@ -3,6 +3,7 @@ using DestructibleStructure;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static RentaLia.Tests.Game;
 
 namespace RentaLia.Tests
 {
@@ -42,7 +43,7 @@ namespace RentaLia.Tests
                 Assert.True(m.gameMode.GetGameGoalProgress().playerWon);
 
                 CollectCards(3);
-                BackInMenus();
+                InMenus();
             }
         }
 
@@ -65,7 +66,7 @@ namespace RentaLia.Tests
                 Assert.Equal(0, data.TotalAvailableCharacters);
                 Assert.Equal("50", fail.TextObjForPrice.text);
                 Click(Find(fail.gameObject, "No"));
-                menus = BackInMenus();
+                menus = InMenus();
                 Assert.Equal(0.25f, data.CurrentProgress);
 
                 // Out of crew, the menus offer the refill: the free item goes first and the board comes back as left.
@@ -86,7 +87,7 @@ namespace RentaLia.Tests
                 Assert.True(data.IsCompleted);
                 Assert.Equal(diamonds + 10, Diamonds.GetDiamonds());
                 CollectCards(1);
-                var timer = BackInMenus().GetComponentInChildren<BigBreakBoxTimer>();
+                var timer = InMenus().GetComponentInChildren<BigBreakBoxTimer>();
                 Engine.Run(1);
                 Assert.False(timer.ButtonPlayBreakBox.enabled);
             }
@@ -130,7 +131,7 @@ namespace RentaLia.Tests
                 string week = data.CurrentBreakBoxLevel.ID;
                 DropInScoreArea(m, Object.FindObjectOfType<DestructibleTowerBlock>());
                 m.QuitGame(true);
-                BackInMenus();
+                InMenus();
                 Assert.True(LevelSerializer.SavedLevelStates.Instance.HasSaveForLevelID(week));
                 Assert.True(data.CurrentProgress > 0f);
 
@@ -146,26 +147,9 @@ namespace RentaLia.Tests
 
         // ---- helpers ----
 
-        static UniqueIDRef Id(string id) => new UniqueIDRef { ID = id };
-
         static void Click(GameObject go) => Assert.True(UIInput.Click(go), go.name + " could not be clicked");
 
         static GameObject Find(GameObject root, string name) => Manager.FindChildWithName(root.transform, name).gameObject;
-
-        static MenuManager ToMenus()
-        {
-            PlayerInventory.Instance.FindItemDataByType<GameOptions>().IntroStoryWatched = true;
-            Click(Host.GameContent.Title.playLabel);
-            return BackInMenus();
-        }
-
-        static MenuManager BackInMenus()
-        {
-            MenuManager menus = null;
-            Assert.True(Game.RunUntil(() => (menus = Object.FindObjectOfType<MenuManager>()) != null && menus.menuStateMachine.currentMenu != null
-                && !SceneLoader.Instance.IsLoadingScenesCurrently && UIInput.Reachable(menus.gameObject), 1200), "the menus never opened");
-            return menus;
-        }
 
         /// The big box unlocked as the reveal does (two crew for today), once the week's level is set from server time.
         static BigBreakBoxData BigBox()

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -39,6 +41,38 @@ namespace RentaLia.Tests
         /// Steps frames until the condition holds, giving loopback HTTP a moment between frames.
         public static bool RunUntil(Func<bool> condition, int maxFrames = 900) =>
             Engine.RunUntil(() => { if (condition()) return true; Thread.Sleep(1); return false; }, maxFrames);
+
+        public static GameOptions Options() => PlayerInventory.Instance.FindItemDataByType<GameOptions>();
+
+        public static UniqueIDRef Id(string id) => new UniqueIDRef { ID = id };
+
+        public static GameObject Find(GameObject root, string name) =>
+            root.GetComponentsInChildren<Transform>().First(t => t.name == name).gameObject;
+
+        /// A tap once touch is open (menu transitions, popups and ads block it), then the frames a squish button takes.
+        public static void Click(GameObject go)
+        {
+            Assert.True(RunUntil(() => UIInput.Reachable(go)), go.name + " never became reachable");
+            Assert.True(UIInput.Click(go));
+            RunUntil(() => false, 15);
+        }
+
+        /// From the ready title to the menus, the intro already watched.
+        public static MenuManager ToMenus()
+        {
+            Options().IntroStoryWatched = true;
+            Assert.True(UIInput.Click(Host.GameContent.Title.playLabel));
+            return InMenus();
+        }
+
+        /// Until the menus are in, loaded and open to touch.
+        public static MenuManager InMenus()
+        {
+            MenuManager menus = null;
+            Assert.True(RunUntil(() => (menus = UnityEngine.Object.FindObjectOfType<MenuManager>()) != null && menus.menuStateMachine.currentMenu != null
+                && !SceneLoader.Instance.IsLoadingScenesCurrently && UIInput.Reachable(menus.gameObject), 1200), "the menus never opened");
+            return menus;
+        }
 
         public void Dispose()
         {

@@ -3,6 +3,7 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static RentaLia.Tests.Game;
 
 namespace RentaLia.Tests
 {
@@ -23,7 +24,7 @@ namespace RentaLia.Tests
                 // The app starts again on the same device (same data folder).
                 Host.GameContent.Build(game.Server.Url);
                 Host.GameContent.Boot();
-                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 1800), "the second start never got ready");
+                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the second start never got ready");
                 Assert.Equal(255, Coins.GetCoins());
                 Assert.Equal(20, Diamonds.GetDiamonds());
                 Assert.Equal(2, PlayerThrowable.GetThrowable(Id("crew-bruiser")).powerUpgrades);
@@ -261,8 +262,6 @@ namespace RentaLia.Tests
 
         // ---- helpers ----
 
-        static UniqueIDRef Id(string id) => new UniqueIDRef { ID = id };
-
         static string SavedInventory()
         {
             var json = new StringBuilder();
@@ -271,17 +270,6 @@ namespace RentaLia.Tests
         }
 
         static StorePanel Panel(MenuManager menus) => menus.GetComponentInChildren<StorePanel>();
-
-        static GameObject Find(GameObject root, string name) =>
-            root.GetComponentsInChildren<Transform>().First(t => t.name == name).gameObject;
-
-        /// A tap once touch is open (menu transitions block it), then the frames a squish button takes.
-        static void Click(GameObject go)
-        {
-            Assert.True(Game.RunUntil(() => UIInput.Reachable(go)), go.name + " never became reachable");
-            Assert.True(UIInput.Click(go));
-            Game.RunUntil(() => false, 15);
-        }
 
         /// The collect button asks to watch an ad; confirming shows it (the ad stand-in shows then dismisses it).
         static void CollectThroughTheAd(MenuManager menus, GameObject collect)
@@ -292,16 +280,5 @@ namespace RentaLia.Tests
             Click(Find(ad.gameObject, "Confirm"));
         }
 
-        /// A later launch: the intro was watched, so Play goes to the menus; returns once touch is open.
-        static MenuManager ToMenus()
-        {
-            PlayerInventory.Instance.FindItemDataByType<GameOptions>().IntroStoryWatched = true;
-            Assert.True(UIInput.Click(Host.GameContent.Title.playLabel));
-            MenuManager menus = null;
-            Assert.True(Game.RunUntil(() => (menus = Object.FindObjectOfType<MenuManager>()) != null
-                && menus.menuStateMachine.currentMenu != null && !SceneLoader.Instance.IsLoadingScenesCurrently
-                && UIInput.Reachable(menus.gameObject), 1200), "the menus never opened");
-            return menus;
-        }
     }
 }

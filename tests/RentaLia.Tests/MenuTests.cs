@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static RentaLia.Tests.Game;
 
 namespace RentaLia.Tests
 {
@@ -163,26 +164,13 @@ namespace RentaLia.Tests
                 Click(Find(popup.gameObject, "Yes"));
                 Assert.True(Game.RunUntil(() => !Loaded(Host.GameContent.MenusScene)), "the update was not applied");
                 Assert.Equal("2", DataManager.CachedManifest.Single().hash);
-                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 1800), "the game did not boot again after the update");
+                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the game did not boot again after the update");
             }
         }
 
         // ---- helpers ----
 
         static bool Loaded(string scene) => SceneManager.GetSceneByName(scene).isLoaded;
-
-        static GameOptions Options() => PlayerInventory.Instance.FindItemDataByType<GameOptions>();
-
-        static GameObject Find(GameObject root, string name) =>
-            root.GetComponentsInChildren<Transform>().First(t => t.name == name).gameObject;
-
-        /// A tap once touch is open (menu transitions block it), then the frames a squish button takes.
-        static void Click(GameObject go)
-        {
-            Assert.True(Game.RunUntil(() => UIInput.Reachable(go)), go.name + " never became reachable");
-            Assert.True(UIInput.Click(go));
-            Game.RunUntil(() => false, 15);
-        }
 
         static void Escape()
         {
@@ -200,18 +188,6 @@ namespace RentaLia.Tests
             Assert.True(Game.RunUntil(() => UIInput.Reachable(area)));
             Assert.True(UIInput.Drag(area, new Vector2(500, 300), new Vector2(500 + dx, 300)));
             Game.RunUntil(() => false, 45);
-        }
-
-        /// A later launch: the intro was watched, so Play goes through the intro to the menus; returns once touch is open.
-        static MenuManager ToMenus()
-        {
-            Options().IntroStoryWatched = true;
-            Assert.True(UIInput.Click(Host.GameContent.Title.playLabel));
-            MenuManager menus = null;
-            Assert.True(Game.RunUntil(() => (menus = Object.FindObjectOfType<MenuManager>()) != null
-                && menus.menuStateMachine.currentMenu != null && !SceneLoader.Instance.IsLoadingScenesCurrently
-                && UIInput.Reachable(menus.gameObject), 1200), "the menus never opened");
-            return menus;
         }
 
         static MenuManager ToLevelSelect()

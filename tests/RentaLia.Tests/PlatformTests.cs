@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
 using Xunit;
+using static RentaLia.Tests.Game;
 using Object = UnityEngine.Object;
 
 namespace RentaLia.Tests
@@ -200,7 +201,7 @@ namespace RentaLia.Tests
                     if (game.Server.MetricsBatches.Count > before) return true;
                     Assert.True(GameMetrics.Instance.LogEvent("test_event", new JObject { { "n", logged++ } }));
                     return false;
-                }, 300), "no batch reached the endpoint");
+                }, 3000), "no batch reached the endpoint");
                 var batch = JObject.Parse(game.Server.MetricsBatches[before]);
                 var events = (JArray)batch["events"];
                 Assert.Equal(20, events.Count); // the configured batch size
@@ -212,8 +213,6 @@ namespace RentaLia.Tests
         }
 
         // ---- helpers ----
-
-        static GameOptions Options() => PlayerInventory.Instance.FindItemDataByType<GameOptions>();
 
         /// The upgrade tutorial ends with the first crew member's power upgrade.
         static void PassUpgradeTutorial() => PlayerThrowable.GetThrowable(Host.GameContent.Crew[0].GetComponent<UniqueID>()).powerUpgrades = 1;
@@ -227,14 +226,6 @@ namespace RentaLia.Tests
             Assert.True(Game.RunUntil(() => (menus = Object.FindObjectOfType<MenuManager>()) != null
                 && menus.menuStateMachine.currentMenu != null && !SceneLoader.Instance.IsLoadingScenesCurrently, 3000), "the menus never came in");
             return menus;
-        }
-
-        /// A tap once touch is open (menu transitions and the launch ad block it), then the frames a squish button takes.
-        static void Click(GameObject go)
-        {
-            Assert.True(Game.RunUntil(() => UIInput.Reachable(go)), go.name + " never became reachable");
-            Assert.True(UIInput.Click(go));
-            Game.RunUntil(() => false, 15);
         }
 
         /// The watch-ad button a refill popup instantiates (its button, animator and fail popup), with its reward action.

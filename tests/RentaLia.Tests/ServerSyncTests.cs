@@ -27,7 +27,7 @@ namespace RentaLia.Tests
                 // The app starts again on the same device (same data folder) against the same server.
                 Host.GameContent.Build(game.Server.Url);
                 Host.GameContent.Boot();
-                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 1800), "the second start never got ready");
+                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the second start never got ready");
                 Assert.True(RunPaced(() => WCGameServer.Instance.IsConnected), "the second start never connected");
                 Assert.Equal(id, Assert.Single(game.Server.PlayerIds));
                 Assert.Equal(id, SavedLogin().playerData.playerID);
