@@ -50,14 +50,6 @@ public static class ComponentCacher
 		playbacks.Remove(id);
 	}
 
-	public static void Clear()
-	{
-		towers.Clear();
-		blocks.Clear();
-		balls.Clear();
-		playbacks.Clear();
-	}
-
 	public static bool GetDestructibleTower(int id, out DestructibleTower tower)
 	{
 		return Get(towers, id, out tower);

@@ -61,7 +61,7 @@ public class PhysicsEffectManager : MonoBehaviour
         AudioManager.Instance.PlaySound(clip);
     }
 
-    public int GetForceTier(float force)
+    private int GetForceTier(float force)
     {
         int tier = 0;
         for (int i = 1; i < forceTierThresholds.Length; i++)

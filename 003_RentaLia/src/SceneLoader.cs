@@ -27,11 +27,6 @@ public class SceneLoader : MonoBehaviour
     /// </summary>
     public string testLevelScene = "TestLevel";
 
-    /// <summary>
-    /// The level most recently passed to LoadLevel.
-    /// </summary>
-    public LevelDataObject currentLevel;
-
     private readonly List<string> loadedScenes = new List<string>();
     private readonly HashSet<string> holds = new HashSet<string>();
     private readonly List<Action> onComplete = new List<Action>();
@@ -59,7 +54,6 @@ public class SceneLoader : MonoBehaviour
     /// </summary>
     public void LoadLevel(LevelDataObject level)
     {
-        currentLevel = level;
         List<UniqueIDRef> scenes = new List<UniqueIDRef>();
         scenes.Add(level.levelScene ? level.levelScene : new UniqueIDRef { ID = testLevelScene });
         scenes.AddRange(levelCommonScenes);

@@ -138,7 +138,6 @@ namespace DG.Tweening
             playing = true;
         }
         public bool IsActive() => active;
-        public bool IsPlaying() => active && playing && !isComplete;
         public bool IsComplete() => isComplete;
     }
 
@@ -181,14 +180,6 @@ namespace DG.Tweening
             m_items.Add(new Item { at = atPosition, tween = t });
             m_lastStart = atPosition;
             duration = Math.Max(duration, atPosition + t.FullDuration);
-            return this;
-        }
-        public Sequence AppendInterval(float interval) { m_lastStart = duration; duration += interval; return this; }
-        public Sequence AppendCallback(TweenCallback callback) => InsertCallback(duration, callback);
-        public Sequence InsertCallback(float atPosition, TweenCallback callback)
-        {
-            m_items.Add(new Item { at = atPosition, callback = callback });
-            duration = Math.Max(duration, atPosition);
             return this;
         }
 

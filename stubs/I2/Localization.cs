@@ -41,7 +41,6 @@ namespace I2.Loc
         [SerializeField] string mTerm = "";
         [SerializeField] string mTermSecondary = "";
         public string Term { get => mTerm; set => SetTerm(value); }
-        public string SecondaryTerm { get => mTermSecondary; set => mTermSecondary = value; }
 
         void OnEnable() { LocalizationManager.OnLocalizeEvent += OnLocalizeAll; OnLocalize(); }
         void OnDisable() => LocalizationManager.OnLocalizeEvent -= OnLocalizeAll;

@@ -151,7 +151,6 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase { get; internal set; } = true;
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
-        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
     }
 
     public class ProductCollection
@@ -280,10 +279,5 @@ namespace UnityEngine.Purchasing
 namespace UnityEngine.Purchasing.Security
 {
     /// <summary>Receipt validation types live here; the game imports the namespace without validating locally.</summary>
-    public interface IPurchaseReceipt
-    {
-        string productID { get; }
-        string transactionID { get; }
-        DateTime purchaseDate { get; }
-    }
+    public interface IPurchaseReceipt { }
 }

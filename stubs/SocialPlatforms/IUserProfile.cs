@@ -1,13 +1,5 @@
-// Stands in for UnityEngine.SocialPlatforms: the user profile that Google Play Games' player type implements.
+// Stands in for UnityEngine.SocialPlatforms: the namespace Google Play Games' player type imports.
 namespace UnityEngine.SocialPlatforms
 {
-    public enum UserState { Online, OnlineAndAway, OnlineAndBusy, Offline, Playing }
-
-    public interface IUserProfile
-    {
-        string userName { get; }
-        string id { get; }
-        bool isFriend { get; }
-        UserState state { get; }
-    }
+    public interface IUserProfile { }
 }

@@ -68,7 +68,6 @@ namespace javax.json
         internal override JToken Token => val;
 
         public long longValue() => (long)val;
-        public int intValue() => (int)val;
     }
 
     public class JsonBuilderFactory

@@ -77,7 +77,6 @@ namespace UnityEngine
             var clip = StateClip;
             return clip != null ? new[] { new AnimatorClipInfo { clip = clip, weight = 1f } } : new AnimatorClipInfo[0];
         }
-        public bool IsInTransition(int layerIndex) => false;
 
         T Get<T>(string name) => m_params.TryGetValue(name, out var v) && v is T t ? t : default;
         public void SetBool(string name, bool value) => m_params[name] = value;
@@ -86,7 +85,6 @@ namespace UnityEngine
         public void SetTrigger(string name) => m_params[name] = true;
         public void ResetTrigger(string name) => m_params[name] = false;
         public void SetInteger(string name, int value) => m_params[name] = value;
-        public int GetInteger(string name) => Get<int>(name);
         public void SetFloat(string name, float value) => m_params[name] = value;
         public float GetFloat(string name) => Get<float>(name);
     }

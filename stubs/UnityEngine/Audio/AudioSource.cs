@@ -13,8 +13,6 @@ namespace UnityEngine
         public bool mute;
         public bool playOnAwake = true;
         public bool ignoreListenerVolume;
-        public bool ignoreListenerPause;
-        public float spatialBlend;
         public int priority = 128;
 
         bool m_playing, m_paused;
@@ -44,7 +42,6 @@ namespace UnityEngine
             playedClips.Add(clip);
             m_playing = true; m_paused = false; m_start = Now;
         }
-        public void PlayDelayed(float delay) { Play(); m_start = Now + delay; }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
             if (clip == null) return;
@@ -67,13 +64,5 @@ namespace UnityEngine
             Engine.Resetting += () => { AudioListener.volume = 1f; AudioListener.pause = false; };
         }
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f)
-        {
-            var go = new GameObject("One shot audio");
-            go.transform.position = position;
-            var s = go.AddComponent<AudioSource>();
-            s.clip = clip; s.volume = volume; s.Play();
-            Object.Destroy(go, clip != null ? clip.length : 0f);
-        }
     }
 }

@@ -49,9 +49,7 @@ namespace UnityEngine
             return r;
         }
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => s_loaded.Values.ToArray();
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in s_loaded.Values.ToArray()) b.Unload(unloadAllObjects); }
 
-        public bool isStreamedSceneAssetBundle => GetAllScenePaths().Length > 0;
 
         static bool NameMatches(Object a, string n)
         {
@@ -63,7 +61,6 @@ namespace UnityEngine
         Object[] Assets { get { if (m_unloaded) throw new InvalidOperationException("AssetBundle has been unloaded."); return m_assets; } }
 
         /// Lower-case names of the assets, as the engine lists asset paths.
-        public string[] GetAllAssetNames() => Assets.Where(Alive).Select(a => a.name.ToLowerInvariant()).ToArray();
         public string[] GetAllScenePaths() => Engine.ScenePathsOfBundle(name).ToArray();
         public bool Contains(string n) => Assets.Any(a => NameMatches(a, n));
         public Object LoadAsset(string n) => LoadAsset(n, typeof(Object));
@@ -106,7 +103,6 @@ namespace UnityEngine
     {
         internal Object[] m_all = new Object[0];
         public Object asset => m_all.FirstOrDefault();
-        public Object[] allAssets => m_all;
     }
 
     public class AssetBundleCreateRequest : AsyncOperation

@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal Coroutines.Wait wait;
         internal int readyFrame;
         internal float resumeTime;
@@ -34,12 +33,12 @@ namespace UnityEngine
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
+        public void Reset() { }
     }
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         float m_until = -1f;
-        public float waitTime { get; set; }
+        readonly float waitTime;
         public WaitForSecondsRealtime(float time) { waitTime = time; }
         public override bool keepWaiting
         {
@@ -51,7 +50,6 @@ namespace UnityEngine
                 return w;
             }
         }
-        public override void Reset() { m_until = -1f; }
     }
     public sealed class WaitUntil : CustomYieldInstruction
     {
@@ -59,28 +57,18 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { m_p = predicate; }
         public override bool keepWaiting => !m_p();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_p;
-        public WaitWhile(Func<bool> predicate) { m_p = predicate; }
-        public override bool keepWaiting => m_p();
-    }
 
     public class AsyncOperation : YieldInstruction
     {
         bool m_done;
-        float m_progress;
         Action<AsyncOperation> m_completed;
         public virtual bool isDone => m_done;
-        public virtual float progress => m_done ? 1f : m_progress;
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
+        public virtual float progress => m_done ? 1f : 0f;
         public event Action<AsyncOperation> completed
         {
             add { if (isDone) value(this); else m_completed += value; }
             remove { m_completed -= value; }
         }
-        internal void SetProgress(float p) => m_progress = p;
         /// Marks the operation finished and raises completed.
         protected internal void SetDone()
         {
@@ -96,9 +84,9 @@ namespace UnityEngine
         internal enum Wait { NextFrame, Time, EndOfFrame, Fixed, Async, Routine }
         internal static readonly List<Coroutine> s_all = new List<Coroutine>();
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            var co = new Coroutine { owner = owner, routine = routine };
             s_all.Add(co);
             Advance(co);
             return co;

@@ -15,7 +15,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static bool isDebugBuild => false;
-        public static bool developerConsoleVisible { get; set; }
 
         static void Write(LogType t, object m) => Engine.LogHandler?.Invoke(t, m == null ? "Null" : m.ToString());
         public static void Log(object message) => Write(LogType.Log, message);
@@ -36,7 +35,6 @@ namespace UnityEngine
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
         public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args)); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }

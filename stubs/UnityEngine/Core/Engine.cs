@@ -12,15 +12,14 @@ namespace UnityEngine
         internal sealed class SceneData
         {
             public string name, path, bundle;
-            public int handle, buildIndex = -1;
+            public int handle;
             public bool isLoaded;
             public Action build;
-            public float loadTime;
             public readonly List<GameObject> roots = new List<GameObject>();
         }
-        sealed class SceneDef { public string name, bundle; public Action build; public int buildIndex = -1; }
-        sealed class InvokeEntry { public MonoBehaviour mb; public string method; public float at, repeat; }
-        sealed class PendingOp { public AsyncOperation op; public Action run; public bool needsActivation; }
+        sealed class SceneDef { public string name, bundle; public Action build; }
+        sealed class InvokeEntry { public MonoBehaviour mb; public string method; public float at; }
+        sealed class PendingOp { public AsyncOperation op; public Action run; }
 
         /// Time one Step advances, in seconds.
         public static float FrameTime = 1f / 30f;
@@ -35,7 +34,6 @@ namespace UnityEngine
         public static string StreamingAssetsPath = Path.Combine(Path.GetTempPath(), "unity-standin-streaming");
         public static string LastOpenedUrl;
         public static bool QuitRequested;
-        public static bool Paused;
 
         static readonly List<Component> s_components = new List<Component>();
         static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
@@ -49,7 +47,7 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Object[]> s_bundleStore = new Dictionary<string, Object[]>();
         internal static readonly Dictionary<string, Object> s_resources = new Dictionary<string, Object>();
         static SceneData s_active, s_ddol, s_building;
-        static int s_nextSceneHandle, s_buildCount;
+        static int s_nextSceneHandle;
 
         static void DefaultLog(LogType t, string msg) => Console.WriteLine(t == LogType.Log ? msg : $"[{t}] {msg}");
 
@@ -66,15 +64,14 @@ namespace UnityEngine
             AssetBundle.s_loaded.Clear();
             Coroutines.s_all.Clear();
             s_ddol = s_building = null;
-            s_nextSceneHandle = 0; s_buildCount = 0;
+            s_nextSceneHandle = 0;
             Time.Reset();
             Input.Reset();
             PlayerPrefs.Unload();
             Random.InitState(12345);
-            SceneManager.ClearEvents();
-            LastOpenedUrl = null; QuitRequested = false; Paused = false;
+            LastOpenedUrl = null; QuitRequested = false;
             Application.targetFrameRate = -1;
-            s_active = NewSceneData("Untitled", null, -1);
+            s_active = NewSceneData("Untitled", null);
             s_active.isLoaded = true;
             s_scenes.Add(s_active);
             Resetting?.Invoke();
@@ -135,14 +132,12 @@ namespace UnityEngine
         /// Sends OnApplicationPause(paused) to every active script, as when the app goes to or returns from background.
         public static void Pause(bool paused)
         {
-            Paused = paused;
             foreach (var mb in LiveBehaviours()) if (mb.m_go != null && mb.m_go.IsLiveActive) Lifecycle.Call(mb, "OnApplicationPause", paused, true);
         }
         /// Sends OnApplicationQuit to every active script and marks the app as quitting.
         public static void Quit()
         {
             foreach (var mb in LiveBehaviours()) if (mb.m_go != null && mb.m_go.IsLiveActive) Lifecycle.Call(mb, "OnApplicationQuit");
-            Application.RaiseQuitting();
             PlayerPrefs.Save();
             QuitRequested = true;
         }
@@ -153,17 +148,14 @@ namespace UnityEngine
         {
             s_bundleStore[bundleName] = s_bundleStore.TryGetValue(bundleName, out var old) ? old.Concat(assets).ToArray() : assets;
         }
-        /// Registers a loadable scene; a null or empty bundleName puts it in the build settings (build index in order of registration).
+        /// Registers a loadable scene; a null or empty bundleName puts it in the build settings.
         public static void AddScene(string bundleName, string sceneName, Action build)
         {
             var d = new SceneDef { name = sceneName, bundle = string.IsNullOrEmpty(bundleName) ? null : bundleName, build = build };
-            if (d.bundle == null) d.buildIndex = s_buildCount++;
             s_sceneDefs[sceneName] = d;
         }
         public static void AddResource(string path, Object obj) => s_resources[path] = obj;
         public static void SetKey(KeyCode key, bool down) => Input.Set(key, down);
-        public static void SetMouseButton(int button, bool down) => Input.Set(KeyCode.Mouse0 + button, down);
-        public static void SetMousePosition(Vector3 p) => Input.mousePosition = p;
 
         internal static void Register(Component c)
         {
@@ -239,47 +231,39 @@ namespace UnityEngine
             {
                 if (mb.m_enableCalled) { mb.m_enableCalled = false; Lifecycle.Call(mb, "OnDisable"); }
                 Coroutines.Stop(mb, _ => true);
-                CancelInvoke(mb, null);
+                CancelInvoke(mb);
             }
             else if (mb.m_awoken) Lifecycle.Call(mb, "OnDestroy");
         }
 
-        internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat)
-        {
-            if (repeat == 0f) { Debug.LogError("Invoke repeat rate has to be larger than 0.00001F"); return; }
-            s_invokes.Add(new InvokeEntry { mb = mb, method = method, at = Time.time + time, repeat = repeat });
-        }
-        internal static void CancelInvoke(MonoBehaviour mb, string method) => s_invokes.RemoveAll(i => i.mb == (object)mb && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method) => s_invokes.Any(i => i.mb == (object)mb && (method == null || i.method == method));
+        internal static void AddInvoke(MonoBehaviour mb, string method, float time) => s_invokes.Add(new InvokeEntry { mb = mb, method = method, at = Time.time + time });
+        static void CancelInvoke(MonoBehaviour mb) => s_invokes.RemoveAll(i => i.mb == (object)mb);
         static void RunInvokes()
         {
             foreach (var i in s_invokes.ToArray())
             {
                 if (!s_invokes.Contains(i) || i.at > Time.time) continue;
                 if (!Object.Alive(i.mb)) { s_invokes.Remove(i); continue; }
-                if (i.repeat > 0f) i.at += i.repeat; else s_invokes.Remove(i);
+                s_invokes.Remove(i);
                 if (!Lifecycle.Call(i.mb, i.method)) Debug.LogError($"Trying to Invoke method: {i.mb.GetType().Name}.{i.method} couldn't be called.");
             }
         }
 
         // ---- scenes ----
-        static SceneData NewSceneData(string name, string bundle, int buildIndex)
+        static SceneData NewSceneData(string name, string bundle)
         {
-            var s = new SceneData { name = name, bundle = bundle, buildIndex = buildIndex, handle = ++s_nextSceneHandle, path = $"Assets/Scenes/{name}.unity" };
+            var s = new SceneData { name = name, bundle = bundle, handle = ++s_nextSceneHandle, path = $"Assets/Scenes/{name}.unity" };
             s_allScenes[s.handle] = s;
             return s;
         }
         internal static SceneData SceneByHandle(int h) => s_allScenes.TryGetValue(h, out var s) ? s : null;
-        internal static SceneData ActiveScene => s_active;
         internal static SceneData SceneForNewObjects() => s_building ?? s_active;
         internal static SceneData DontDestroyScene()
         {
-            if (s_ddol == null) { s_ddol = NewSceneData("DontDestroyOnLoad", null, -1); s_ddol.isLoaded = true; s_ddol.path = ""; }
+            if (s_ddol == null) { s_ddol = NewSceneData("DontDestroyOnLoad", null); s_ddol.isLoaded = true; s_ddol.path = ""; }
             return s_ddol;
         }
         internal static IEnumerable<string> ScenePathsOfBundle(string bundle) => s_sceneDefs.Values.Where(d => d.bundle == bundle).Select(d => $"Assets/Scenes/{d.name}.unity");
-        internal static int SceneCountInBuildSettings => s_buildCount;
-        internal static string SceneNameOfBuildIndex(int i) => s_sceneDefs.Values.FirstOrDefault(d => d.buildIndex == i)?.name;
 
         internal static void MoveToScene(GameObject g, SceneData s)
         {
@@ -294,9 +278,7 @@ namespace UnityEngine
         internal static bool SetActive(SceneData s)
         {
             if (s == null || !s.isLoaded || s == s_ddol) return false;
-            var old = s_active;
             s_active = s;
-            if (old != s) SceneManager.RaiseActiveChanged(old != null ? new Scene(old.handle) : default, new Scene(s.handle));
             return true;
         }
 
@@ -307,21 +289,19 @@ namespace UnityEngine
             return s_sceneDefs.TryGetValue(n, out var d) ? d : s_sceneDefs.Values.FirstOrDefault(x => string.Equals(x.name, n, StringComparison.OrdinalIgnoreCase));
         }
 
-        internal static AsyncOperation QueueLoad(string nameOrPath, int buildIndex, LoadSceneMode mode, bool async)
+        internal static AsyncOperation QueueLoad(string nameOrPath, LoadSceneMode mode)
         {
-            var def = nameOrPath != null ? FindDef(nameOrPath) : s_sceneDefs.Values.FirstOrDefault(d => d.buildIndex == buildIndex);
+            var def = FindDef(nameOrPath);
             if (def == null || (def.bundle != null && !AssetBundle.s_loaded.ContainsKey(def.bundle)))
             {
-                Debug.LogError(nameOrPath != null
-                    ? $"Scene '{nameOrPath}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.\nTo add a scene to the build settings use the menu File->Build Settings..."
-                    : $"Cannot load scene: Invalid scene name (empty string) and invalid build index {buildIndex}");
+                Debug.LogError($"Scene '{nameOrPath}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.\nTo add a scene to the build settings use the menu File->Build Settings...");
                 return null;
             }
-            var sd = NewSceneData(def.name, def.bundle, def.buildIndex);
+            var sd = NewSceneData(def.name, def.bundle);
             sd.build = def.build;
             s_scenes.Add(sd);
             var op = new AsyncOperation();
-            s_ops.Add(new PendingOp { op = op, needsActivation = async, run = () => LoadNow(sd, mode) });
+            s_ops.Add(new PendingOp { op = op, run = () => LoadNow(sd, mode) });
             return op;
         }
 
@@ -340,7 +320,6 @@ namespace UnityEngine
         {
             foreach (var p in s_ops.ToArray())
             {
-                if (p.needsActivation && !p.op.allowSceneActivation) { p.op.SetProgress(0.9f); break; }
                 s_ops.Remove(p);
                 try { p.run(); } catch (Exception e) { Debug.LogException(e); }
                 p.op.SetDone();
@@ -358,10 +337,8 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); }
             finally { s_building = prev; }
             sd.isLoaded = true;
-            sd.loadTime = Time.time;
             if (mode == LoadSceneMode.Single) { SetActive(sd); Time.levelLoadTime = Time.time; }
             foreach (var r in sd.roots.ToArray()) if (!r.m_destroyed && r.m_scene == sd) Lifecycle.RefreshTree(r);
-            SceneManager.RaiseLoaded(new Scene(sd.handle), mode);
         }
 
         static void UnloadNow(SceneData s, bool pickNext = true)
@@ -369,14 +346,12 @@ namespace UnityEngine
             if (!s_scenes.Contains(s)) return;
             foreach (var r in s.roots.ToArray()) DestroyNow(r);
             s_scenes.Remove(s);
-            bool wasLoaded = s.isLoaded;
             s.isLoaded = false;
             if (s_active == s && pickNext)
             {
                 var next = s_scenes.FirstOrDefault(x => x.isLoaded);
                 if (next != null) SetActive(next); else s_active = s;
             }
-            if (wasLoaded) SceneManager.RaiseUnloaded(new Scene(s.handle));
         }
     }
 }

@@ -70,8 +70,7 @@ namespace UnityEngine
                 return null;
             }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) == null) AddComponent(req);
+                if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             if (!(c is Transform) && type.Assembly != typeof(Object).Assembly) Clone.FillDefaults(c);
             c.m_go = this;
@@ -137,9 +136,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.LoadedRoots().SelectMany(r => r.Tree(false)).Where(g => g.m_tag == tag).ToArray();
 
         public void SendMessage(string m) => SendMessage(m, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string m, object v) => SendMessage(m, v, SendMessageOptions.RequireReceiver);

@@ -31,7 +31,6 @@ namespace UnityEngine
         }
 
         public Vector2 anchoredPosition { get => m_anchored; set { m_anchored = value; hasChanged = true; } }
-        public Vector3 anchoredPosition3D { get => new Vector3(m_anchored.x, m_anchored.y, m_localPosition.z); set { m_anchored = value; m_localPosition.z = value.z; } }
         public Vector2 sizeDelta { get => m_sizeDelta; set => m_sizeDelta = value; }
         public Vector2 anchorMin { get => m_anchorMin; set => m_anchorMin = value; }
         public Vector2 anchorMax { get => m_anchorMax; set => m_anchorMax = value; }
@@ -71,17 +70,5 @@ namespace UnityEngine
             var s = m_sizeDelta; s[i] = size; m_sizeDelta = s;
             var p = m_anchored; p[i] = end ? -inset - size * (1f - m_pivot[i]) : inset + size * m_pivot[i]; m_anchored = p;
         }
-        public void GetLocalCorners(Vector3[] c)
-        {
-            var r = rect;
-            c[0] = new Vector3(r.xMin, r.yMin); c[1] = new Vector3(r.xMin, r.yMax); c[2] = new Vector3(r.xMax, r.yMax); c[3] = new Vector3(r.xMax, r.yMin);
-        }
-        public void GetWorldCorners(Vector3[] c)
-        {
-            GetLocalCorners(c);
-            var m = localToWorldMatrix;
-            for (int i = 0; i < 4; i++) c[i] = m.MultiplyPoint3x4(c[i]);
-        }
-        public void ForceUpdateRectTransforms() { }
     }
 }

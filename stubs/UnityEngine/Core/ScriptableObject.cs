@@ -51,7 +51,6 @@ namespace UnityEngine
             Engine.AddPending(r, () => r.m_asset = Load(path, type));
             return r;
         }
-        public static void UnloadAsset(Object o) { }
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();

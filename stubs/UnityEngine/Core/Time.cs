@@ -17,9 +17,6 @@ namespace UnityEngine
         public static float timeSinceLevelLoad => s_time - levelLoadTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime => s_fixedTime;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float smoothDeltaTime => s_delta;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale
         {
             get => s_timeScale;

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public bool isTrigger;
-        public float contactOffset = 0.01f;
 
         public Rigidbody attachedRigidbody => gameObject != null ? gameObject.GetComponentInParent<Rigidbody>(true) : null;
 
@@ -29,13 +28,6 @@ namespace UnityEngine
 
         // Local centre and half extents of the shape.
         internal virtual void LocalBox(out Vector3 center, out Vector3 extents) { center = Vector3.zero; extents = Vector3.zero; }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position)
-        {
-            Bounds b = bounds;
-            return Vector3.Max(b.min, Vector3.Min(b.max, position));
-        }
-        public Vector3 ClosestPoint(Vector3 position) => ClosestPointOnBounds(position);
     }
 
     public class BoxCollider : Collider
@@ -69,18 +61,6 @@ namespace UnityEngine
             c = center;
             float half = Math.Max(height * 0.5f, radius);
             e = new Vector3(direction == 0 ? half : radius, direction == 1 ? half : radius, direction == 2 ? half : radius);
-        }
-    }
-
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh;
-        public bool convex;
-        internal override void LocalBox(out Vector3 c, out Vector3 e)
-        {
-            if (sharedMesh == null) { c = e = Vector3.zero; return; }
-            Bounds b = sharedMesh.bounds;
-            c = b.center; e = b.extents;
         }
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
         public Vector3 normal { get; internal set; }
         public Collider thisCollider { get; internal set; }
         public Collider otherCollider { get; internal set; }
-        public float separation { get; internal set; }
     }
 
     public class Collision
@@ -17,16 +16,8 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; internal set; }
         public Vector3 impulse { get; internal set; }
         public ContactPoint[] contacts { get; internal set; }
-        public int contactCount => contacts.Length;
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null;
         public Transform transform => gameObject != null ? gameObject.transform : null;
-        public ContactPoint GetContact(int index) => contacts[index];
-        public int GetContacts(ContactPoint[] buffer)
-        {
-            int n = System.Math.Min(buffer.Length, contacts.Length);
-            System.Array.Copy(contacts, buffer, n);
-            return n;
-        }
     }
 
     public struct RaycastHit

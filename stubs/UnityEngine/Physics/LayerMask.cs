@@ -16,7 +16,6 @@ namespace UnityEngine
         public static implicit operator LayerMask(int v) => new LayerMask { m_Mask = v };
 
         public static int NameToLayer(string layerName) => System.Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

@@ -11,27 +11,12 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
 
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-        public static float sleepThreshold = 0.005f;
-        public static bool queriesHitTriggers = true;
-
-        static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
-        static Physics()
-        {
-            Engine.Resetting += () => { ignored.Clear(); gravity = new Vector3(0f, -9.81f, 0f); sleepThreshold = 0.005f; queriesHitTriggers = true; };
-        }
-        static (int, int) Pair(Collider a, Collider b) { int x = a.GetInstanceID(), y = b.GetInstanceID(); return x < y ? (x, y) : (y, x); }
-
-        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-        {
-            if (ignore) ignored.Add(Pair(collider1, collider2)); else ignored.Remove(Pair(collider1, collider2));
-        }
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2) => ignored.Contains(Pair(collider1, collider2));
+        public const float sleepThreshold = 0.005f;
 
         // Live, enabled colliders on active objects, on a layer in the mask, triggers per the query rule.
         static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
         {
-            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            bool triggers = q != QueryTriggerInteraction.Ignore;
             foreach (var c in Object.FindObjectsOfType<Collider>())
                 if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger))
                     yield return c;
@@ -88,44 +73,21 @@ namespace UnityEngine
             return hits.OrderBy(h => h.distance).ToList();
         }
 
-        static bool First(List<RaycastHit> hits, out RaycastHit hitInfo)
-        {
-            hitInfo = hits.Count > 0 ? hits[0] : default;
-            return hits.Count > 0;
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => First(Sweep(origin, direction, maxDistance, Vector3.zero, false, layerMask, queryTriggerInteraction), out hitInfo);
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Sweep(origin, direction, maxDistance, Vector3.zero, false, layerMask, queryTriggerInteraction).ToArray();
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
 
-        // Single casts skip colliders the shape already overlaps at its start, as the engine does; the *All casts report them at distance 0.
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => First(Sweep(origin, direction, maxDistance, Vector3.one * radius, false, layerMask, queryTriggerInteraction), out hitInfo);
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+        // The *All casts report colliders the shape already overlaps at its start at distance 0.
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Sweep(origin, direction, maxDistance, Vector3.one * radius, true, layerMask, queryTriggerInteraction).ToArray();
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
 
         // ---- contact delivery (stand-in only) ----
         // Delivers OnCollisionEnter to both sides. relativeVelocity is what a's side reports (other's velocity minus a's); b's side gets it negated.
-        public static void DispatchCollision(Collider a, Collider b, Vector3 point, Vector3 relativeVelocity) => Dispatch("OnCollisionEnter", a, b, point, relativeVelocity, null);
-        public static void DispatchCollision(Collider a, Collider b, Vector3 point, Vector3 relativeVelocity, Vector3 normal) => Dispatch("OnCollisionEnter", a, b, point, relativeVelocity, normal);
+        public static void DispatchCollision(Collider a, Collider b, Vector3 point, Vector3 relativeVelocity) => Dispatch("OnCollisionEnter", a, b, point, relativeVelocity);
 
-        static void Dispatch(string message, Collider a, Collider b, Vector3 point, Vector3 relativeVelocity, Vector3? normal)
+        static void Dispatch(string message, Collider a, Collider b, Vector3 point, Vector3 relativeVelocity)
         {
-            if (!a || !b || GetIgnoreCollision(a, b)) return;
-            Vector3 nA = normal ?? SurfaceNormal(b, point);
+            if (!a || !b) return;
+            Vector3 nA = SurfaceNormal(b, point);
             if (nA == Vector3.zero) nA = relativeVelocity.normalized;
             Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
             float ma = ra != null && !ra.isKinematic ? ra.mass : float.PositiveInfinity;
@@ -161,11 +123,10 @@ namespace UnityEngine
 
         // Delivers OnTriggerEnter to both sides: each side's collider object and its body's object get the other collider.
         public static void DispatchTrigger(Collider trigger, Collider other) => DispatchTriggerMessage("OnTriggerEnter", trigger, other);
-        public static void DispatchTriggerStay(Collider trigger, Collider other) => DispatchTriggerMessage("OnTriggerStay", trigger, other);
 
         static void DispatchTriggerMessage(string message, Collider trigger, Collider other)
         {
-            if (!trigger || !other || GetIgnoreCollision(trigger, other)) return;
+            if (!trigger || !other) return;
             foreach (var (self, them) in new[] { (trigger, other), (other, trigger) })
             {
                 Rigidbody body = self.attachedRigidbody;

@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
 
         public bool HasProperty(string n) => Find(n) >= 0;
         public bool HasProperty(int id) => HasProperty(Shader.IDToName(id));
@@ -48,8 +46,6 @@ namespace UnityEngine
         public Texture GetTexture(string n) => Get<Texture>(n, null);
         public Texture GetTexture(int id) => GetTexture(Shader.IDToName(id));
         public void SetTextureOffset(string n, Vector2 v) => Set(n + "_ST.offset", v);
-        public Vector2 GetTextureOffset(string n) => Get(n + "_ST.offset", Vector2.zero);
         public void SetTextureScale(string n, Vector2 v) => Set(n + "_ST.scale", v);
-        public Vector2 GetTextureScale(string n) => Get(n + "_ST.scale", Vector2.one);
     }
 }

@@ -20,7 +20,6 @@ namespace UnityEngine
 
         public Vector3[] vertices { get => (Vector3[])m_vertices.Clone(); set { m_vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); RecalculateBounds(); } }
         public Vector3[] normals { get => (Vector3[])m_normals.Clone(); set => m_normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
-        public Vector4[] tangents { get => (Vector4[])m_tangents.Clone(); set => m_tangents = (Vector4[])(value ?? new Vector4[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])m_uv.Clone(); set => m_uv = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public Vector2[] uv2 { get => (Vector2[])m_uv2.Clone(); set => m_uv2 = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public Color[] colors { get => (Color[])m_colors.Clone(); set => m_colors = (Color[])(value ?? new Color[0]).Clone(); }
@@ -34,12 +33,10 @@ namespace UnityEngine
         }
 
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
-        public void GetVertices(List<Vector3> v) { v.Clear(); v.AddRange(m_vertices); }
         public void SetNormals(List<Vector3> v) => normals = v.ToArray();
         public void SetColors(List<Color> v) => colors = v.ToArray();
         public void SetColors(List<Color32> v) => colors32 = v.ToArray();
         public void SetUVs(int channel, List<Vector2> v) { if (channel == 0) uv = v.ToArray(); else if (channel == 1) uv2 = v.ToArray(); }
-        public void GetUVs(int channel, List<Vector2> v) { v.Clear(); v.AddRange(channel == 0 ? m_uv : m_uv2); }
         public void SetTriangles(int[] t, int submesh, bool calculateBounds = true)
         {
             if (submesh >= m_sub.Count) subMeshCount = submesh + 1;
@@ -47,7 +44,6 @@ namespace UnityEngine
             if (calculateBounds) RecalculateBounds();
         }
         public void SetTriangles(List<int> t, int submesh, bool calculateBounds = true) => SetTriangles(t.ToArray(), submesh, calculateBounds);
-        public int[] GetTriangles(int submesh) => (int[])m_sub[submesh].t.Clone();
 
         public void Clear(bool keepVertexLayout = true)
         {
@@ -66,20 +62,6 @@ namespace UnityEngine
         }
 
         // Each vertex normal is the normalised sum of the face normals of the triangles that use it.
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_vertices.Length];
-            foreach (var tris in m_sub.Select(s => s.t))
-                for (int i = 0; i + 2 < tris.Length; i += 3)
-                {
-                    Vector3 a = m_vertices[tris[i]], b = m_vertices[tris[i + 1]], c = m_vertices[tris[i + 2]];
-                    Vector3 f = Vector3.Cross(b - a, c - a);
-                    n[tris[i]] += f; n[tris[i + 1]] += f; n[tris[i + 2]] += f;
-                }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_normals = n;
-        }
-        public void RecalculateTangents() { m_tangents = new Vector4[m_vertices.Length]; }
 
         // Arrays are never handed out or kept by reference, so the copy may share them.
         internal Mesh Copy() => new Mesh

@@ -33,13 +33,6 @@ namespace UnityEngine
             public bool loop { get => ps.m_loop; set => ps.m_loop = value; }
             public bool playOnAwake { get => ps.m_playOnAwake; set => ps.m_playOnAwake = value; }
             public MinMaxGradient startColor { get => ps.m_startColor; set => ps.m_startColor = value; }
-            public MinMaxCurve startLifetime { get => ps.m_startLifetime; set => ps.m_startLifetime = value; }
-            public MinMaxCurve startSpeed { get => ps.m_startSpeed; set => ps.m_startSpeed = value; }
-            public MinMaxCurve startSize { get => ps.m_startSize; set => ps.m_startSize = value; }
-            public MinMaxCurve startDelay { get => ps.m_startDelay; set => ps.m_startDelay = value; }
-            public float simulationSpeed { get => ps.m_simulationSpeed; set => ps.m_simulationSpeed = value; }
-            public bool useUnscaledTime { get => ps.m_unscaled; set => ps.m_unscaled = value; }
-            public int maxParticles { get => ps.m_maxParticles; set => ps.m_maxParticles = value; }
         }
 
         public struct EmissionModule
@@ -47,7 +40,6 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
             public bool enabled { get => ps.m_emission; set => ps.m_emission = value; }
-            public MinMaxCurve rateOverTime { get => ps.m_rate; set => ps.m_rate = value; }
         }
 
         float m_duration = 5f, m_simulationSpeed = 1f;
@@ -60,7 +52,6 @@ namespace UnityEngine
         float m_start, m_pausedAt;
 
         public MainModule main => new MainModule(this);
-        public EmissionModule emission => new EmissionModule(this);
 
         float Now => m_unscaled ? Time.unscaledTime : Time.time;
         float Elapsed => (m_paused ? m_pausedAt : Now - m_start) * m_simulationSpeed;
@@ -68,8 +59,6 @@ namespace UnityEngine
 
         public bool isPlaying => Running && !m_paused;
         public bool isPaused => Running && m_paused;
-        public bool isStopped => !Running;
-        public bool isEmitting => isPlaying && m_emission;
         public float time => Running ? (m_loop && m_duration > 0f ? Elapsed % m_duration : Elapsed) : 0f;
         public bool IsAlive(bool withChildren = true) => Systems(withChildren).Any(p => p.Running);
 

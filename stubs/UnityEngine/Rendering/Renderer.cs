@@ -14,7 +14,6 @@ namespace UnityEngine
         public bool receiveShadows = true;
 
         public Material sharedMaterial { get => m_materials.Length > 0 ? m_materials[0] : null; set { m_materials = new[] { value }; m_instanced = false; } }
-        public Material[] sharedMaterials { get => (Material[])m_materials.Clone(); set { m_materials = (Material[])value.Clone(); m_instanced = false; } }
 
         // First use gives this renderer its own copies of its materials, as the engine does.
         public Material material { get => materials.FirstOrDefault(); set { m_materials = new[] { value }; m_instanced = true; } }
@@ -68,15 +67,12 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] m_positions = { Vector3.zero, Vector3.forward };
-        public bool useWorldSpace = true;
 
         public int positionCount
         {
             get => m_positions.Length;
             set { var p = new Vector3[value]; System.Array.Copy(m_positions, p, System.Math.Min(value, m_positions.Length)); m_positions = p; }
         }
-        public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
-        public Vector3 GetPosition(int index) => m_positions[index];
         public void SetPositions(Vector3[] positions) => System.Array.Copy(positions, m_positions, System.Math.Min(positions.Length, m_positions.Length));
         public int GetPositions(Vector3[] positions)
         {

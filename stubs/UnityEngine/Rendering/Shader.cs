@@ -13,12 +13,6 @@ namespace UnityEngine
             if (!found.TryGetValue(name, out var s)) found[name] = s = new Shader { name = name };
             return s;
         }
-        public static int PropertyToID(string name)
-        {
-            int i = propertyNames.IndexOf(name);
-            if (i < 0) { i = propertyNames.Count; propertyNames.Add(name); }
-            return i;
-        }
         internal static string IDToName(int id) => propertyNames[id];
         public static void WarmupAllShaders() { }
     }

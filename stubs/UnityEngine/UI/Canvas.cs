@@ -8,14 +8,10 @@ namespace UnityEngine
     {
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera;
-        public int sortingOrder;
-        public bool overrideSorting;
-        public float planeDistance = 100f;
         float m_scale = 1f;
 
         public float scaleFactor { get => m_scale; set { m_scale = value; FitRoot(); } }
         public bool isRootCanvas { get { var p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }
-        public Canvas rootCanvas { get { var c = this; for (var p = transform.parent; p != null; p = p.parent) { var o = p.GetComponent<Canvas>(); if (o != null) c = o; } return c; } }
         internal Camera EventCamera => renderMode == RenderMode.ScreenSpaceOverlay || (renderMode == RenderMode.ScreenSpaceCamera && worldCamera == null) ? null : worldCamera;
 
         void OnEnable() => FitRoot();
@@ -32,10 +28,6 @@ namespace UnityEngine
         }
 
         /// Rebuilds the geometry of every dirty graphic.
-        public static void ForceUpdateCanvases()
-        {
-            foreach (var g in Object.FindObjectsOfType<UI.Graphic>()) g.Rebuild();
-        }
     }
 
     public sealed class CanvasGroup : Behaviour

@@ -57,8 +57,6 @@ namespace UnityEngine.EventSystems
         public int depth;
         public int index;
         public Vector2 screenPosition;
-        public Vector3 worldPosition;
-        public bool isValid => module != null && gameObject != null;
     }
 
     public abstract class BaseRaycaster : UIBehaviour

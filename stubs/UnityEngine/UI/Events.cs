@@ -35,8 +35,6 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> m_calls = new List<Delegate>();
         protected void Add(Delegate d) { if (d != null) m_calls.Add(d); }
         protected void Remove(Delegate d) { int i = m_calls.LastIndexOf(d); if (i >= 0) m_calls.RemoveAt(i); }
-        public void RemoveAllListeners() => m_calls.Clear();
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
         /// <summary>Stand-in for the editor's wiring: call must be an instance method of a UnityEngine.Object.</summary>
         protected void AddPersistent(Delegate call, bool hasArgument, object argument)

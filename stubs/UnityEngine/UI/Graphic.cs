@@ -17,8 +17,6 @@ namespace UnityEngine.UI
     {
         public readonly List<UIVertex> vertices = new List<UIVertex>();
         public readonly List<int> indices = new List<int>();
-        public int currentVertCount => vertices.Count;
-        public int currentIndexCount => indices.Count;
         public void Clear() { vertices.Clear(); indices.Clear(); }
         public void AddVert(UIVertex v) => vertices.Add(v);
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0) => vertices.Add(new UIVertex { position = position, color = color, uv0 = uv0, normal = Vector3.back });
@@ -48,12 +46,6 @@ namespace UnityEngine.UI
 
         protected virtual void OnEnable() => SetAllDirty();
 
-        internal void Rebuild()
-        {
-            if (!m_dirty || !isActiveAndEnabled) return;
-            m_dirty = false;
-            UpdateGeometry();
-        }
 
         protected virtual void UpdateGeometry() => OnPopulateMesh(mesh);
 
@@ -86,7 +78,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable = true;
     }
 
     public class Image : MaskableGraphic
@@ -100,7 +91,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] Texture m_Texture;
         public Texture texture { get => m_Texture; set { m_Texture = value; SetMaterialDirty(); } }
-        public Rect uvRect = new Rect(0, 0, 1, 1);
         public override Texture mainTexture => m_Texture;
     }
 

@@ -44,7 +44,6 @@ namespace UnityEngine.UI
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected override bool Vertical => true; }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected override bool Vertical => false; }
 
     public static class LayoutRebuilder
     {
@@ -60,7 +59,6 @@ namespace UnityEngine.UI
                 g.SetLayout();
             }
         }
-        public static void ForceRebuildLayoutImmediate(RectTransform rect) => MarkLayoutForRebuild(rect);
     }
 
     [RequireComponent(typeof(Canvas))]
@@ -71,7 +69,6 @@ namespace UnityEngine.UI
         public float scaleFactor = 1f;
         public Vector2 referenceResolution = new Vector2(800, 600);
         public float matchWidthOrHeight;
-        public float referencePixelsPerUnit = 100f;
 
         /// The scale the canvas gets: with ScaleWithScreenSize, the log-space blend of the width and height ratios.
         public float ComputedScale
@@ -92,7 +89,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public bool ignoreReversedGraphics = true;
         public override Camera eventCamera { get { var c = GetComponent<Canvas>(); return c != null ? c.EventCamera : null; } }
 
         /// Every raycast-target graphic of this canvas under the point, topmost (last in hierarchy order) first.

@@ -10,7 +10,6 @@ namespace UnityEngine.Video
     public class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
-        public delegate void ErrorEventHandler(VideoPlayer source, string message);
 
         /// Stand-in: the length in seconds of any video played from a url (there is no file to read it from).
         public static double urlVideoLength = 2.0;
@@ -26,7 +25,6 @@ namespace UnityEngine.Video
         public float playbackSpeed = 1f;
 
         public event EventHandler loopPointReached, prepareCompleted, started;
-        public event ErrorEventHandler errorReceived;
 
         public VideoClip clip { get => m_clip; set { m_clip = value; source = VideoSource.VideoClip; isPrepared = false; } }
         public string url { get => m_url; set { m_url = value; source = VideoSource.Url; isPrepared = false; } }
@@ -58,11 +56,8 @@ namespace UnityEngine.Video
         public void Stop() { s_awoken.AddOrUpdate(this, null); isPlaying = isPaused = isPrepared = false; time = 0; }
 
         public void EnableAudioTrack(ushort trackIndex, bool enabled) => m_trackEnabled[trackIndex] = enabled;
-        public bool IsAudioTrackEnabled(ushort trackIndex) => !m_trackEnabled.TryGetValue(trackIndex, out var e) || e;
         public void SetDirectAudioMute(ushort trackIndex, bool mute) => m_directMute[trackIndex] = mute;
-        public bool GetDirectAudioMute(ushort trackIndex) => m_directMute.TryGetValue(trackIndex, out var m) && m;
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source) => m_targets[trackIndex] = source;
-        public AudioSource GetTargetAudioSource(ushort trackIndex) => m_targets.TryGetValue(trackIndex, out var s) ? s : null;
 
         void Raise(EventHandler h)
         {

@@ -28,7 +28,6 @@ namespace RentaLia.BI
         static string playerId;
         static int batchSize = 20;
         static double flushSeconds = 30;
-        static MetricsPriority minimumPriority = MetricsPriority.Low;
         static DateTime lastFlush = DateTime.UtcNow;
 
         public static void SetDeviceInformation(string platform, string osVersion, string model, string appVersion, string bundleId, string language, IDictionary<string, string> ids)
@@ -67,8 +66,8 @@ namespace RentaLia.BI
         }
 
         /// <summary>
-        /// Optional settings: "batch_size" (events per send), "flush_seconds" (oldest a batch may
-        /// get before a send) and "min_priority" (Low, Normal or High; lower events are refused).
+        /// Optional settings: "batch_size" (events per send) and "flush_seconds" (oldest a batch may
+        /// get before a send).
         /// </summary>
         public static void Configure(JObject config)
         {
@@ -78,19 +77,14 @@ namespace RentaLia.BI
             }
             batchSize = Math.Max(1, (int?)config["batch_size"] ?? batchSize);
             flushSeconds = (double?)config["flush_seconds"] ?? flushSeconds;
-            string priority = (string)config["min_priority"];
-            if (priority != null)
-            {
-                minimumPriority = (MetricsPriority)Enum.Parse(typeof(MetricsPriority), priority, true);
-            }
         }
 
         /// <summary>
-        /// Returns false when the event is not queued: before Init, or below the minimum priority.
+        /// Returns false when the event is not queued, before Init.
         /// </summary>
         public static bool LogEvent(string eventName, JObject eventData, MetricsPriority priority = MetricsPriority.Normal)
         {
-            if (endpoint == null || priority < minimumPriority)
+            if (endpoint == null)
             {
                 return false;
             }
@@ -115,7 +109,7 @@ namespace RentaLia.BI
         /// <summary>
         /// Sends the queued events that fit in one request, unless a request is still pending.
         /// </summary>
-        public static void Flush()
+        static void Flush()
         {
             if (endpoint == null || queue.Count == 0 || endpoint.RequestPending)
             {
