@@ -17,7 +17,15 @@ namespace Host
                 Engine.LogHandler = (type, message) => Console.WriteLine(type == LogType.Log ? message : "[" + type + "] " + message);
                 Console.WriteLine("game server stand-in on " + server.Url);
                 GameContent.Boot();
-                bool ready = Engine.RunUntil(GameContent.TitleReady, 1800);
+                // Frames are paced to the wall clock, as the engine runs them (Bootup waits two real seconds).
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                bool ready = Engine.RunUntil(() =>
+                {
+                    if (GameContent.TitleReady()) return true;
+                    double ahead = Time.frameCount * Engine.FrameTime - clock.Elapsed.TotalSeconds;
+                    if (ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+                    return false;
+                }, 1800);
                 Console.WriteLine(ready ? "Title screen ready after " + Time.frameCount + " frames" : "Title screen not ready after " + Time.frameCount + " frames");
                 return ready ? 0 : 1;
             }
