@@ -49,7 +49,7 @@ namespace Host
             I2.Loc.LocalizationManager.AddTranslation("PrivacyPolicyURL", "https://privacy.example/");
             I2.Loc.LocalizationManager.AddTranslation("SupportURL", "https://support.example/");
             I2.Loc.LocalizationManager.AddTranslation("MoreGamesURL", "https://games.example/[PLATFORM]?source=[SOURCE]&id=[AD_ID]");
-            I2.Loc.LocalizationManager.AddTranslation("ShareURL", "https://share.example/wreckingcrew");
+            I2.Loc.LocalizationManager.AddTranslation("ShareURL", "https://share.example/game");
             I2.Loc.LocalizationManager.AddTranslation("ShareDescription", "Chapter {0} level {1}: {2} points, {3} stars");
 
             BuildInventory();
@@ -396,7 +396,7 @@ namespace Host
                 s_crew.Add(crew);
             }
 
-            var chapters = new[] { BuildChapter(1, 0, 4), BuildChapter(2, 6, 3) };
+            var chapters = new[] { BuildChapter(1, 0, 20), BuildChapter(2, 6, 3) };
             var list = Prefab("inventory", "Chapter List", "chapter-list").AddComponent<ChapterList>();
             list.chapterRefs = chapters.Select(c => Ref(c)).ToList();
 
@@ -474,7 +474,7 @@ namespace Host
         }
 
         /// The level data each chapter-1 level holds: 1-1 the fire tutorial, 1-2 the eviction mode (from its mode data),
-        /// 1-3 wind with its tutorial, 1-4 none; the others carry a clean-slate mode in their scene (half the blocks).
+        /// 1-3 wind with its tutorial; the others carry a clean-slate mode in their scene (half the blocks).
         static void ConfigureLevel(LevelDataObject level, int index)
         {
             if (index == 1) level.tutorialObjectsRef = new[] { Ref("tutorial-fire") };
@@ -507,7 +507,8 @@ namespace Host
         static void BuildLevelScene(LevelDataObject level)
         {
             int index = Levels.IndexOf(level) + 1;
-            var data = new GameObject("Level Data").AddComponent<LevelData>();
+            // Level 1-5 is the upgrade tutorial's level, its Level Data named as the HUD looks for it.
+            var data = new GameObject(index == 5 ? new GoToUpgradeTutorial().tutorialLevelName : "Level Data").AddComponent<LevelData>();
             data.levelDataObjectRef = level.GetComponent<UniqueID>();
             Tower("Tower", 0f, 3, 4);
             if (index == 2)
@@ -579,8 +580,15 @@ namespace Host
 
             var mode = Prefab(null, "Eviction Mode", null).AddComponent<GameLevelModeEviction>();
             Prefab("levelcommon", "Eviction", "mode-eviction").AddComponent<DataGameMode>().gameModePrefab = mode;
-            HudPrefab("Fire Tutorial", "levelcommon", "tutorial-fire").AddComponent<FireTutorial>();
-            HudPrefab("Wind Tutorial", "levelcommon", "tutorial-wind").AddComponent<WindTutorial>();
+            // The level tutorials: their own canvas over the screened HUD, a tap dismisses, the close animation's event closes.
+            var fire = HudPrefab("Fire Tutorial", "levelcommon", "tutorial-fire");
+            Overlay(fire);
+            Events(fire, ("Out", false, "CloseAnimDone"));
+            Button(fire, "Dismiss", fire.AddComponent<FireTutorial>().DismissPopup);
+            var wind = HudPrefab("Wind Tutorial", "levelcommon", "tutorial-wind");
+            Overlay(wind);
+            Events(wind, ("Out", true, "CloseAnimDone"));
+            Button(wind, "Dismiss", wind.AddComponent<WindTutorial>().DismissPopup);
             var moreShots = Content<RefillEnergy>("Get More Shots", "popup-get-more-shots");
             moreShots.popupImage = Art("more shots");
             moreShots.energyPrice = Cost(5, s_diamonds);
@@ -692,6 +700,7 @@ namespace Host
             hud.windIndicator.arrow = Child(hud.windIndicator.gameObject, "Arrow").transform;
             hud.windIndicator.label = Label(hud.windIndicator.gameObject, "Label");
             hud.windIndicator.particles = Add<ParticleSystem>(hud.windIndicator.gameObject, "Particles");
+            Button(hudGo, "Pause", hud.PauseScreen);
             hud.slingAnimator = Anim(Child(hudGo, "Sling Button"), "In", "Out");
             hud.storeButtonsAnimator = Anim(Child(hudGo, "Store Buttons"), "Show");
             hud.gotoUpgradeTutorialPrefab = HudPrefab("Go To Upgrade Tutorial").AddComponent<GoToUpgradeTutorial>();
@@ -1413,7 +1422,7 @@ namespace Host
             up.returnToLevelPopup = Child(upGo, "Return To Level");
             Button(up.returnToLevelPopup, "Play", up.ReturnPopupDismiss);
             up.returnToLevelPopup.SetActive(false);
-            up.levelDataRef = Ref("level-1-4");
+            up.levelDataRef = Ref("level-1-5");
             up.bundleStartTimerRef = Ref("bundle-coins-small");
 
             var effectGo = Prefab("levelcommon", "Energy Use Effect", "effect-energy-use");

@@ -48,7 +48,8 @@ namespace RentaLia.Tests
                 Host.GameContent.Boot();
                 Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the title screen never got ready");
                 var owned = Host.GameContent.Levels.Select(l => PlayerInventory.Instance.HasItem(l.gameObject));
-                Assert.Equal(new[] { true, true, true, false }, owned);
+                Assert.Equal(new[] { true, true, true }, owned.Take(3));
+                Assert.DoesNotContain(true, owned.Skip(3));
             }
         }
 

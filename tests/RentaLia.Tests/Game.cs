@@ -57,6 +57,13 @@ namespace RentaLia.Tests
             RunUntil(() => false, 15);
         }
 
+        /// Taps the open level tutorial's Dismiss and waits for its close animation to close it.
+        public static void DismissTutorial(Manager m)
+        {
+            Click(Find(m.hud.popupObj, "Dismiss"));
+            Assert.True(RunUntil(() => m.hud.popupObj == null || !m.hud.popupObj.GetComponent<InGameTutorial>()), "the tutorial never closed");
+        }
+
         /// From the ready title to the menus, the intro already watched.
         public static MenuManager ToMenus()
         {
@@ -72,6 +79,37 @@ namespace RentaLia.Tests
             Assert.True(RunUntil(() => (menus = UnityEngine.Object.FindObjectOfType<MenuManager>()) != null && menus.menuStateMachine.currentMenu != null
                 && !SceneLoader.Instance.IsLoadingScenesCurrently && UIInput.Reachable(menus.gameObject), 1200), "the menus never opened");
             return menus;
+        }
+
+        /// The centred chapter panel of Chapter Select's swipe area (drawn last).
+        public static ChapterPanel Middle(GameObject area) => area.transform.GetChild(area.transform.childCount - 1).GetComponent<ChapterPanel>();
+
+        /// From the ready title (or the open menus) to chapter 1's Level Select, through Chapter Select's Play.
+        public static MenuManager ToLevelSelect(MenuManager menus = null)
+        {
+            menus = menus ?? ToMenus();
+            if (!(menus.menuStateMachine.currentMenu is LevelSelect))
+                Click(Middle(((ChapterSelect)menus.menuStateMachine.currentMenu).chapterSwipeArea.gameObject).playButton);
+            Assert.True(RunUntil(() => menus.menuStateMachine.currentMenu is LevelSelect && UIInput.Reachable(menus.gameObject)), "Level Select never opened");
+            return menus;
+        }
+
+        /// Plays level n of chapter 1 as the player does, from the ready title through its Level Select panel (the game spends
+        /// its energy); the levels up to it are owned first, as a player who has come that far. Returns the started level's Manager.
+        public static Manager Play(int levelNumber)
+        {
+            foreach (var level in Host.GameContent.Levels.Take(levelNumber)) if (!PlayerInventory.Instance.HasItem(level.gameObject)) PlayerInventory.Instance.AddItem(level.gameObject, 1);
+            var panel = ToLevelSelect(Host.GameContent.Title != null ? null : InMenus()).menuStateMachine.currentMenu.GetComponentsInChildren<LevelPanel>()[levelNumber - 1];
+            bool started = false;
+            Action onStart = () => started = true;
+            Manager.onLevelStart += onStart;
+            try
+            {
+                Click(panel.playButton.gameObject);
+                Assert.True(RunUntil(() => started, 3000), "level " + levelNumber + " never started");
+            }
+            finally { Manager.onLevelStart -= onStart; }
+            return Manager.Instance;
         }
 
         public void Dispose()

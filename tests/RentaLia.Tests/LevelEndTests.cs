@@ -15,13 +15,6 @@ namespace RentaLia.Tests
     {
         static readonly Vector2 Press = new Vector2(540f, 600f);
 
-        static Manager Play(int levelNumber)
-        {
-            var m = GameContent.PlayLevel(GameContent.Levels[levelNumber - 1], 3000);
-            Assert.NotNull(m);
-            return m;
-        }
-
         static PlayerBall Throw(Manager m)
         {
             Assert.True(Game.RunUntil(() => m.isShootingAllowed() && m.hud.popupObj == null, 300));
@@ -59,10 +52,8 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(4);
-                Engine.SetKey(KeyCode.Escape, true);
-                Engine.Step();
-                Engine.SetKey(KeyCode.Escape, false);
+                var m = Game.Play(4);
+                Click(m.hud, "Pause");
                 var pause = Screen<Pause>(m);
                 Engine.Step();
                 Assert.Equal(0f, Time.timeScale);
@@ -75,7 +66,9 @@ namespace RentaLia.Tests
                 Assert.Null(m.hud.popupObj);
                 Throw(m);
 
-                m.hud.PauseScreen();
+                Engine.SetKey(KeyCode.Escape, true);
+                Engine.Step();
+                Engine.SetKey(KeyCode.Escape, false);
                 pause = Screen<Pause>(m);
                 Engine.Step();
                 int energy = Energy.GetEnergy();
@@ -89,7 +82,7 @@ namespace RentaLia.Tests
                 Assert.Equal(1f, Time.timeScale);
                 Assert.Equal(3, m.hud.crewSelect.RemainingCrew());
 
-                m.hud.PauseScreen();
+                Click(m.hud, "Pause");
                 pause = Screen<Pause>(m);
                 Engine.Step();
                 Click(pause, "Buttons/Quit");
@@ -105,8 +98,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(4);
-                Energy.AdjustEnergy(-10); // the level's cost, as Level Select spends it
+                var m = Game.Play(4);
                 int coins = Coins.GetCoins(), energy = Energy.GetEnergy();
                 var gold = Object.FindObjectOfType<DestructibleTower>().blockList[11];
                 gold.blockMat.AddSpecialBlock(new GoldBlockConfig());
@@ -148,7 +140,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(4);
+                var m = Game.Play(4);
                 int diamonds = Diamonds.GetDiamonds();
                 Click(OutOfShots(m), "Buy");
                 Assert.Equal(diamonds - 5, Diamonds.GetDiamonds());
@@ -192,8 +184,8 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(3);
-                m.hud.popupObj.GetComponent<WindTutorial>().CloseAnimDone();
+                var m = Game.Play(3);
+                Game.DismissTutorial(m);
                 Win(m);
                 var victory = Screen<Victory>(m);
                 int energy = Energy.GetEnergy();
@@ -203,7 +195,7 @@ namespace RentaLia.Tests
                 Assert.Equal(energy - 10, Energy.GetEnergy());
                 Assert.Equal("level-1-3", m.levelData.levelDataObject.GetComponent<UniqueID>().ID);
 
-                m.hud.popupObj.GetComponent<WindTutorial>().CloseAnimDone();
+                Game.DismissTutorial(m);
                 Win(m);
                 victory = Screen<Victory>(m);
                 Energy.AdjustEnergy(5 - Energy.GetEnergy());
@@ -225,8 +217,8 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(1);
-                Object.FindObjectOfType<FireTutorial>().CloseAnimDone();
+                var m = Game.Play(1);
+                Game.DismissTutorial(m);
                 Assert.Null(Owned(2));
                 Win(m);
                 Screen<Victory>(m);
@@ -235,7 +227,7 @@ namespace RentaLia.Tests
                 Assert.False(PlayerInventory.Instance.HasItem(DataManager.Instance.LoadObjectSYNC<Chapter>(new UniqueIDRef { ID = "chapter-2" }).gameObject));
 
                 m.QuitGame(true);
-                m = Play(4);
+                m = Game.Play(4);
                 Win(m);
                 Screen<Victory>(m);
                 Assert.Equal(6, LevelDataObject.GetAllStars(true));
@@ -253,7 +245,7 @@ namespace RentaLia.Tests
             using (Game.Boot())
             {
                 if (ownsDoubler) PlayerInventory.Instance.AddItem(DataManager.Instance.LoadObjectSYNC<PlayerInventoryItemType>(new UniqueIDRef { ID = "coin-doubler" }), 1);
-                var m = Play(4);
+                var m = Game.Play(4);
                 int coins = Coins.GetCoins();
                 Win(m);
                 var victory = Screen<Victory>(m);
@@ -281,8 +273,8 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(3);
-                m.hud.popupObj.GetComponent<WindTutorial>().CloseAnimDone();
+                var m = Game.Play(3);
+                Game.DismissTutorial(m);
                 Engine.Run(2);
                 m.hud.ShowRateGame(); // the HUD animation's event
                 var love = Screen<LoveGame>(m);
@@ -314,8 +306,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(4);
-                m.levelData.name = "WreckingCrew_W001_L037"; // the upgrade tutorial's level, by the name the HUD looks for
+                var m = Game.Play(5);
                 while (m.hud.crewSelect.RemainingCrew() > 0) Throw(m);
                 foreach (var ball in Object.FindObjectsOfType<PlayerBall>()) ball.GetComponent<Rigidbody>().Sleep();
                 var go = Screen<GoToUpgradeTutorial>(m);
@@ -333,7 +324,7 @@ namespace RentaLia.Tests
                 Assert.True(Game.RunUntil(() => tutorial.returnToLevelPopup.activeSelf, 300));
                 Click(tutorial.returnToLevelPopup.GetComponentInChildren<SquishButton>(), "");
                 m = NextManager(null);
-                Assert.Equal("level-1-4", m.levelData.levelDataObject.GetComponent<UniqueID>().ID);
+                Assert.Equal("level-1-5", m.levelData.levelDataObject.GetComponent<UniqueID>().ID);
             }
         }
 
@@ -362,7 +353,7 @@ namespace RentaLia.Tests
                 Assert.Equal(3, goal);
                 Assert.True(loose > 0, "the hit loosened no block");
 
-                m.hud.PauseScreen();
+                Click(m.hud, "Pause");
                 var pause = Screen<Pause>(m);
                 Engine.Step();
                 Click(pause, "Buttons/Quit");

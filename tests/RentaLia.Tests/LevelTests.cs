@@ -5,22 +5,16 @@ using Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static RentaLia.Tests.Game;
 
 namespace RentaLia.Tests
 {
     /// <summary>
-    /// The level controller (issue 7): chapter 1's levels as the host builds them, started as Level Select's Play does.
+    /// The level controller (issue 7): chapter 1's levels as the host builds them, started from Level Select.
     /// </summary>
     public class LevelTests
     {
         static readonly Vector2 Press = new Vector2(540f, 600f);
-
-        static Manager Play(int levelNumber)
-        {
-            var manager = GameContent.PlayLevel(GameContent.Levels[levelNumber - 1]);
-            Assert.NotNull(manager);
-            return manager;
-        }
 
         /// A drag on the HUD's aim area from Press, released at to.
         static bool Shoot(Vector2 to) =>
@@ -53,7 +47,7 @@ namespace RentaLia.Tests
                 Manager.onLevelStart += onStart;
                 try
                 {
-                    var m = Play(4);
+                    var m = Game.Play(4);
                     Engine.Run(60);
                     Assert.Equal(1, started);
                     Assert.False(warmingAtStart);
@@ -78,7 +72,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(4);
+                var m = Game.Play(4);
                 // Pulled down 300 px of 1920: 0.156 of the screen, under maxPull 0.25, so 0.625 of full speed.
                 Assert.True(Shoot(Press - new Vector2(0f, 300f)));
                 var ball = Assert.Single(Balls());
@@ -103,7 +97,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(4);
+                var m = Game.Play(4);
                 var blocks = Object.FindObjectsOfType<DestructibleTowerBlock>().Take(7).ToArray();
                 foreach (var block in blocks.Take(6)) DropInScoreArea(m, block);
                 var progress = m.gameMode.GetGameGoalProgress();
@@ -126,7 +120,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(2);
+                var m = Game.Play(2);
                 Assert.IsType<GameLevelModeEviction>(m.gameMode);
                 var goal = m.hud.goal.GetComponentInChildren<EvictGoal>();
                 Assert.Equal("0/2", goal.amountLabel.text);
@@ -149,7 +143,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(4);
+                var m = Game.Play(4);
                 ShootAll(m);
                 var progress = m.gameMode.GetGameGoalProgress();
                 Assert.False(progress.GameOver);
@@ -166,8 +160,8 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Play(3);
-                m.hud.popupObj.GetComponent<WindTutorial>().CloseAnimDone();
+                var m = Game.Play(3);
+                Game.DismissTutorial(m);
                 Assert.True(m.hud.GetComponent<Animator>().GetBool("Wind Show"));
                 Assert.Equal("WIND/BREEZE", m.hud.windIndicator.label.text);
                 Assert.Equal(5f, m.FinalWindVector.magnitude, 3);
@@ -198,7 +192,7 @@ namespace RentaLia.Tests
                 // Level 1-1 (the player's own copy) with the wind tutorial after its fire tutorial.
                 var level = PlayerInventory.Instance.FindItem(GameContent.Levels[0].gameObject).ItemType.GetComponent<LevelDataObject>();
                 level.tutorialObjectsRef = level.tutorialObjectsRef.Concat(GameContent.Levels[2].tutorialObjectsRef).ToArray();
-                var m = Play(1);
+                var m = Game.Play(1);
                 Engine.Run(30);
                 var fire = Assert.Single(Object.FindObjectsOfType<FireTutorial>(true));
                 var wind = Assert.Single(Object.FindObjectsOfType<WindTutorial>(true));
@@ -206,13 +200,10 @@ namespace RentaLia.Tests
                 Assert.False(wind.gameObject.activeSelf);
                 Assert.False(Shoot(Press - new Vector2(0f, 300f)));
 
-                fire.CloseAnimDone();
-                Engine.Run(2);
-                Assert.Same(wind.gameObject, m.hud.popupObj);
-                Assert.True(wind.gameObject.activeSelf);
-                wind.CloseAnimDone();
-                Engine.Run(2);
-                Assert.Null(m.hud.popupObj);
+                Click(Find(fire.gameObject, "Dismiss"));
+                Assert.True(RunUntil(() => m.hud.popupObj == wind.gameObject && wind.gameObject.activeSelf), "the wind tutorial never followed");
+                Click(Find(wind.gameObject, "Dismiss"));
+                Assert.True(RunUntil(() => m.hud.popupObj == null), "the wind tutorial never closed");
                 Assert.Empty(Object.FindObjectsOfType<InGameTutorial>(true));
                 Assert.True(Shoot(Press - new Vector2(0f, 300f)));
             }
@@ -226,7 +217,7 @@ namespace RentaLia.Tests
                 var log = new List<string>();
                 var previous = Engine.LogHandler;
                 Engine.LogHandler = (t, msg) => { log.Add(msg); previous(t, msg); };
-                var m = Play(4);
+                var m = Game.Play(4);
                 Assert.True(Shoot(Press - new Vector2(0f, 300f)));
                 var block = Object.FindObjectsOfType<DestructibleTowerBlock>().First();
                 string blockName = block.name;

@@ -56,7 +56,7 @@ namespace RentaLia.Tests
                 Click(Middle(area).playButton);
                 Assert.True(Game.RunUntil(() => menus.menuStateMachine.currentMenu is LevelSelect), "Level Select never opened");
                 var levels = menus.menuStateMachine.currentMenu.GetComponentsInChildren<LevelPanel>();
-                Assert.Equal(new[] { "1", "2", "3", "4" }, levels.Select(l => l.levelNumber.text));
+                Assert.Equal(Enumerable.Range(1, 20).Select(i => i.ToString()), levels.Select(l => l.levelNumber.text));
                 Assert.Equal("Chapter 1", Chapter.CurrentChapter.DisplayName);
             }
         }
@@ -180,23 +180,11 @@ namespace RentaLia.Tests
             Engine.Step();
         }
 
-        /// The centred chapter panel (drawn last).
-        static ChapterPanel Middle(GameObject area) => area.transform.GetChild(area.transform.childCount - 1).GetComponent<ChapterPanel>();
-
         static void Swipe(GameObject area, float dx)
         {
             Assert.True(Game.RunUntil(() => UIInput.Reachable(area)));
             Assert.True(UIInput.Drag(area, new Vector2(500, 300), new Vector2(500 + dx, 300)));
             Game.RunUntil(() => false, 45);
-        }
-
-        static MenuManager ToLevelSelect()
-        {
-            var menus = ToMenus();
-            var area = ((ChapterSelect)menus.menuStateMachine.currentMenu).chapterSwipeArea.gameObject;
-            Click(Middle(area).playButton);
-            Assert.True(Game.RunUntil(() => menus.menuStateMachine.currentMenu is LevelSelect && UIInput.Reachable(menus.gameObject)), "Level Select never opened");
-            return menus;
         }
     }
 }

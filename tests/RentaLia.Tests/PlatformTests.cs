@@ -153,7 +153,7 @@ namespace RentaLia.Tests
                 FacebookManager.Instance.PostHighScore(1, 2, 12345, 3);
                 Engine.Run(5);
                 var link = Assert.Single(FB.SharedLinks);
-                Assert.StartsWith("https://share.example/wreckingcrew?", link.AbsoluteUri);
+                Assert.StartsWith("https://share.example/game?", link.AbsoluteUri);
                 Assert.Contains("Chapter 1 level 2: 12,345 points, 3 stars", WebUtility.UrlDecode(link.Query));
                 Assert.False(logs.Has("FB_Share"));
                 Assert.Equal(coins, Coins.GetCoins());
