@@ -52,6 +52,7 @@ namespace Host
             I2.Loc.LocalizationManager.AddTranslation("ShareURL", "https://share.example/game");
             I2.Loc.LocalizationManager.AddTranslation("ShareDescription", "Chapter {0} level {1}: {2} points, {3} stars");
 
+            BuildMaterials();
             BuildInventory();
             BuildLevelContent();
             BuildBreakBoxLevels();
@@ -183,6 +184,7 @@ namespace Host
         }
 
         static Price Cost(int amount, Component currency) => new Price { amount = amount, currencyRef = Ref(currency) };
+        static Price Cost(int amount, string currencyId) => new Price { amount = amount, currencyRef = Ref(currencyId) };
 
         /// Stands in for the animation events of an Animator's clips: when a parameter turns on (or, with none, once
         /// the object has started) and the clip's time has passed at non-zero speed, the method is sent to the object.
@@ -357,7 +359,9 @@ namespace Host
             s_coins = Currency<Coins>("Coins", "coins", 200);
             s_diamonds = Currency<Diamonds>("Diamonds", "diamonds", 20);
             var wind = Item<PlayerInventoryItemType>("Wind Resistance", "wind-resistance", 1).gameObject;
-            wind.AddComponent<WindResistance>().upgradesData = Upgrades(wind);
+            var resistance = wind.AddComponent<WindResistance>();
+            resistance.upgradesData = Upgrades(wind);
+            resistance.powerUpRef = Ref("power-up-wind");
             s_energy = Currency<Energy>("Energy", "energy", 20);
             s_energy.baseMaxAmount = 20;
             s_energy.minutesPerEnergy = 3;
@@ -370,7 +374,7 @@ namespace Host
             }
 
             s_crew.Clear();
-            string[] crewNames = { "Bruiser", "Driller", "Boomer" };
+            string[] crewNames = { "Bruiser", "Driller", "Boomer", "Pusher", "Gunk" };
             for (int i = 0; i < crewNames.Length; i++)
             {
                 var crew = Item<PlayerThrowable>(crewNames[i], "crew-" + crewNames[i].ToLower(), i == 0 ? 1 : -1);
@@ -386,39 +390,85 @@ namespace Host
                 Child(model.characterModelPrefab, "CollisionPoint");
                 model.characterModelPrefab.AddComponent<SkinnedMeshRenderer>();
                 model.characterController = new AnimatorOverrideController();
-                var ball = Engine.NewPrefab(crewNames[i] + " Ball");
-                ball.AddComponent<Rigidbody>();
-                ball.AddComponent<SphereCollider>();
-                ball.AddComponent<PhysicsPlaybackBall>();
-                ball.AddComponent<SoundVariantGroup>().clips = new[] { Sound(crewNames[i] + " unlock") };
-                crew.playerballPrefab = ball.AddComponent<PlayerBall>();
+                crew.playerballPrefab = CrewBall(crew, crewNames[i]);
                 crew.playerballPrefab.type = crew.type;
                 s_crew.Add(crew);
             }
 
             var chapters = new[] { BuildChapter(1, 0, 20), BuildChapter(2, 6, 3) };
+            // Each later crew member joins once the player owns a level from 1-6 on (the game checks as it starts).
+            for (int i = 1; i < s_crew.Count; i++)
+            {
+                s_crew[i].gameObject.AddComponent<InventoryItemRequirements>().acquisitionRequirements.Add(new InventoryRequirement
+                {
+                    requiredItem = Levels[4 + i], condition = InventoryRequirement.Condition.GreaterThanOrEqual, amount = 1,
+                });
+            }
             var list = Prefab("inventory", "Chapter List", "chapter-list").AddComponent<ChapterList>();
             list.chapterRefs = chapters.Select(c => Ref(c)).ToList();
 
-            var coinsPack = Prefab("menus", "Coins Pack", "bundle-coins-small").AddComponent<Bundle>();
-            coinsPack.background = Art("bundle background");
-            coinsPack.bundleImage = Art("coins pack");
-            coinsPack.price = Cost(10, s_diamonds);
-            coinsPack.rewards = new[] { Cost(100, s_coins) };
-            var diamondsPack = Prefab("menus", "Diamonds Pack", "bundle-diamonds-small").AddComponent<Bundle>();
-            diamondsPack.background = Art("bundle background");
-            diamondsPack.bundleImage = Art("diamonds pack");
-            diamondsPack.productID = "diamonds_small";
-            diamondsPack.price = new Price();
-            diamondsPack.rewards = new[] { Cost(100, s_diamonds) };
+            s_storeBundles.Clear();
+            StoreBundle("Coins Pack", "bundle-coins-small", Cost(10, s_diamonds), Cost(100, s_coins));
+            RealMoney(StoreBundle("Diamonds Pack", "bundle-diamonds-small", new Price(), Cost(100, s_diamonds)), "diamonds_small", UnityEngine.Purchasing.ProductType.Consumable);
+            BuildBreakBoxItems();
+        }
+
+        /// A store bundle, bought with its price; the store's handler pays out the ones it sells.
+        static Bundle StoreBundle(string name, string id, Price price, params Price[] rewards)
+        {
+            var bundle = Prefab("menus", name, id).AddComponent<Bundle>();
+            bundle.background = Art("bundle background");
+            bundle.bundleImage = Art(name);
+            bundle.price = price;
+            bundle.rewards = rewards;
+            s_storeBundles.Add(bundle);
+            return bundle;
+        }
+
+        /// A bundle sold for real money: its product in the store's catalog.
+        static Bundle RealMoney(Bundle bundle, string productID, UnityEngine.Purchasing.ProductType type)
+        {
+            bundle.productID = productID;
             UnityEngine.Purchasing.PurchasingStandIn.Catalog.Add(new UnityEngine.Purchasing.ProductCatalogItem
             {
-                id = diamondsPack.productID, type = UnityEngine.Purchasing.ProductType.Consumable, title = "Diamonds", price = 0.99m,
+                id = productID, type = type, title = bundle.name, price = 0.99m,
             });
-            s_storeBundles.Clear();
-            s_storeBundles.Add(coinsPack);
-            s_storeBundles.Add(diamondsPack);
-            BuildBreakBoxItems();
+            return bundle;
+        }
+
+        /// A crew member's ball: the component its type names, with what that kind reads.
+        static PlayerBall CrewBall(PlayerThrowable crew, string name)
+        {
+            var ball = Engine.NewPrefab(name + " Ball");
+            ball.AddComponent<Rigidbody>();
+            ball.AddComponent<SphereCollider>();
+            ball.AddComponent<PhysicsPlaybackBall>();
+            ball.AddComponent<SoundVariantGroup>().clips = new[] { Sound(name + " unlock") };
+            switch (crew.type)
+            {
+                case PlayerThrowable.BallType.DRILL:
+                    // The drill passes through blocks as a weightless trigger, its wave trailing.
+                    ball.GetComponent<SphereCollider>().isTrigger = true;
+                    ball.GetComponent<Rigidbody>().useGravity = false;
+                    Add<ParticleSystem>(ball, "Drill_wave");
+                    return ball.AddComponent<DrillerBall>();
+                case PlayerThrowable.BallType.EXPLOSIVE:
+                    ball.AddComponent<BlockMaterial>().materialObject = s_explosive;
+                    ball.AddComponent<Explodable>();
+                    crew.gameObject.AddComponent<BallExplosionStat>();
+                    return ball.AddComponent<ExplosiveBall>();
+                case PlayerThrowable.BallType.PUSH_THROUGH:
+                    // The share of its speed the ball loses to a block, less with each power upgrade.
+                    crew.gameObject.AddComponent<BallDampenStat>().upgradeValues = Enumerable.Range(0, 11).Select(i => 0.5f - 0.05f * i).ToArray();
+                    return ball.AddComponent<PushThroughBall>();
+                case PlayerThrowable.BallType.CLUSTER:
+                    // It splits into plain balls.
+                    var cluster = ball.AddComponent<PlayerBall>();
+                    ball.AddComponent<ClusterBall>().selfPrefab = s_crew[0].playerballPrefab.gameObject;
+                    return cluster;
+                default:
+                    return ball.AddComponent<PlayerBall>();
+            }
         }
 
         /// A chapter with its levels; chapter 1 and its first level are granted on first boot, later ones unlock by stars.
@@ -442,7 +492,8 @@ namespace Host
                 string scene = "Level " + number + "-" + i;
                 var level = Item<LevelDataObject>(scene, "level-" + number + "-" + i, number == 1 && i == 1 ? 1 : -1);
                 level.levelScene = Ref(scene);
-                level.ballRefs = s_crew.Select(c => Ref(c)).ToList();
+                // Levels 1-1 to 1-5 throw the first three crew, the later ones the whole crew.
+                level.ballRefs = s_crew.Take(number == 1 && i <= 5 ? 3 : s_crew.Count).Select(c => Ref(c)).ToList();
                 level.twoStarBallsLeft = 1;
                 level.threeStarBallsLeft = 2;
                 chapter.levelRefs.Add(Ref(level));
@@ -457,7 +508,7 @@ namespace Host
         public const string LevelCommonScene = "Level Common";
         static Chapter s_chapter1;
         static WindTemplate s_wind;
-        static BlockMaterialType s_wood;
+        static BlockMaterialType s_wood, s_glass, s_explosive;
 
         /// Loads a level of chapter 1 as Level Select's Play does (its chapter current) and steps frames until
         /// Manager.onLevelStart; returns the level's Manager, or null if it never started. Needs a booted game.
@@ -474,16 +525,23 @@ namespace Host
         }
 
         /// The level data each chapter-1 level holds: 1-1 the fire tutorial, 1-2 the eviction mode (from its mode data),
-        /// 1-3 wind with its tutorial; the others carry a clean-slate mode in their scene (half the blocks).
+        /// 1-3 wind with its tutorial, 1-6 the block unlocks; the others carry a clean-slate mode in their scene (half the blocks).
         static void ConfigureLevel(LevelDataObject level, int index)
         {
             if (index == 1) level.tutorialObjectsRef = new[] { Ref("tutorial-fire") };
             if (index == 2) level.GameMode = Ref("mode-eviction");
             if (index == 3) level.tutorialObjectsRef = new[] { Ref("tutorial-wind") };
+            if (index == 6) level.tutorialObjectsRef = new[] { Ref("tutorial-unlock-gold"), Ref("tutorial-unlock-crew-capsule") };
+            // From 1-6 on, a level places a gold block and a crew capsule once the player has them.
+            if (index >= 6)
+            {
+                level.goldBlockConfig.SpawnMinBlocks = level.goldBlockConfig.SpawnMaxBlocks = 1;
+                level.crewCapsuleConfig.SpawnMinBlocks = level.crewCapsuleConfig.SpawnMaxBlocks = 1;
+            }
         }
 
-        /// A tower of width x height blocks of wood at x, as a level scene holds it.
-        static DestructibleStructure.DestructibleTower Tower(string name, float x, int width, int height)
+        /// A tower of width x height blocks at x, as a level scene holds it: wood, or what material picks by column and row.
+        static DestructibleStructure.DestructibleTower Tower(string name, float x, int width, int height, Func<int, int, BlockMaterialType> material = null)
         {
             var go = new GameObject(name);
             go.transform.position = new Vector3(x, 0f, 10f);
@@ -498,7 +556,10 @@ namespace Host
                     b.transform.SetParent(go.transform, false);
                     b.transform.localPosition = new Vector3(i, y, 0) * DestructibleStructure.DestructibleTowerBlock.CellSize;
                     b.AddComponent<BoxCollider>().size = Vector3.one * DestructibleStructure.DestructibleTowerBlock.CellSize;
-                    b.AddComponent<BlockMaterial>().materialObject = s_wood;
+                    var type = material?.Invoke(i, y) ?? s_wood;
+                    b.AddComponent<BlockMaterial>().materialObject = type;
+                    if (type == s_glass) b.AddComponent<Shatterable>();
+                    if (type == s_explosive) b.AddComponent<Explodable>();
                     b.AddComponent<DestructibleStructure.DestructibleTowerBlock>().gridPos = new DestructibleStructure.DestructibleTowerBlock.GridPos(i, y, 0);
                 }
             return tower;
@@ -511,6 +572,8 @@ namespace Host
             var data = new GameObject(index == 5 ? new GoToUpgradeTutorial().tutorialLevelName : "Level Data").AddComponent<LevelData>();
             data.levelDataObjectRef = level.GetComponent<UniqueID>();
             Tower("Tower", 0f, 3, 4);
+            // Level 1-7 holds a second tower: an explosive block at its foot, glass on top.
+            if (index == 7) Tower("Tower B", 3f, 3, 2, (i, y) => y == 1 ? s_glass : i == 1 ? s_explosive : s_wood);
             if (index == 2)
             {
                 for (int i = 0; i < 2; i++)
@@ -571,11 +634,38 @@ namespace Host
             return go;
         }
 
+        /// A block or blast sound (bundle "sfx"): one clip on destruction, one for any other sound.
+        static UniqueIDRef PhysicsSound(string name)
+        {
+            var sfx = Prefab("sfx", name, "sfx-" + name.ToLower()).AddComponent<PhysSfx>();
+            sfx.SfxGroups = new[]
+            {
+                new SfxEffectGroup { sfxType = PhysSfx.SfxType.DESTROY, soundClips = new[] { Sound(name + " destroy") } },
+                new SfxEffectGroup { sfxType = PhysSfx.SfxType.ANY, soundClips = new[] { Sound(name) } },
+            };
+            return Ref(sfx);
+        }
+
+        /// The block materials (bundle "structures") with their sounds (wood, glass that shatters, explosive that blows up),
+        /// and the blasts' sound.
+        static void BuildMaterials()
+        {
+            BlockMaterialType Material(string name, BlockMaterial.BlockMaterialId id)
+            {
+                var type = Prefab("structures", name, "material-" + name.ToLower()).AddComponent<BlockMaterialType>();
+                type.matId = id;
+                type.tierSettings = new[] { new BlockMatTierSettings { tier = 0, materialLook = new BlockLook() } };
+                type.materialSound = PhysicsSound(name);
+                return type;
+            }
+            s_wood = Material("Wood", BlockMaterial.BlockMaterialId.Wood);
+            s_glass = Material("Glass", BlockMaterial.BlockMaterialId.Glass);
+            s_explosive = Material("Explosive", BlockMaterial.BlockMaterialId.Explosive);
+            PhysicsSound("Explosion");
+        }
+
         static void BuildLevelContent()
         {
-            s_wood = Prefab("structures", "Wood", "material-wood").AddComponent<BlockMaterialType>();
-            s_wood.matId = BlockMaterial.BlockMaterialId.Wood;
-            s_wood.tierSettings = new[] { new BlockMatTierSettings { tier = 0, materialLook = new BlockLook() } };
             s_wind = Scriptable<WindTemplate>(w => w.windDefinition = new WindTemplate.WindDefinition { windStrenth = 5f, DisplayLabel = "Wind/Breeze" });
 
             var mode = Prefab(null, "Eviction Mode", null).AddComponent<GameLevelModeEviction>();
@@ -627,7 +717,7 @@ namespace Host
                 .Select(i => new BlockTierConfig.ballSetting { minPowerRequired = new List<int>(new int[6]) }).ToList());
             lookup.SingleMeshMatForRelease = new Material((Shader)null);
             lookup.blockTexture = new Texture2D(256, 256) { name = "blocks" };
-            lookup.Materials.Add(s_wood);
+            lookup.Materials.AddRange(new[] { s_wood, s_glass, s_explosive });
             // Gold blocks reward the chapter's goldBlockReward in coins.
             var gold = lookup.GoldBlockMat = Engine.NewPrefab("Gold Block Mat").AddComponent<GoldBlockMat>();
             gold.adherence = 1;
@@ -651,11 +741,15 @@ namespace Host
         {
             var cam = new GameObject("Main Camera") { tag = "MainCamera" };
             cam.AddComponent<Camera>();
+            cam.AddComponent<CamShaker>();
             cam.transform.position = new Vector3(0f, 2f, 0f);
 
 
             new GameObject("FPS Tracker").AddComponent<FPSTracker>();
-            new GameObject("Explosions").AddComponent<ExplosionSpawner>();
+            // A blast loosens blocks with its full force at its centre, none at its edge.
+            var explosions = new GameObject("Explosions").AddComponent<ExplosionSpawner>();
+            explosions.fallOffCurve = explosions.fallOffCurveBall = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+            explosions.explosionSound = Ref("sfx-explosion");
             new GameObject("Physics Effects").AddComponent<PhysicsEffectManager>();
             var score = new GameObject("Score Area");
             score.transform.position = new Vector3(0f, -10f, 10f);
@@ -845,11 +939,45 @@ namespace Host
             store.coinsPanel = Add<CoinsPanel>(storeGo, "Coins Panel");
             store.coinsPanel.panelPrefab = storePanelGo;
             store.coinsPanel.content = Child(store.coinsPanel.gameObject, "Content").transform;
-            store.bundleLists = Enumerable.Range(0, (int)StoreMenu.BundleType.COUNT).Select(i => new StoreMenu.BundleList
+
+            // The Special page: the starter pack (shown while its timer runs) and the one-time upgrades for real money, the
+            // free refills for diamonds. The Break Boxes page: a box for diamonds, bought through its pre-purchase popup.
+            var oneTime = UnityEngine.Purchasing.ProductType.NonConsumable;
+            var starter = RealMoney(StoreBundle("Starter Pack", "bundle-starter-pack", new Price(), Cost(500, s_coins), Cost(50, s_diamonds), Cost(1, "starter-pack")), "starter_pack", oneTime);
+            var display = Prefab(null, "Starter Pack Display", null).AddComponent<StarterPackDisplay>();
+            display.coinsAmount = Label(display.gameObject, "Coins");
+            display.diamondsAmount = Label(display.gameObject, "Diamonds");
+            display.timerLabel = Label(display.gameObject, "Timer");
+            starter.panelPrefab = display.gameObject;
+            var special = new List<Bundle>
             {
-                // Real-money bundles (a productID) are on the Diamonds page, the others on the Coins page.
-                bundleList = s_storeBundles.Where(b => i == (int)(string.IsNullOrEmpty(b.productID) ? StoreMenu.BundleType.COINS : StoreMenu.BundleType.DIAMONDS)).ToList(),
-            }).ToArray();
+                starter,
+                RealMoney(StoreBundle("Coin Doubler", "bundle-coin-doubler", new Price(), Cost(1, "coin-doubler")), "coin_doubler", oneTime),
+                RealMoney(StoreBundle("Daily Break Box Upgrade", "bundle-daily-break-box-upgrade", new Price(), Cost(1, "upgrade-daily-break-box")), "daily_break_box_upgrade", oneTime),
+                RealMoney(StoreBundle("Better Break Boxes", "bundle-better-break-boxes", new Price(), Cost(1, "upgrade-better-break-boxes")), "better_break_boxes", oneTime),
+                StoreBundle("Free Refills", "bundle-free-refills", Cost(15, s_diamonds), Cost(1, "free-shots"), Cost(1, "free-big-box-refill")),
+            };
+            var box = StoreBundle("Rare Break Box", "bundle-break-box-rare", Cost(10, s_diamonds), Cost(1, "break-box-rare"));
+            box.CardIcon = Art("rare break box card");
+            box.ShortTopDescText = Add<I2.Loc.Localize>(box.gameObject, "Short Description");
+            box.ShortTopDescText.Term = "RARE";
+            var popupGo = Prefab(null, "Break Box Pre-Purchase", null);
+            var popup = popupGo.AddComponent<BreakBoxPrePurchasePopup>();
+            popup.titleText = Label(popupGo, "Title");
+            popup.priceText = Label(popupGo, "Price");
+            popup.MainItemPurchasingImage = Add<Image>(popupGo, "Item Image");
+            popup.MainItemCardName = Label(popupGo, "Card Name");
+            popup.MainItemCardImage = Add<Image>(popupGo, "Card Image");
+            popup.PercentageEpic = Label(popupGo, "Epic");
+            popup.PercentageRare = Label(popupGo, "Rare");
+            popup.PercentageUnCommon = Label(popupGo, "Uncommon");
+            popup.PercentageCommon = Label(popupGo, "Common");
+            popup.BreakBoxRewardDataRef = Ref("break-box-rewards");
+            Button(popupGo, "Buy", popup.OnPurchaseButton);
+            box.PrePurchasePopup = popupGo;
+            // In BundleType order: Coins, Diamonds, Special, Break Boxes.
+            store.bundleLists = new[] { s_storeBundles.Take(1).ToList(), s_storeBundles.Skip(1).Take(1).ToList(), special, new List<Bundle> { box } }
+                .Select(list => new StoreMenu.BundleList { bundleList = list }).ToArray();
         }
 
         static StatWidget Stat(GameObject parent, string name)
@@ -948,12 +1076,16 @@ namespace Host
                 refill.storePopupRef = Ref("popup-buy-diamonds");
                 refill.icon = Add<AutoImage>(refill.gameObject, "Icon");
                 refill.label = Label(refill.gameObject, "Price");
+                refill.adPanelPrefab = AdPanel("Energy Ad", AdSupport.ENERGY_REFILL_PLACEMENT);
                 Button(refill.gameObject, "Buy", refill.BuyButton);
             }
             var buy = Content<BuyDiamonds>("Buy Diamonds", "popup-buy-diamonds");
             buy.popupImage = Art("diamonds");
             buy.bundle = s_storeBundles.First(b => b.productID == "diamonds_small");
             buy.priceLabel = Label(buy.gameObject, "Price");
+            buy.storeLabel = Label(buy.gameObject, "Store", "Store");
+            buy.storeLabel.gameObject.SetActive(false);
+            buy.purchaseFailedRef = Ref("popup-purchase-failed");
             Button(buy.gameObject, "Buy", buy.Purchase);
             var go = Content<GoToDiamonds>("Go To Diamonds", "popup-go-to-diamonds");
             Button(go.gameObject, "Go", go.Go);
@@ -961,6 +1093,18 @@ namespace Host
             var showAd = Content<ShowAdPopup>("Show Ad", "popup-show-ad");
             showAd.popupImage = Art("show ad");
             Button(showAd.gameObject, "Confirm", showAd.Confirm);
+        }
+
+        /// A refill popup's ad offer: a Watch button that shows the placement.
+        static GameObject AdPanel(string name, string placement)
+        {
+            var go = Prefab(null, name, null);
+            Anim(go, "In");
+            var ad = go.AddComponent<WatchAdPanel>();
+            ad.adPlacementString = placement;
+            ad.watchAdFailPopupPrefab = Prefab(null, "Ad Failed", null);
+            Button(go, "Watch", ad.WatchAd);
+            return go;
         }
 
         static void BuildOptions()
@@ -1014,17 +1158,18 @@ namespace Host
         static GameObject s_starterPack, s_dailyBoxUpgrade;
 
         /// The break-box state items (granted), the starter pack and the daily-box upgrade (not granted), a timed power-up,
-        /// an extra ball, the rewards config of a box level, and one environment block (a break block: levels place no special
-        /// blocks of that type) with its images.
+        /// an extra ball, the rewards config of a box level, and the environment blocks with their images and power-ups.
         static void BuildBreakBoxItems()
         {
             Item<PlayerInventoryItemType>("Break Box Data", "break-box-data", 1).gameObject.AddComponent<BreakBoxData>();
             var big = Item<PlayerInventoryItemType>("Big Break Box Data", "big-break-box-data", 1).gameObject.AddComponent<BigBreakBoxData>();
             big.BigBreakBoxChapterRef = Ref("chapter-big-break-box");
-            big.freeBigBoxReloadPowerup = Ref(Item<PlayerInventoryItemType>("Free Big Box Refill", "free-big-box-refill"));
-            s_starterPack = Item<PlayerInventoryItemType>("Starter Pack", "starter-pack").gameObject;
-            s_dailyBoxUpgrade = Item<PlayerInventoryItemType>("Daily Break Box Upgrade", "upgrade-daily-break-box").gameObject;
-            var better = Item<PlayerInventoryItemType>("Better Break Boxes", "upgrade-better-break-boxes").gameObject;
+            big.freeBigBoxReloadPowerup = Ref(Item<CurrencyBase>("Free Big Box Refill", "free-big-box-refill"));
+            // The store's one-time goods (held at most once).
+            GameObject OneTime(string name, string id) { var item = Item<CurrencyBase>(name, id); item.MaxAmount = 1; return item.gameObject; }
+            s_starterPack = OneTime("Starter Pack", "starter-pack");
+            s_dailyBoxUpgrade = OneTime("Daily Break Box Upgrade", "upgrade-daily-break-box");
+            var better = OneTime("Better Break Boxes", "upgrade-better-break-boxes");
 
             var boost = Item<PlayerInventoryTimedItem>("Power Boost", "power-up-power");
             boost.durationInMinutes = 0.1f;
@@ -1042,19 +1187,52 @@ namespace Host
             };
             config.CommonRewards = Tier(0.6f, new BreakBoxRewardsConfig.Reward { text = "Coins", inventoryItemRef = Ref(s_coins), numberToReward = 50 });
             config.UncommonRewards = Tier(0.25f, new BreakBoxRewardsConfig.Reward { text = "Power Boost", inventoryItemRef = Ref(boost) });
+            config.UncommonRewards.numberOfRandomRewards = 1;
             config.RareRewards = Tier(0.1f, new BreakBoxRewardsConfig.Reward { text = "Extra Driller", inventoryItemRef = Ref(ball), unique = true });
             config.EpicRewards = Tier(0.05f, new BreakBoxRewardsConfig.Reward { text = "Diamonds", inventoryItemRef = Ref(s_diamonds), numberToReward = 10 });
 
-            var images = Prefab("inventory", "Break Block Images", "block-images-break").AddComponent<BlockImages>();
-            images.icon = Art("break block icon");
-            images.image = Art("break block");
-            var block = Item<PlayerInventoryItemType>("Break Block", "block-break", 1).gameObject.AddComponent<PlayerBlock>();
-            block.blockType = PlayerBlock.BlockType.BREAK_BLOCK;
+            EnvironmentBlock("Break Block", "break", 1, PlayerBlock.BlockType.BREAK_BLOCK, BreakBoxRewardEnviromentStat.EnviromentFeature.BREAK_BOX);
+            EnvironmentPowerUp("Wind Boost", "power-up-wind", BreakBoxRewardEnviromentStat.EnviromentFeature.WIND_RESISTANCE);
+            // The gold block and the crew capsule, each granted by its unlock tutorial (level 1-6 holds both).
+            var unlock = Content<UnlockDescription>("Block Unlock", "popup-block-unlock");
+            unlock.label = Label(unlock.gameObject, "Label");
+            foreach (var (name, id, type, feature) in new[]
+            {
+                ("Gold Block", "gold", PlayerBlock.BlockType.GOLD, BreakBoxRewardEnviromentStat.EnviromentFeature.GOLD_BLOCK),
+                ("Crew Capsule", "crew-capsule", PlayerBlock.BlockType.CREW_CAPSULE, BreakBoxRewardEnviromentStat.EnviromentFeature.CREW_CAPSULE),
+            })
+            {
+                var tutorial = Prefab("levelcommon", name + " Unlock", "tutorial-unlock-" + id).AddComponent<BlockUnlockTutorial>();
+                tutorial.blockRef = Ref(EnvironmentBlock(name, id, -1, type, feature));
+                tutorial.unlockBlockPrefabRef = Ref(unlock);
+            }
+        }
+
+        /// A block type of the environment upgrades, with its images and its environment power-up.
+        static PlayerBlock EnvironmentBlock(string name, string id, int granted, PlayerBlock.BlockType type, BreakBoxRewardEnviromentStat.EnviromentFeature feature)
+        {
+            var images = Prefab("inventory", name + " Images", "block-images-" + id).AddComponent<BlockImages>();
+            images.icon = Art(name + " icon");
+            images.image = Art(name);
+            var block = Item<PlayerInventoryItemType>(name, "block-" + id, granted).gameObject.AddComponent<PlayerBlock>();
+            block.blockType = type;
             block.upgradesData = Upgrades(block.gameObject);
             block.blockImagesRef = Ref(images);
-            block.powerUpRef = new UniqueIDRef();
-            block.blockNameTerm = "Blocks/Break Block";
-            block.blockUpgradeDesc = "Blocks/Break Block Upgrade";
+            block.powerUpRef = Ref(EnvironmentPowerUp(name + " Boost", "power-up-" + id, feature));
+            block.blockNameTerm = "Blocks/" + name;
+            block.blockUpgradeDesc = "Blocks/" + name + " Upgrade";
+            return block;
+        }
+
+        /// A timed environment power-up (a box reward): while held, one more level of its feature's upgrade.
+        static BreakBoxRewardEnviromentStat EnvironmentPowerUp(string name, string id, BreakBoxRewardEnviromentStat.EnviromentFeature feature)
+        {
+            var item = Item<PlayerInventoryTimedItem>(name, id);
+            item.durationInMinutes = 30f;
+            var stat = item.gameObject.AddComponent<BreakBoxRewardEnviromentStat>();
+            stat.featureType = feature;
+            stat.CardIcon = Art(name);
+            return stat;
         }
 
         /// The environment upgrades menu: the blocks and wind resistance on the left, the selected one's stat on the right.
@@ -1063,7 +1241,7 @@ namespace Host
             var go = Menu("Environment Upgrades", "menu-environment-upgrades");
             var menu = go.AddComponent<EnvironmentMenu>();
             menu.rightPanel = true;
-            menu.playerBlocksRefs = new List<UniqueIDRef> { Ref("block-break") };
+            menu.playerBlocksRefs = new List<UniqueIDRef> { Ref("block-break"), Ref("block-gold"), Ref("block-crew-capsule") };
             var list = menu.blocksTabs = Add<BlockList>(go, "Block List");
             list.buttonPrefab = Prefab(null, "Block Button", null);
             list.buttonPrefab.AddComponent<Image>();
@@ -1164,7 +1342,19 @@ namespace Host
             entry.amountText = Label(entryGo, "Amount", "x{0}");
             entry.timeText = Label(entryGo, "Time", "{0} min");
             entry.ballStatIcons = Enum.GetNames(typeof(PlayerThrowable.StatType)).Select(Art).ToArray();
+            entry.enviromentIcon = Enum.GetNames(typeof(BreakBoxRewardEnviromentStat.EnviromentFeature)).Select(Art).ToArray();
+            entry.enviromentIconSizes = entry.enviromentIcon.Select(i => new Vector2(64f, 64f)).ToArray();
+            entry.envFreqStatIcon = Art("frequency");
+            entryGo.AddComponent<LayoutElement>();
             buff.powerUpPrefab = entry;
+            // A group of one power-up's entries, collapsed behind a tap.
+            var groupGo = Prefab(null, "Power Up Group", null);
+            groupGo.AddComponent<Image>();
+            groupGo.AddComponent<LayoutElement>();
+            var group = buff.aggregatePrefab = groupGo.AddComponent<TimedPowerupAggregateEntry>();
+            groupGo.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(group.ToggleCollapse);
+            group.animationDuration = 0.2f;
+            tray.NonCollapseList.Add(Button(buffGo, "Buffs", buff.ToggleCollapseList).gameObject);
 
             var squadGo = Child(trayGo, "Extra Squad");
             Anim(squadGo, "In", "Out");
@@ -1205,7 +1395,7 @@ namespace Host
 
             var tabs = Add<LeftTabs>(canvas, "Left Tabs");
             tabs.menuStateMachine = machine;
-            foreach (var name in new[] { "Chapter Select", "Crew Upgrades", "Store" })
+            foreach (var name in new[] { "Chapter Select", "Crew Upgrades", "Environment Upgrades", "Store" })
             {
                 var tab = Add<Tab>(tabs.gameObject, name);
                 Anim(tab.gameObject, "Normal");
@@ -1397,18 +1587,12 @@ namespace Host
         /// prompt's three popups.
         static void BuildLevelEndPopups(RefillEnergy moreShots)
         {
-            moreShots.freeRefillRewardItemRef = Ref(Item<PlayerInventoryItemType>("Free Shots", "free-shots"));
+            moreShots.freeRefillRewardItemRef = Ref(Item<CurrencyBase>("Free Shots", "free-shots"));
             Button(moreShots.gameObject, "Buy", moreShots.BuyButton);
             Button(moreShots.gameObject, "No", moreShots.Cancel);
-            var adGo = Prefab(null, "More Shots Ad", null);
-            Anim(adGo, "In");
-            var ad = adGo.AddComponent<WatchAdPanel>();
-            ad.adPlacementString = AdSupport.SQUAD_REFILL_PLACEMENT;
-            ad.watchAdFailPopupPrefab = Prefab(null, "Ad Failed", null);
-            Button(adGo, "Watch", ad.WatchAd);
-            moreShots.adPanelPrefab = adGo;
+            moreShots.adPanelPrefab = AdPanel("More Shots Ad", AdSupport.SQUAD_REFILL_PLACEMENT);
 
-            Currency<CoinDoubler>("Coin Doubler", "coin-doubler", -1);
+            Currency<CoinDoubler>("Coin Doubler", "coin-doubler", -1).MaxAmount = 1;
 
             // The upgrade tutorial the tutorial level's loss leads to (a Crew Upgrades menu parameter).
             var upGo = Prefab("menus", "Upgrade Tutorial", "upgrade-tutorial");
@@ -1423,7 +1607,7 @@ namespace Host
             Button(up.returnToLevelPopup, "Play", up.ReturnPopupDismiss);
             up.returnToLevelPopup.SetActive(false);
             up.levelDataRef = Ref("level-1-5");
-            up.bundleStartTimerRef = Ref("bundle-coins-small");
+            up.bundleStartTimerRef = Ref("bundle-starter-pack");
 
             var effectGo = Prefab("levelcommon", "Energy Use Effect", "effect-energy-use");
             effectGo.AddComponent<Camera>();
@@ -1597,6 +1781,22 @@ namespace Host
             ui.flipParticles = new GameObject[4];
             ui.SpriteCoin = Art("coin");
             ui.SpriteDiamonds = Art("diamond");
+            ui.SpriteEnergy = Art("energy");
+            ui.SpriteCardBGRarityCommon = Art("common frame");
+            ui.SpriteCardBGRarityUncommon = Art("uncommon frame");
+            ui.SpriteCardBGRarityRare = Art("rare frame");
+            ui.SpriteCardBGRarityEpic = Art("epic frame");
+            ui.SpriteCardBGRarityUnique = Art("unique frame");
+            ui.SpriteEffectStatPower = Art("power stat");
+            ui.SpriteEffectStatLuck = Art("luck stat");
+            ui.SpriteEffectStatPoints = Art("points stat");
+            ui.SpriteEnviroBreakBox = Art("break box feature");
+            ui.SpriteEnviroCrewCapsule = Art("crew capsule feature");
+            ui.SpriteEnviroGoldBlock = Art("gold block feature");
+            ui.SpriteEnviroGuestCapsule = Art("guest capsule feature");
+            ui.SpriteEnviroWindResistance = Art("wind resistance feature");
+            ui.SpriteEnviroWindPowerup = Art("wind power-up");
+            ui.SpriteEnviroBlocksPowerUp = Art("blocks power-up");
             ui.ButtonCollect = Button(go, "Collect", ui.UIButtonCollect).gameObject;
             return go;
         }

@@ -113,6 +113,14 @@ namespace RentaLia.Tests
                 }
                 Assert.Equal(120 - 50 - 60, Diamonds.GetDiamonds());
                 Assert.False(m.gameMode.GetGameGoalProgress().GameOver);
+
+                // Too few diamonds for the third: the popup turns into Buy Diamonds, which goes to the store's diamonds.
+                ShootAll(m);
+                Click(Find(Shown<BigBreakBoxFailPopup>().gameObject, "Yes"));
+                var buy = Shown<BuyDiamonds>();
+                Assert.True(buy.storeLabel.gameObject.activeSelf);
+                Click(Find(buy.gameObject, "Buy"));
+                Assert.True(Game.RunUntil(() => Object.FindObjectOfType<StoreMenu>() != null, 1200), "the store never opened");
             }
         }
 
@@ -214,6 +222,7 @@ namespace RentaLia.Tests
             foreach (var card in faces) Click(card.gameObject);
             Engine.Run(30);
             Assert.All(faces, f => Assert.True(f.transform.Find("CardImage").gameObject.activeSelf));
+            Assert.All(faces, f => Assert.NotNull(f.transform.Find("CardImage").GetComponent<UnityEngine.UI.Image>().sprite)); // its rarity's frame
             Click(cards.ButtonCollect);
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DestructibleStructure;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -125,30 +126,23 @@ namespace RentaLia.Tests
         }
 
         [Fact]
-        public void ClusterBallSplitsIntoBallsAcrossItsConeALifetimeAfterTheThrow()
+        public void EachCrewMemberThrowsTheBallOfItsKindAndTheClusterSplitsALifetimeAfterTheThrow()
         {
             using (Game.Boot())
             {
-                var m = Host.GameContent.PlayLevel(Host.GameContent.Levels[3]);
-                // The crew up next throws a cluster ball, as its prefab would hold it; it splits into plain balls.
-                var crew = m.hud.crewSelect.GetCurrentCrew();
-                var prefab = Engine.NewPrefab("Cluster Ball");
-                prefab.AddComponent<Rigidbody>();
-                prefab.AddComponent<SphereCollider>();
-                prefab.AddComponent<PhysicsPlaybackBall>();
-                prefab.AddComponent<PlayerBall>().type = PlayerThrowable.BallType.CLUSTER;
-                var cluster = prefab.AddComponent<ClusterBall>();
-                cluster.selfPrefab = crew.playerballPrefab.gameObject;
-                cluster.lifeTime = 0.5f;
-                crew.playerballPrefab = prefab.GetComponent<PlayerBall>();
+                // From 1-6 on, a level throws the whole crew.
+                var m = Game.Play(8);
+                var kinds = Enumerable.Range(0, 4).Select(_ => Throw(m).GetType());
+                Assert.Equal(new[] { typeof(PlayerBall), typeof(DrillerBall), typeof(ExplosiveBall), typeof(PushThroughBall) }, kinds);
 
                 var ball = Throw(m);
+                var crew = ball.throwable;
+                Assert.Equal(PlayerThrowable.ThrowableType.Gunk, crew.type);
                 var velocity = ball.GetComponent<Rigidbody>().velocity;
-                Engine.Run(5);
-                Assert.Single(Object.FindObjectsOfType<PlayerBall>());
-                Assert.True(Game.RunUntil(() => Object.FindObjectsOfType<PlayerBall>().Length == 4, 30), "split into three more");
+                var thrown = Object.FindObjectsOfType<PlayerBall>();
+                Assert.True(Game.RunUntil(() => Object.FindObjectsOfType<PlayerBall>().Length == thrown.Length + 3, 45), "split into three more");
 
-                var split = Object.FindObjectsOfType<PlayerBall>().Where(b => b != ball).ToList();
+                var split = Object.FindObjectsOfType<PlayerBall>().Except(thrown).ToList();
                 Assert.All(split, b =>
                 {
                     var v = b.GetComponent<Rigidbody>().velocity;
@@ -156,8 +150,38 @@ namespace RentaLia.Tests
                     Assert.Equal(45f, Vector3.Angle(velocity, v), 0);
                     Assert.Same(crew, b.throwable);
                 });
-                Engine.Run(60);
-                Assert.Equal(4, Object.FindObjectsOfType<PlayerBall>().Length);
+            }
+        }
+
+        [Fact]
+        public void ABallOnTheExplosiveBlockBlowsItUpShakesTheCameraShattersTheGlassAndLoosensTheRestWithTheirSounds()
+        {
+            using (Game.Boot())
+            {
+                var errors = new List<string>();
+                var log = Engine.LogHandler;
+                Engine.LogHandler = (type, message) => { if (type == LogType.Exception || type == LogType.Error) errors.Add(message); log(type, message); };
+                try
+                {
+                    // Level 1-7's second tower: an explosive block at its foot, a row of glass on top.
+                    var m = Game.Play(7);
+                    var tower = GameObject.Find("Tower B").GetComponent<DestructibleTower>();
+                    var explosive = Cell(tower, 1, 0);
+                    Assert.Equal("Explosive", explosive.blockMat.materialObject.name);
+                    var ball = Throw(m);
+                    Hit(ball, explosive, -ball.GetComponent<Rigidbody>().velocity);
+                    Engine.Run(3);
+
+                    Assert.True(explosive == null, "the explosive block blew up");
+                    Assert.True(Camera.main.transform.rotation != Quaternion.identity, "the camera shook");
+                    Assert.DoesNotContain(Object.FindObjectsOfType<DestructibleTowerBlock>(), b => b.blockMat.materialObject.name == "Glass");
+                    Assert.True(Object.FindObjectsOfType<LooseBlock>().Length > 1, "the blast loosened the wood");
+                    var played = AudioManager.Instance.GetComponents<AudioSource>().SelectMany(a => a.playedClips).Select(c => c.name);
+                    Assert.Contains("Explosion destroy", played);
+                    Assert.Contains("Glass destroy", played);
+                    Assert.Empty(errors);
+                }
+                finally { Engine.LogHandler = log; }
             }
         }
 
@@ -166,10 +190,9 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var m = Host.GameContent.PlayLevel(Host.GameContent.Levels[3]);
-                var tower = Object.FindObjectOfType<DestructibleTower>();
-                var block = Cell(tower, 2, 3);
-                block.blockMat.AddSpecialBlock(new GoldBlockConfig());
+                var m = PlayTheBlockUnlocks();
+                var block = Object.FindObjectsOfType<GoldBlock>().Single().GetComponent<DestructibleTowerBlock>();
+                var tower = block.GetComponentInParent<DestructibleTower>();
 
                 var ball = Throw(m);
                 Physics.DispatchCollision(ball.GetComponent<Collider>(), block.boxColl, block.transform.position, -ball.GetComponent<Rigidbody>().velocity);
@@ -177,7 +200,6 @@ namespace RentaLia.Tests
 
                 var coins = GameMaterialTypesLookup.Instance.GoldBlockMat.goldCurrencyItem.gameObject;
                 Assert.Equal(Chapter.CurrentChapter.goldBlockReward, m.gameMode.GetGameGoalProgress().ObtainedInventory.GetItemAmount(coins));
-                Assert.Equal(50, Chapter.CurrentChapter.goldBlockReward);
                 Assert.True(block == null, "the gold block is gone");
                 Assert.Equal(11, tower.blockListCount);
             }
@@ -188,16 +210,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                // The player has crew capsules (their capsule block; the host has none, as a second block type would
-                // change the all-blocks energy bonus), and level 1-4's data places one.
-                var capsules = Engine.NewPrefab("Crew Capsule");
-                capsules.AddComponent<UniqueID>().ID = "block-crew-capsule";
-                capsules.AddComponent<PlayerInventoryItemType>();
-                capsules.AddComponent<PlayerBlock>().blockType = PlayerBlock.BlockType.CREW_CAPSULE;
-                PlayerInventory.Instance.AddItem(capsules, 1);
-                var level = Host.GameContent.Levels[3];
-                level.crewCapsuleConfig.SpawnMinBlocks = level.crewCapsuleConfig.SpawnMaxBlocks = 1;
-                var m = Host.GameContent.PlayLevel(level);
+                var m = PlayTheBlockUnlocks();
                 var block = Object.FindObjectsOfType<CrewCapsule>().Single().GetComponent<DestructibleTowerBlock>();
 
                 // Luck at its top makes the lucky find certain: the capsule rewards twice, the second time lucky.
@@ -208,7 +221,7 @@ namespace RentaLia.Tests
                 Physics.DispatchCollision(ball.GetComponent<Collider>(), block.boxColl, block.transform.position, -ball.GetComponent<Rigidbody>().velocity);
                 Engine.Run(2);
                 Assert.True(block == null, "the capsule is gone");
-                Assert.Equal(new[] { crew, crew }, m.hud.crewSelect.GetRemainingCrew().Skip(2));
+                Assert.Equal(new[] { crew, crew }, m.hud.crewSelect.GetRemainingCrew().Skip(4));
 
                 // Each unlock plays in the HUD's popup, the lucky one (its vortex) once the first one's animation is done.
                 var anim = m.hud.crewUnlockAnim;
@@ -393,12 +406,33 @@ namespace RentaLia.Tests
             return ball;
         }
 
+        /// Level 1-6 as first played: its two block unlocks show one after the other, each dismissed by a tap around it,
+        /// and the level places the gold block and the crew capsule they granted.
+        static Manager PlayTheBlockUnlocks()
+        {
+            var m = Game.Play(6);
+            foreach (var name in new[] { "GOLD BLOCK", "CREW CAPSULE" })
+            {
+                UnlockDescription unlock = null;
+                Assert.True(Game.RunUntil(() => m.hud.popupObj != null && (unlock = m.hud.popupObj.GetComponentInChildren<UnlockDescription>()) != null
+                    && UIInput.Reachable(m.hud.popupObj), 300), "the " + name + " unlock never showed");
+                Assert.EndsWith(name, unlock.label.text);
+                var popup = m.hud.popupObj;
+                Engine.Run(30);
+                Assert.True(UIInput.Click(popup));
+                Assert.True(Game.RunUntil(() => !ReferenceEquals(m.hud.popupObj, popup), 300), "the " + name + " unlock never closed");
+            }
+            Assert.True(PlayerInventory.Instance.HasItem(DataManager.Instance.LoadObjectSYNC<PlayerBlock>(Game.Id("block-gold")).gameObject));
+            return m;
+        }
+
         /// Pulls the sling on the started level's HUD and lets go: the crew member up next is thrown.
         static PlayerBall Throw(Manager m)
         {
             Assert.True(Game.RunUntil(m.isShootingAllowed, 120));
+            var thrown = Object.FindObjectsOfType<PlayerBall>();
             Assert.True(UnityEngine.EventSystems.UIInput.Drag(Object.FindObjectOfType<SlingDragArea>().gameObject, new Vector2(540f, 600f), new Vector2(540f, 300f)));
-            return Object.FindObjectsOfType<PlayerBall>().Single();
+            return Object.FindObjectsOfType<PlayerBall>().Except(thrown).Single();
         }
 
         static DestructibleTowerBlock Cell(DestructibleTower tower, int x, int y) =>

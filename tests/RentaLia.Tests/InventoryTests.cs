@@ -17,7 +17,7 @@ namespace RentaLia.Tests
             {
                 Coins.AdjustCoins(55);
                 PlayerThrowable.GetThrowable(Id("crew-bruiser")).powerUpgrades = 2;
-                PlayerInventory.Instance.AddItem(Host.GameContent.Crew[1], 1);
+                PlayerInventory.Instance.AddItem(Host.GameContent.Levels[5].gameObject, 1); // level 1-6 brings the Driller at the next start
                 PlayerInventory.Instance.SaveInventory();
                 Coins.AdjustCoins(1000);
 
@@ -78,9 +78,28 @@ namespace RentaLia.Tests
 
                 Click(Find(go.gameObject, "Go"));
                 Assert.True(Game.RunUntil(() => Panel(menus) != null && Panel(menus).priceLabel.gameObject.activeSelf), "the diamonds page never opened");
+
+                // The Special page: the one-time upgrades (the starter pack waits for its timer) and the free refills.
+                var store = (StoreMenu)menus.menuStateMachine.currentMenu;
+                Click(Find(store.storeList.buttons, "Special"));
+                var special = menus.GetComponentsInChildren<StorePanel>();
+                Assert.Equal(4, special.Length);
+                Diamonds.AdjustDiamonds(25);
+                Click(Find(special.Last().gameObject, "Buy"));
+                Assert.Equal(15, Diamonds.GetDiamonds());
+                Assert.Equal(1, PlayerInventory.Instance.GetItemAmount(Id("free-shots")));
+                Assert.Equal(1, PlayerInventory.Instance.GetItemAmount(Id("free-big-box-refill")));
+
+                // The Break Boxes page: a box bought through its pre-purchase popup.
+                Click(Find(store.storeList.buttons, "Break Boxes"));
                 Click(Find(Panel(menus).gameObject, "Buy"));
-                Assert.True(Game.RunUntil(() => menus.GetComponentInChildren<PurchaseFailed>() != null), "the purchase-failed popup never opened");
+                BreakBoxPrePurchasePopup box = null;
+                Assert.True(Game.RunUntil(() => (box = menus.GetComponentInChildren<BreakBoxPrePurchasePopup>()) != null && UIInput.Reachable(box.gameObject)), "the box's popup never opened");
+                Assert.Equal("10", box.priceText.text);
+                Assert.Equal("10%", box.PercentageRare.text);
+                Click(Find(box.gameObject, "Buy"));
                 Assert.Equal(5, Diamonds.GetDiamonds());
+                Assert.Equal(1, BreakBoxCurrency.GetAmount(BreakBoxCurrency.RarityTier.Rarity.RARE));
             }
         }
 
@@ -117,20 +136,33 @@ namespace RentaLia.Tests
             using (var game = Game.Boot())
             {
                 var menus = ToMenus();
-                BreakBoxLockOutChecker.SetUserHasUnlockedBreakBoxes(); // the host's block is a break block
-                Coins.AdjustCoins(100);
-                menus.menuStateMachine.ChangeMenu("Environment Upgrades");
+                BreakBoxLockOutChecker.SetUserHasUnlockedBreakBoxes(); // the break block comes with break boxes
+                foreach (var block in new[] { "block-gold", "block-crew-capsule" }) // as level 1-6's unlocks grant them
+                    PlayerInventory.Instance.AddItem((GameObject)DataManager.Instance.LoadObjectSYNC(Id(block)), 1);
+                Coins.AdjustCoins(400);
+                Click(menus.transform.Find("Left Tabs/Environment Upgrades").gameObject);
                 Assert.True(Game.RunUntil(() => menus.menuStateMachine.currentMenu is EnvironmentMenu), "the environment menu never opened");
                 var menu = (EnvironmentMenu)menus.menuStateMachine.currentMenu;
                 var upgrade = Find(menu.statsPanel.gameObject, "Upgrade");
+                var price = menu.statsPanel.statDescription.priceLabel;
+                var tabs = menu.blocksTabs.buttons.transform;
                 Assert.True(Game.RunUntil(() => Energy.GetMaxEnergy() == 20));
+                Assert.Equal("50", price.text);
 
                 Click(upgrade);
                 Click(upgrade);
                 Assert.Equal(2, PlayerBlock.GetBlock(Id("block-break")).frequencyUpgrade);
+                Assert.Equal("150", price.text);
+                foreach (int block in new[] { 1, 2 })
+                {
+                    Click(tabs.GetChild(block).gameObject);
+                    Click(upgrade);
+                    Click(upgrade);
+                }
                 Assert.Equal(20, Energy.GetMaxEnergy());
 
-                Click(menu.blocksTabs.buttons.transform.GetChild(1).gameObject);
+                Click(tabs.GetChild(3).gameObject);
+                Assert.Equal("50", price.text);
                 Click(upgrade);
                 Click(upgrade);
                 var wind = PlayerInventory.Instance.FindItemDataByType<WindResistance>();
@@ -203,14 +235,16 @@ namespace RentaLia.Tests
             {
                 var menus = ToMenus();
                 var config = DataManager.Instance.LoadObjectSYNC<BreakBoxRewardsConfig>(Id("break-box-rewards"));
-                void Open(BreakBoxCurrency.RarityTier.Rarity rarity)
+                int Open(BreakBoxCurrency.RarityTier.Rarity rarity)
                 {
-                    foreach (var reward in config.GenerateRewardsForBox(rarity, true)) reward.RewardToPlayer();
+                    var rewards = config.GenerateRewardsForBox(rarity, true);
+                    foreach (var reward in rewards) reward.RewardToPlayer();
+                    return rewards.Count;
                 }
 
                 Open(BreakBoxCurrency.RarityTier.Rarity.COMMON);
                 Assert.Equal(250, Coins.GetCoins());
-                Open(BreakBoxCurrency.RarityTier.Rarity.UNCOMMON);
+                Assert.Equal(2, Open(BreakBoxCurrency.RarityTier.Rarity.UNCOMMON)); // its power boost and one random reward
                 Assert.Equal(1, PlayerInventory.Instance.GetItemAmount(Id("power-up-power")));
                 Open(BreakBoxCurrency.RarityTier.Rarity.RARE);
                 Open(BreakBoxCurrency.RarityTier.Rarity.RARE);
@@ -226,7 +260,15 @@ namespace RentaLia.Tests
                 Assert.True(squad.nextSquad.gameObject.activeSelf);
                 Assert.Equal(Host.GameContent.Crew[1].icon, squad.nextSquad.icon.sprite);
 
-                Assert.True(Game.RunUntil(() => PlayerInventory.Instance.FindItem(Id("power-up-power")) == null, 400), "the power-up never expired");
+                // Two more boosts: the bar groups the three behind one entry, and its button opens the list.
+                PlayerInventory.Instance.AddItem((GameObject)DataManager.Instance.LoadObjectSYNC(Id("power-up-power")), 2);
+                buffs.Refresh();
+                Game.RunUntil(() => false, 2);
+                Assert.Single(buffs.listSpawnPoint.GetComponentsInChildren<TimedPowerupAggregateEntry>());
+                Click(Find(buffs.gameObject, "Buffs"));
+                Assert.False(buffs.collapsed);
+
+                Assert.True(Game.RunUntil(() => PlayerInventory.Instance.FindItem(Id("power-up-power")) == null, 1200), "the power-up never expired");
                 buffs.Refresh();
                 Game.RunUntil(() => false, 2);
                 Assert.Empty(buffs.listSpawnPoint.GetComponentsInChildren<TimedPowerupEntry>());

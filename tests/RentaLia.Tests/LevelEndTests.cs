@@ -201,6 +201,9 @@ namespace RentaLia.Tests
                 Energy.AdjustEnergy(5 - Energy.GetEnergy());
                 Click(victory, "Buttons/Next");
                 Assert.NotNull(victory.GetComponentInChildren<RefillEnergy>());
+                WatchAdPanel ad = null;
+                Assert.True(Game.RunUntil(() => (ad = Object.FindObjectOfType<WatchAdPanel>()) != null, 60), "the refill offers no ad");
+                Assert.Equal(AdSupport.ENERGY_REFILL_PLACEMENT, ad.adPlacementString);
                 Assert.Null(Object.FindObjectOfType<EnergyUseEffect>());
 
                 Energy.AdjustEnergy(10);
