@@ -1076,7 +1076,7 @@ namespace Host
                 refill.storePopupRef = Ref("popup-buy-diamonds");
                 refill.icon = Add<AutoImage>(refill.gameObject, "Icon");
                 refill.label = Label(refill.gameObject, "Price");
-                refill.adPanelPrefab = AdPanel("Energy Ad", AdSupport.ENERGY_REFILL_PLACEMENT);
+                if (id == "popup-refill-energy") refill.adPanelPrefab = AdPanel("Energy Ad", AdSupport.ENERGY_REFILL_PLACEMENT);
                 Button(refill.gameObject, "Buy", refill.BuyButton);
             }
             var buy = Content<BuyDiamonds>("Buy Diamonds", "popup-buy-diamonds");

@@ -241,6 +241,8 @@ public class Bootup : MonoBehaviour
 
         AudioManager.Instance.LoadSettings();
 
+        WCNotifications.Init();
+
         UnityServiceLiveTuneManager.Instance.EndExperiment();
 
         yield return null;

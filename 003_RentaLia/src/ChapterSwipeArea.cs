@@ -187,6 +187,7 @@ public class ChapterSwipeArea : DragHandler
         CalculateDrag(0);
 
         chapSelectMenu.selectedChapter = selectedChapter;
+        Chapter.CurrentChapter = selectedChapter;
     }
 
     public void Clean()

@@ -114,13 +114,14 @@ public abstract class GameLevelMode : MonoBehaviour, IBlockDestroyed, IBlockScor
 	protected abstract void SetStarThresholds(LevelData levelData);
 
 	/// <summary>
-	/// One star takes oneStarScore; two and three stars a third and two thirds of the way from
-	/// the goal's share of the blocks' score to all of it, unless the level overrides them.
+	/// One star takes oneStarScore, at least 1 so that a winning score rolling up from 0 passes it;
+	/// two and three stars a third and two thirds of the way from the goal's share of the blocks'
+	/// score to all of it, unless the level overrides them.
 	/// </summary>
 	protected void SetStarFinalThresholds(LevelData levelData, float goalFraction, int oneStarScore)
 	{
 		LevelDataObject level = levelData.levelDataObject;
-		OneStarScore = oneStarScore;
+		OneStarScore = Mathf.Max(oneStarScore, 1);
 		if (level.overrideStarScore)
 		{
 			TwoStarScore = level.twoStarScoreOverride;

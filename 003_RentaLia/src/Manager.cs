@@ -8,7 +8,7 @@ using Random = UnityEngine.Random;
 
 /// <summary>
 /// The level controller, one per level. Start builds the level (game mode, saved board, towers,
-/// special blocks, wind), waits while IsWarmingUp for the bodies to settle, then starts the goal,
+/// special blocks, the chapter's music, wind), waits while IsWarmingUp for the bodies to settle, then starts the goal,
 /// fills the crew and raises onLevelStart. Then it runs the shot loop: the next crew member waits
 /// in the sling, a drag on the SlingDragArea pulls it back and the release throws it, or cancels
 /// the shot when released over the HUD's cancel area.
@@ -158,6 +158,7 @@ public class Manager : MonoBehaviour
 			makeNonKinematicAfterLoad.Add(character.GetComponent<Rigidbody>());
 		}
 
+		if (Chapter.CurrentChapter && Chapter.CurrentChapter.backgroundMusic) AudioManager.Instance.PlayMusic(Chapter.CurrentChapter.backgroundMusic);
 		ChapterTheme theme = Chapter.CurrentChapter ? Chapter.CurrentChapter.chapterTheme : null;
 		if (!levelData.windTemplate && theme && theme.WindGfxMapping.Count > 0)
 		{
@@ -486,12 +487,19 @@ public class Manager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Rolls a new wind from the level's wind template; no template means no wind.
+	/// Rolls a new wind from the level's wind template; no template means no wind. The player's
+	/// wind resistance weakens it, scaled as a crew member's wind stat is.
 	/// </summary>
 	public void ResetWind()
 	{
 		WindTemplate template = levelData.windTemplate;
 		FinalWindVector = template ? levelData.WindDataPerLevel.GetRandomWind(template.windDefinition) : Vector3.zero;
+		WindResistance resistance = PlayerInventory.Instance.FindItemDataByType<WindResistance>();
+		if (resistance)
+		{
+			UpgradesData data = resistance.upgradesData;
+			FinalWindVector *= Mathf.Clamp01(1f - (data.ballWindResistanceMin + (data.ballWindResistanceMax - data.ballWindResistanceMin) * (resistance.GetResistance(true) / (float)data.upgradeMax)));
+		}
 		if (template) hud.windIndicator.Init(FinalWindVector, template.windDefinition.DisplayLabel);
 	}
 

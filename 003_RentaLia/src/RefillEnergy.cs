@@ -5,8 +5,8 @@ using TMPro;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
-/// Start also runs in the editor; the Manager.Instance null check keeps the ad button out when no
-/// Manager exists.
+/// Start also runs in the editor. The ad button is offered in the menus too; in a level, not while
+/// the squad-assist flag is set.
 /// </summary>
 [ExecuteInEditMode]
 public class RefillEnergy : PopupContent
@@ -37,7 +37,7 @@ public class RefillEnergy : PopupContent
 
 		// adPanel == null stops a second ad button if Start runs again; no ad button while
 		// hasSquadAssistFlag is set.
-		if ((adPanelPrefab != null) && (Manager.Instance != null) && (!Manager.Instance.hasSquadAssistFlag) && (adPanel == null))
+		if ((adPanelPrefab != null) && (Manager.Instance == null || !Manager.Instance.hasSquadAssistFlag) && (adPanel == null))
 		{
 			// Show ad button
 			GameObject adButton = Instantiate(adPanelPrefab, popup.transform, false);

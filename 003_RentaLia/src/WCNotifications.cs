@@ -35,8 +35,16 @@ public static class WCNotifications
 	}
 
 	/// <summary>
-	/// The scene's manager, started on first use so the queue saved by an earlier session is
-	/// loaded before anything is scheduled or cancelled. Its save is per device; init runs once.
+	/// Starts the scene's manager as the game starts (Bootup), so the queue saved by an earlier
+	/// session is loaded before a resume syncs it or anything is scheduled or cancelled.
+	/// </summary>
+	public static void Init()
+	{
+		InitializedManager();
+	}
+
+	/// <summary>
+	/// The scene's manager, started if it is not yet. Its save is per device; init runs once.
 	/// </summary>
 	static SOLVEDEXNotificationManager InitializedManager()
 	{

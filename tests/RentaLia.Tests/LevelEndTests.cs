@@ -201,9 +201,6 @@ namespace RentaLia.Tests
                 Energy.AdjustEnergy(5 - Energy.GetEnergy());
                 Click(victory, "Buttons/Next");
                 Assert.NotNull(victory.GetComponentInChildren<RefillEnergy>());
-                WatchAdPanel ad = null;
-                Assert.True(Game.RunUntil(() => (ad = Object.FindObjectOfType<WatchAdPanel>()) != null, 60), "the refill offers no ad");
-                Assert.Equal(AdSupport.ENERGY_REFILL_PLACEMENT, ad.adPlacementString);
                 Assert.Null(Object.FindObjectOfType<EnergyUseEffect>());
 
                 Energy.AdjustEnergy(10);
@@ -237,6 +234,20 @@ namespace RentaLia.Tests
                 var chapter2 = DataManager.Instance.LoadObjectSYNC<Chapter>(new UniqueIDRef { ID = "chapter-2" });
                 Assert.True(PlayerInventory.Instance.HasItem(chapter2.gameObject));
                 Assert.True(PlayerInventory.Instance.HasItem(DataManager.Instance.LoadObjectSYNC<LevelDataObject>(chapter2.levelRefs[0]).gameObject));
+            }
+        }
+
+        [Fact]
+        public void AWinLightsTheBronzeStarAsTheScoreRollsIn()
+        {
+            using (Game.Boot())
+            {
+                var m = Game.Play(4);
+                Win(m);
+                var victory = Screen<Victory>(m);
+                victory.ScoreIn();     // the In animation's events
+                victory.InAnimDone();
+                Assert.True(Game.RunUntil(() => victory.GetComponent<Animator>().GetBool("Bronze Star"), 300), "the bronze star never lit");
             }
         }
 

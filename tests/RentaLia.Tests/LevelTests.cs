@@ -185,6 +185,28 @@ namespace RentaLia.Tests
         }
 
         [Fact]
+        public void ALevelPlaysItsChaptersMusic()
+        {
+            using (Game.Boot())
+            {
+                Game.Play(4);
+                var music = AudioManager.Instance.GetComponents<AudioSource>().Single(s => s.clip != null && s.loop && s.isPlaying);
+                Assert.Same(Chapter.CurrentChapter.backgroundMusic, music.clip);
+            }
+        }
+
+        [Fact]
+        public void TheEnvironmentWindResistanceUpgradeWeakensTheLevelsWind()
+        {
+            using (Game.Boot())
+            {
+                PlayerInventory.Instance.FindItemDataByType<WindResistance>().windUpgrade = 5; // half of upgradeMax 10: 0.45 of the 0.9 most
+                var m = Game.Play(3);
+                Assert.Equal(5f * (1f - 0.45f), m.FinalWindVector.magnitude, 3);
+            }
+        }
+
+        [Fact]
         public void LevelTutorialsOpenOnceThroughTheHudPopupQueueWhenTheLevelStarts()
         {
             using (Game.Boot())

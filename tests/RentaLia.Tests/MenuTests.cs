@@ -83,6 +83,25 @@ namespace RentaLia.Tests
         }
 
         [Fact]
+        public void TheMenusEnergyRefillOffersTheAdWhichGrantsTheChaptersEnergy()
+        {
+            using (var game = Game.Boot())
+            {
+                var menus = ToMenus();
+                Assert.True(Game.RunUntil(() => WCGameServer.Instance.IsTimeStateOk), "no trusted server time");
+                Energy.AdjustEnergy(-12);
+                Click(Find(menus.gameObject, "Energy"));
+                RefillEnergy refill = null;
+                Assert.True(Game.RunUntil(() => (refill = menus.GetComponentInChildren<RefillEnergy>()) != null), "the refill popup never opened");
+                WatchAdPanel ad = null;
+                Assert.True(Game.RunUntil(() => (ad = refill.GetComponentInParent<Popup>().GetComponentInChildren<WatchAdPanel>()) != null
+                    && ad.GetComponent<Animator>().GetBool("In")), "no ad offered");
+                Click(Find(ad.gameObject, "Watch"));
+                Assert.True(Game.RunUntil(() => Energy.GetEnergy() == 8 + 10), "the ad gave not chapter 1's energy: " + Energy.GetEnergy());
+            }
+        }
+
+        [Fact]
         public void BackKeyClosesOptionsThenLeavesLevelSelectThenAsksToQuit()
         {
             using (var game = Game.Boot())

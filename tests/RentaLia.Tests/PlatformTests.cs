@@ -162,6 +162,19 @@ namespace RentaLia.Tests
         }
 
         [Fact]
+        public void ResumingTheAppBeforeAnyEnergyChangeSyncsTheNotificationsWithoutAnError()
+        {
+            using (Game.Boot())
+            using (var logs = new Logs())
+            {
+                Engine.Pause(true);
+                Engine.Pause(false);
+                Engine.Step();
+                Assert.False(logs.Has("NullReferenceException"));
+            }
+        }
+
+        [Fact]
         public void EnergyNotificationIsScheduledForFullEnergyReadBackAndCancelledWhenFull()
         {
             using (Game.Boot())

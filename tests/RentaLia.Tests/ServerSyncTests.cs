@@ -121,6 +121,23 @@ namespace RentaLia.Tests
         }
 
         [Fact]
+        public void TwoCommandsSentInOneBatchAreBothResolved()
+        {
+            using (var game = Game.Boot())
+            {
+                var wc = WCGameServer.Instance;
+                Assert.True(RunPaced(() => wc.IsConnected && wc.IsTimeStateOk), "never connected");
+                var queue = wc.GetComponent<BriraTorServer>().commandQueue;
+                int resolved = 0, rejected = 0;
+                queue.Execute(new CommandGetServerTime()).Promise.Then(() => resolved++).Catch(e => rejected++);
+                queue.Execute(new CommandGetServerTime(), true).Promise.Then(() => resolved++).Catch(e => rejected++);
+                Assert.True(RunPaced(() => resolved + rejected == 2), "the batch was never answered");
+                Assert.Equal(2, resolved);
+                Assert.True(wc.IsConnected);
+            }
+        }
+
+        [Fact]
         public void SilentLoginReachesTheSubscribersAndA401RenewsTheTokenAndRetriesOnce()
         {
             using (var game = Game.Boot())

@@ -385,7 +385,8 @@ namespace RentaLia.Client.Commands
 
                // Sweet, we actually got a response and it was valid
                // Now let's kill whatever commands were processed by the server
-               for (int i = 0; i < (long)serverResponse.ProcessedCommandsCount - (sentCommands.Count - sentPromises.Count); ++i)
+               long processedWithPromises = (long)serverResponse.ProcessedCommandsCount - (sentCommands.Count - sentPromises.Count);
+               for (int i = 0; i < processedWithPromises; ++i)
                   sentPromises.Dequeue().Resolve();
 
                // Yo our commands weren't processed, so we need to find out what went wrong!
