@@ -29,8 +29,6 @@ namespace Host
         public static readonly List<LevelDataObject> Levels = new List<LevelDataObject>();
         /// Common level scenes (manager, HUD...) the SceneLoader loads with every level; the level builder fills it.
         public static readonly List<UniqueIDRef> LevelCommonScenes = new List<UniqueIDRef>();
-        /// Builds a level's scene (LevelData, towers, the level's mode and targets); a test may swap it before loading a level.
-        public static Action<LevelDataObject> LevelSceneBuilder = BuildLevelScene;
 
         static readonly Dictionary<string, List<Object>> s_bundles = new Dictionary<string, List<Object>>();
         static string s_serverUrl;
@@ -486,7 +484,6 @@ namespace Host
             chapter.backgroundMusic = Sound("chapter music");
             chapter.levelsAssetBundle = ChapterBundle;
             chapter.levelRefs = new List<UniqueIDRef>();
-            if (number == 1) s_chapter1 = chapter;
             for (int i = 1; i <= levelCount; i++)
             {
                 string scene = "Level " + number + "-" + i;
@@ -498,7 +495,7 @@ namespace Host
                 level.threeStarBallsLeft = 2;
                 chapter.levelRefs.Add(Ref(level));
                 if (number == 1) { Levels.Add(level); ConfigureLevel(level, i); }
-                Engine.AddScene(ChapterBundle, scene, () => LevelSceneBuilder(level));
+                Engine.AddScene(ChapterBundle, scene, () => BuildLevelScene(level));
             }
             return chapter;
         }
@@ -506,23 +503,8 @@ namespace Host
         // ---- levels: the common level scene (bundle "levelcommonscenes") and chapter 1's level scenes ----
 
         public const string LevelCommonScene = "Level Common";
-        static Chapter s_chapter1;
         static WindTemplate s_wind;
         static BlockMaterialType s_wood, s_glass, s_explosive;
-
-        /// Loads a level of chapter 1 as Level Select's Play does (its chapter current) and steps frames until
-        /// Manager.onLevelStart; returns the level's Manager, or null if it never started. Needs a booted game.
-        public static Manager PlayLevel(LevelDataObject level, int maxFrames = 900)
-        {
-            bool started = false;
-            Action onStart = () => started = true;
-            Manager.onLevelStart += onStart;
-            Chapter.CurrentChapter = DataManager.Instance.LoadObjectSYNC<Chapter>(Ref(s_chapter1));
-            SceneLoader.Instance.LoadLevel(level);
-            Engine.RunUntil(() => { System.Threading.Thread.Sleep(1); return started; }, maxFrames);
-            Manager.onLevelStart -= onStart;
-            return started ? Manager.Instance : null;
-        }
 
         /// The level data each chapter-1 level holds: 1-1 the fire tutorial, 1-2 the eviction mode (from its mode data),
         /// 1-3 wind with its tutorial, 1-6 the block unlocks; the others carry a clean-slate mode in their scene (half the blocks).
@@ -600,8 +582,8 @@ namespace Host
             }
             var mode = index == 2 ? null : new GameObject("Game Mode").AddComponent<GameLevelModeCleanSlate>();
             if (mode) mode.percentageToWin = 50f;
-            // Chapter 2's first level holds a break box on its tower, one its mode always keeps.
-            if (level.name == "Level 2-1")
+            // Level 1-9 holds a break box on its tower, one its mode always keeps.
+            if (index == 9)
             {
                 mode.breakBoxSpawnChance = 1f;
                 var box = new GameObject("Break Box");

@@ -3,14 +3,11 @@ public class UnityServiceLiveTuneManager
 {
     public static UnityServiceLiveTuneManager Instance { get; } = new UnityServiceLiveTuneManager();
 
-    public string CurrentExperiment { get; private set; }
-
     /// <summary>True from StartExperiment until EndExperiment.</summary>
     public bool IsReady { get; private set; }
 
     public void StartExperiment(string name)
     {
-        CurrentExperiment = name;
         IsReady = true;
     }
 
@@ -21,7 +18,6 @@ public class UnityServiceLiveTuneManager
 
     public void EndExperiment()
     {
-        CurrentExperiment = null;
         IsReady = false;
     }
 }

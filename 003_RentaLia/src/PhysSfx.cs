@@ -1,4 +1,5 @@
 using UnityEngine;
+using PhysSFX;
 
 [DLCGroupByType]
 public class PhysSfx : MonoBehaviour

@@ -10,10 +10,10 @@ namespace UnityEngine
         const string Network = "standin";
 
         /// <summary>The GameObject the Java side sends its callbacks to (UnitySendMessage).</summary>
-        public static string CallbackObjectName = "UnityAdManager";
+        const string CallbackObjectName = "UnityAdManager";
 
         /// <summary>True once mediation data has been answered, until it is cleared.</summary>
-        public static bool MediationReady { get; private set; }
+        static bool MediationReady;
 
         /// <summary>The params string of each mediation data request, in order.</summary>
         public static readonly List<string> MediationRequests = new List<string>();

@@ -46,8 +46,6 @@ namespace GameServerStandIn
         readonly List<string> metricsBatches = new List<string>();
         /// <summary>The bodies of the POSTs received under /metrics/, in order.</summary>
         public IReadOnlyList<string> MetricsBatches { get { lock (gate) return metricsBatches.ToList(); } }
-        /// <summary>Receives one line per request when set.</summary>
-        public Action<string> Log;
         /// <summary>The next this many requests with a token are answered 401, as for an expired token.</summary>
         public int RefuseTokens;
 
@@ -93,7 +91,7 @@ namespace GameServerStandIn
                 try { context = listener.GetContext(); }
                 catch (Exception) { return; }
                 try { Handle(context); }
-                catch (Exception e) { Log?.Invoke("error: " + e.Message); }
+                catch (Exception) { } // a client gone before its answer: the next request is served
             }
         }
 
@@ -112,7 +110,6 @@ namespace GameServerStandIn
                     (status, text) = (400, e.Message);
                 }
             }
-            Log?.Invoke(request.HttpMethod + " " + request.Url.AbsolutePath + " -> " + status);
             byte[] bytes = Encoding.UTF8.GetBytes(text);
             context.Response.StatusCode = status;
             context.Response.ContentType = text.StartsWith("{") ? "application/json" : "text/plain";

@@ -8,32 +8,21 @@ namespace I2.Loc
 {
     public static class LocalizationManager
     {
-        static readonly Dictionary<(string lang, string term), string> s_texts = new Dictionary<(string, string), string>();
-        static string s_language = "English";
-        public static event Action OnLocalizeEvent;
+        static readonly Dictionary<string, string> s_texts = new Dictionary<string, string>();
 
-        static LocalizationManager() { Engine.Resetting += () => { s_texts.Clear(); OnLocalizeEvent = null; s_language = "English"; CurrentLanguageCode = "en"; }; }
+        static LocalizationManager() { Engine.Resetting += s_texts.Clear; }
 
-        public static string CurrentLanguageCode { get; set; } = "en";
-        public static string CurrentLanguage
-        {
-            get => s_language;
-            set { if (s_language == value) return; s_language = value; LocalizeAll(); }
-        }
-
-        /// <summary>Stand-in only: gives term a translation in language (the current one when null).</summary>
-        public static void AddTranslation(string term, string text, string language = null) => s_texts[(language ?? s_language, term)] = text;
+        /// <summary>Stand-in only: gives term a translation.</summary>
+        public static void AddTranslation(string term, string text) => s_texts[term] = text;
 
         public static bool TryGetTranslation(string Term, out string Translation, bool FixForRTL = true)
         {
             Translation = null;
-            return Term != null && s_texts.TryGetValue((s_language, Term), out Translation);
+            return Term != null && s_texts.TryGetValue(Term, out Translation);
         }
 
         public static string GetTermTranslation(string Term, bool FixForRTL = true)
             => TryGetTranslation(Term, out var t, FixForRTL) ? t : Term;
-
-        public static void LocalizeAll(bool Force = false) => OnLocalizeEvent?.Invoke();
     }
 
     public class Localize : MonoBehaviour
@@ -42,9 +31,7 @@ namespace I2.Loc
         [SerializeField] string mTermSecondary = "";
         public string Term { get => mTerm; set => SetTerm(value); }
 
-        void OnEnable() { LocalizationManager.OnLocalizeEvent += OnLocalizeAll; OnLocalize(); }
-        void OnDisable() => LocalizationManager.OnLocalizeEvent -= OnLocalizeAll;
-        void OnLocalizeAll() { if (this) OnLocalize(true); }
+        void OnEnable() => OnLocalize();
 
         public void SetTerm(string primary) { mTerm = primary ?? ""; OnLocalize(true); }
         public void SetTerm(string primary, string secondary) { mTermSecondary = secondary ?? ""; SetTerm(primary); }

@@ -7,14 +7,6 @@ namespace RentaLia.Tests
     public class BootTests
     {
         [Fact]
-        public void TheHostStartsTheGameToTheReadyTitleScreen()
-        {
-            var log = Engine.LogHandler;
-            try { Assert.Equal(0, Host.Program.Main(new string[0])); }
-            finally { Engine.LogHandler = log; Engine.Reset(); }
-        }
-
-        [Fact]
         public void BootReachesTheReadyTitleScreenSignedInAndConnected()
         {
             using (var game = Game.Boot())

@@ -7,7 +7,7 @@ using static RentaLia.Tests.Game;
 
 namespace RentaLia.Tests
 {
-    /// <summary>Issue 10: the box-opening level and the weekly big break box, entered from the menus.</summary>
+    /// <summary>The box-opening level and the weekly big break box, entered from the menus.</summary>
     public class BreakBoxLevelTests
     {
         static readonly Vector2 Press = new Vector2(540f, 600f);
@@ -125,6 +125,41 @@ namespace RentaLia.Tests
         }
 
         [Fact]
+        public void ABigBoxLeftMidPlayComesBackWithItsTowersLooseBlocksGoalProgressAndBallsLeft()
+        {
+            using (Game.Boot())
+            {
+                var menus = ToMenus();
+                BigBox();
+                var m = Enter(() => Click(menus.GetComponentInChildren<BigBreakBoxTimer>().ButtonPlayBreakBox.gameObject));
+                var tower = Object.FindObjectOfType<DestructibleTower>();
+                Assert.True(Game.RunUntil(m.isShootingAllowed, 120));
+                Assert.True(Shoot());
+                var ball = Object.FindObjectOfType<PlayerBall>();
+                var hit = tower.blockList[0];
+                Physics.DispatchCollision(ball.GetComponent<Collider>(), hit.boxColl, hit.transform.position, -ball.GetComponent<Rigidbody>().velocity);
+                Engine.Run(2);
+                foreach (var block in Object.FindObjectsOfType<DestructibleTowerBlock>().Take(3)) DropInScoreArea(m, block);
+                Engine.Run(2);
+                int blocks = Object.FindObjectsOfType<DestructibleTowerBlock>().Length, loose = Object.FindObjectsOfType<LooseBlock>().Length;
+                Assert.Equal(3, m.gameMode.GetGameGoalProgress().goalValue);
+                Assert.True(loose > 0, "the hit loosened no block");
+
+                Click(Find(m.hud.gameObject, "Pause"));
+                Pause pause = null;
+                Assert.True(Game.RunUntil(() => (pause = Object.FindObjectOfType<Pause>()) != null && UIInput.Reachable(pause.gameObject)), "no pause screen");
+                Click(Find(pause.gameObject, "Quit"));
+                menus = InMenus();
+
+                m = Enter(() => Click(menus.GetComponentInChildren<BigBreakBoxTimer>().ButtonPlayBreakBox.gameObject));
+                Assert.Equal(blocks, Object.FindObjectsOfType<DestructibleTowerBlock>().Length);
+                Assert.Equal(loose, Object.FindObjectsOfType<LooseBlock>().Length);
+                Assert.Equal(3, m.gameMode.GetGameGoalProgress().goalValue);
+                Assert.Equal(1, m.hud.crewSelect.RemainingCrew());
+            }
+        }
+
+        [Fact]
         public void TwoNewCrewJoinEachDayAndANewWeekMovesToTheNextBigBoxLevelAfresh()
         {
             using (Game.Boot())
@@ -154,10 +189,6 @@ namespace RentaLia.Tests
         }
 
         // ---- helpers ----
-
-        static void Click(GameObject go) => Assert.True(UIInput.Click(go), go.name + " could not be clicked");
-
-        static GameObject Find(GameObject root, string name) => Manager.FindChildWithName(root.transform, name).gameObject;
 
         /// The big box unlocked as the reveal does (two crew for today), once the week's level is set from server time.
         static BigBreakBoxData BigBox()

@@ -10,9 +10,9 @@ using Object = UnityEngine.Object;
 namespace RentaLia.Tests
 {
     /// <summary>
-    /// Issue 6: towers, blocks and balls. Each test builds the level's objects as a level scene holds
-    /// them (level controller, score zone, explosion spawner, material lookup, towers of cells),
-    /// delivers contacts through the engine stand-in's dispatch calls and steps frames.
+    /// Towers, blocks and balls, on the level's objects built as a level scene holds them (level
+    /// controller, score zone, explosion spawner, material lookup, towers of cells) or in the booted
+    /// game's levels; contacts come through the engine stand-in's dispatch calls.
     /// </summary>
     public class DestructionTests
     {
@@ -242,11 +242,8 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                // Chapter 2's first level holds a break box over its tower (3 wide, 4 rows of 0.5).
-                Chapter.CurrentChapter = DataManager.Instance.LoadObjectSYNC<Chapter>(new UniqueIDRef { ID = "chapter-2" });
-                SceneLoader.Instance.LoadLevel(DataManager.Instance.LoadObjectSYNC<LevelDataObject>(new UniqueIDRef { ID = "level-2-1" }));
-                Assert.True(Game.RunUntil(() => Manager.Instance && Manager.Instance.isShootingAllowed()), "the level never started");
-                var m = Manager.Instance;
+                // Level 1-9 holds a break box over its tower (3 wide, 4 rows of 0.5).
+                var m = Game.Play(9);
                 var box = Object.FindObjectOfType<GameLevelBreakBoxObject>();
                 var body = box.GetComponent<Rigidbody>();
                 Assert.Equal(1.75f, box.GetComponent<BoxCollider>().bounds.min.y, 3);

@@ -8,17 +8,6 @@ namespace RentaLia.Tests
     /// The game's own framework as the started game uses it: DataManager, SceneLoader, Popup, LeftTabs.
     public class FrameworkTests
     {
-        /// From the ready title to the menus (intro already watched), until the load has completed.
-        static MenuManager ToMenus()
-        {
-            PlayerInventory.Instance.FindItemDataByType<GameOptions>().IntroStoryWatched = true;
-            Assert.True(UIInput.Click(Host.GameContent.Title.playLabel));
-            MenuManager menus = null;
-            Assert.True(Game.RunUntil(() => (menus = Object.FindObjectOfType<MenuManager>()) != null
-                && menus.menuStateMachine.currentMenu != null && !menus.GetComponent<TouchScreen>().Up(), 3000), "the menus never came in");
-            return menus;
-        }
-
         [Fact]
         public void BootLoadsTheBundlesAndResolvesRefsByTypeAndByList()
         {
@@ -68,7 +57,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var menus = ToMenus();
+                var menus = Game.ToMenus();
                 Diamonds.AdjustDiamonds(-Diamonds.GetDiamonds());
                 menus.NotEnoughEnergy();
                 var popup = menus.GetComponentInChildren<Popup>();
@@ -96,7 +85,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
-                var menus = ToMenus();
+                var menus = Game.ToMenus();
                 var machine = menus.menuStateMachine;
                 var tabs = menus.leftTabs;
                 Assert.Equal("Chapter Select", tabs.selectedTab.name); // synced to the first menu

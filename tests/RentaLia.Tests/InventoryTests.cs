@@ -7,7 +7,7 @@ using static RentaLia.Tests.Game;
 
 namespace RentaLia.Tests
 {
-    /// <summary>Issue 5: inventory, currencies, crew data and the store, in the started game.</summary>
+    /// <summary>Inventory, currencies, crew data and the store, in the started game.</summary>
     public class InventoryTests
     {
         [Fact]

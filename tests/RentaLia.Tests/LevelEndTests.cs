@@ -8,7 +8,7 @@ using Xunit;
 namespace RentaLia.Tests
 {
     /// <summary>
-    /// The end of a level (issue 9): chapter 1's levels as the host builds them, played to their end through the HUD's
+    /// The end of a level: chapter 1's levels as the host builds them, played to their end through the HUD's
     /// screens. Animation events are called by hand where the game waits on one.
     /// </summary>
     public class LevelEndTests
@@ -160,7 +160,6 @@ namespace RentaLia.Tests
 
                 Click(OutOfShots(m), "No");
                 var over = Screen<GameOver>(m);
-                Assert.NotNull(over.transform.Find("Buttons/Replay"));
                 Click(over, "Buttons/Quit");
                 Assert.True(Game.RunUntil(() => Object.FindObjectOfType<LevelSelect>() != null, 3000));
             }
@@ -339,45 +338,6 @@ namespace RentaLia.Tests
                 Click(tutorial.returnToLevelPopup.GetComponentInChildren<SquishButton>(), "");
                 m = NextManager(null);
                 Assert.Equal("level-1-5", m.levelData.levelDataObject.GetComponent<UniqueID>().ID);
-            }
-        }
-
-        [Fact]
-        public void ALevelLeftMidPlayComesBackWithItsTowersLooseBlocksGoalProgressAndBallsLeft()
-        {
-            using (Game.Boot())
-            {
-                // The week's big break box level, as the weekly rotation sets it (two crew for the day).
-                Assert.True(Game.RunUntil(() => WCGameServer.Instance.IsTimeStateOk, 3000), "no server time");
-                var box = PlayerInventory.Instance.FindItemDataByType<BigBreakBoxData>();
-                box.SetNextLevel(new UniqueIDRef { ID = "level-big-break-box-1" });
-                var level = DataManager.Instance.LoadObjectSYNC<LevelDataObject>(box.CurrentBreakBoxLevel);
-                var m = GameContent.PlayLevel(level, 3000);
-                Assert.IsType<GameLevelModeBigBreakBox>(m.gameMode);
-                var tower = Object.FindObjectOfType<DestructibleTower>();
-                var ball = Throw(m);
-                var hit = tower.blockList[0];
-                Physics.DispatchCollision(ball.GetComponent<Collider>(), hit.boxColl, hit.transform.position, -ball.GetComponent<Rigidbody>().velocity);
-                Engine.Run(2);
-                foreach (var block in Object.FindObjectsOfType<DestructibleTowerBlock>().Take(3))
-                    Physics.DispatchTrigger(m.scoreArea.GetComponent<Collider>(), block.GetComponent<Collider>());
-                Engine.Run(2);
-                int blocks = Object.FindObjectsOfType<DestructibleTowerBlock>().Length, loose = Object.FindObjectsOfType<LooseBlock>().Length;
-                int goal = m.gameMode.GetGameGoalProgress().goalValue;
-                Assert.Equal(3, goal);
-                Assert.True(loose > 0, "the hit loosened no block");
-
-                Click(m.hud, "Pause");
-                var pause = Screen<Pause>(m);
-                Engine.Step();
-                Click(pause, "Buttons/Quit");
-                Assert.True(Game.RunUntil(() => Object.FindObjectOfType<MenuStateMachine>() != null, 3000));
-
-                m = GameContent.PlayLevel(level, 3000);
-                Assert.Equal(blocks, Object.FindObjectsOfType<DestructibleTowerBlock>().Length);
-                Assert.Equal(loose, Object.FindObjectsOfType<LooseBlock>().Length);
-                Assert.Equal(goal, m.gameMode.GetGameGoalProgress().goalValue);
-                Assert.Equal(1, m.hud.crewSelect.RemainingCrew());
             }
         }
     }

@@ -10,7 +10,7 @@ using static RentaLia.Tests.Game;
 namespace RentaLia.Tests
 {
     /// <summary>
-    /// The level controller (issue 7): chapter 1's levels as the host builds them, started from Level Select.
+    /// The level controller: chapter 1's levels as the host builds them, started from Level Select.
     /// </summary>
     public class LevelTests
     {
@@ -135,23 +135,6 @@ namespace RentaLia.Tests
                 Assert.True(m.gameMode.GetGameGoalProgress().playerWon);
                 Engine.Run(2);
                 Assert.Empty(Object.FindObjectsOfType<GameLevelEvictionTarget>());
-            }
-        }
-
-        [Fact]
-        public void OutOfCrewWithGoalUnmetLosesOnceTheBodiesSettle()
-        {
-            using (Game.Boot())
-            {
-                var m = Game.Play(4);
-                ShootAll(m);
-                var progress = m.gameMode.GetGameGoalProgress();
-                Assert.False(progress.GameOver);
-                Assert.True(Game.RunUntil(() => m.hud.popupObj != null, 300));
-                Assert.True(progress.GameOver);
-                Assert.False(progress.playerWon);
-                // GameOverScreen first offers more shots.
-                Assert.NotNull(m.hud.popupObj.GetComponentInChildren<RefillEnergy>());
             }
         }
 

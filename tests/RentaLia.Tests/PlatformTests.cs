@@ -230,17 +230,6 @@ namespace RentaLia.Tests
         /// The upgrade tutorial ends with the first crew member's power upgrade.
         static void PassUpgradeTutorial() => PlayerThrowable.GetThrowable(Host.GameContent.Crew[0].GetComponent<UniqueID>()).powerUpgrades = 1;
 
-        /// From the ready title to the menus (intro already watched), until the load has completed.
-        static MenuManager ToMenus()
-        {
-            Options().IntroStoryWatched = true;
-            Assert.True(UIInput.Click(Host.GameContent.Title.playLabel));
-            MenuManager menus = null;
-            Assert.True(Game.RunUntil(() => (menus = Object.FindObjectOfType<MenuManager>()) != null
-                && menus.menuStateMachine.currentMenu != null && !SceneLoader.Instance.IsLoadingScenesCurrently, 3000), "the menus never came in");
-            return menus;
-        }
-
         /// The watch-ad button a refill popup instantiates (its button, animator and fail popup), with its reward action.
         static WatchAdPanel AdPanel(string placement, UnityEngine.Events.UnityAction reward)
         {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace RentaLia.Tests
 {
-    /// <summary>Issue 4: the game's sync with the server stand-in (connect, server time, save, restore, command queue, sign-in).</summary>
+    /// <summary>The game's sync with the server stand-in (connect, server time, save, restore, command queue, sign-in).</summary>
     public class ServerSyncTests
     {
         [Fact]
@@ -175,17 +175,17 @@ namespace RentaLia.Tests
             }
         }
 
-        /// Steps frames no faster than the wall clock (the game checks one against the other), until the condition holds.
+        /// Steps frames no faster than the wall clock, as the engine runs them, until the condition holds.
         static bool RunPaced(Func<bool> condition, double seconds = 15)
         {
             var wall = Stopwatch.StartNew();
-            float start = Time.realtimeSinceStartup;
+            int start = Time.frameCount;
             while (!condition())
             {
                 if (wall.Elapsed.TotalSeconds > seconds)
                     return false;
                 Engine.Step();
-                double ahead = Time.realtimeSinceStartup - start - wall.Elapsed.TotalSeconds;
+                double ahead = (Time.frameCount - start) * Engine.FrameTime - wall.Elapsed.TotalSeconds;
                 Thread.Sleep(ahead > 0.001 ? TimeSpan.FromSeconds(ahead) : TimeSpan.FromMilliseconds(1));
             }
             return true;

@@ -60,7 +60,7 @@ namespace PhysSFX
                 {
                     if (curGroup == null || curGroup.minForceTier < effectGroup.minForceTier)
                     {
-                        if (((effectGroup.sfxType == SfxType.ANY) && curGroup == null) || effectGroup.sfxType == soundType)
+                        if ((((SfxType)effectGroup.sfxType == SfxType.ANY) && curGroup == null) || (SfxType)effectGroup.sfxType == soundType)
                             curGroup = effectGroup;
                     }
                 }

@@ -1,6 +1,3 @@
-using System;
-using System.Collections;
-
 namespace ads
 {
     /// <summary>
@@ -10,11 +7,5 @@ namespace ads
     {
         public int id;
         public string placementName;
-
-        public NativeAd(string placementName, Hashtable json)
-        {
-            this.placementName = placementName;
-            id = Convert.ToInt32(json["id"]);
-        }
     }
 }

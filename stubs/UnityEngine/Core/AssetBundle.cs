@@ -29,19 +29,13 @@ namespace UnityEngine
             s_loaded[bundleName] = b;
             return b;
         }
-        static string NameOf(byte[] data) => data == null ? null : Encoding.UTF8.GetString(data).Trim();
 
         public static AssetBundle LoadFromFile(string path) => Open(path == null ? null : Path.GetFileName(path), path);
         public static AssetBundle LoadFromFile(string path, uint crc) => LoadFromFile(path);
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset) => LoadFromFile(path);
-        /// The bytes hold the bundle's name (UTF-8), as the stand-in store has no archive format.
-        public static AssetBundle LoadFromMemory(byte[] binary) => Open(NameOf(binary), "<memory>");
-        public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => LoadFromMemory(binary);
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) => Later(() => LoadFromFile(path));
         public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) => LoadFromFileAsync(path);
         public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset) => LoadFromFileAsync(path);
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => Later(() => LoadFromMemory(binary));
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc) => LoadFromMemoryAsync(binary);
         static AssetBundleCreateRequest Later(Func<AssetBundle> f)
         {
             var r = new AssetBundleCreateRequest();
@@ -63,33 +57,9 @@ namespace UnityEngine
         /// Lower-case names of the assets, as the engine lists asset paths.
         public string[] GetAllScenePaths() => Engine.ScenePathsOfBundle(name).ToArray();
         public bool Contains(string n) => Assets.Any(a => NameMatches(a, n));
-        public Object LoadAsset(string n) => LoadAsset(n, typeof(Object));
-        public T LoadAsset<T>(string n) where T : Object => (T)LoadAsset(n, typeof(T));
-        public Object LoadAsset(string n, Type type)
-        {
-            if (n == null) throw new NullReferenceException("The input asset name cannot be null.");
-            var a = Assets.FirstOrDefault(x => NameMatches(x, n) && Fits(x, type));
-            return a != null ? As(a, type) : null;
-        }
         public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
         public T[] LoadAllAssets<T>() where T : Object => LoadAllAssets(typeof(T)).Cast<T>().ToArray();
         public Object[] LoadAllAssets(Type type) => Assets.Where(a => Alive(a) && Fits(a, type)).Select(a => As(a, type)).ToArray();
-        public AssetBundleRequest LoadAssetAsync(string n) => LoadAssetAsync(n, typeof(Object));
-        public AssetBundleRequest LoadAssetAsync<T>(string n) where T : Object => LoadAssetAsync(n, typeof(T));
-        public AssetBundleRequest LoadAssetAsync(string n, Type type)
-        {
-            var r = new AssetBundleRequest();
-            Engine.AddPending(r, () => { var a = LoadAsset(n, type); r.m_all = a != null ? new[] { a } : new Object[0]; });
-            return r;
-        }
-        public AssetBundleRequest LoadAllAssetsAsync() => LoadAllAssetsAsync(typeof(Object));
-        public AssetBundleRequest LoadAllAssetsAsync<T>() => LoadAllAssetsAsync(typeof(T));
-        public AssetBundleRequest LoadAllAssetsAsync(Type type)
-        {
-            var r = new AssetBundleRequest();
-            Engine.AddPending(r, () => r.m_all = LoadAllAssets(type));
-            return r;
-        }
         public void Unload(bool unloadAllLoadedObjects)
         {
             if (m_unloaded) return;

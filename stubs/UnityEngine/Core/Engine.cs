@@ -23,8 +23,6 @@ namespace UnityEngine
 
         /// Time one Step advances, in seconds.
         public static float FrameTime = 1f / 30f;
-        /// Raised after each fixed step's FixedUpdate calls.
-        public static event Action PhysicsStep;
         /// Raised at the start of each frame, before any script runs.
         public static event Action FrameStarted;
         /// Raised by Reset so other stand-ins clear their own state (subscribers are kept).
@@ -91,7 +89,6 @@ namespace UnityEngine
                 Time.inFixedTimeStep = true;
                 RunStarts();
                 Broadcast("FixedUpdate");
-                Safe(PhysicsStep);
                 Coroutines.Resume(Coroutines.Wait.Fixed);
                 Time.inFixedTimeStep = false;
             }

@@ -27,8 +27,6 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
-        public bool HasProperty(string n) => Find(n) >= 0;
-        public bool HasProperty(int id) => HasProperty(Shader.IDToName(id));
         public void SetFloat(string n, float v) => Set(n, v);
         public void SetFloat(int id, float v) => SetFloat(Shader.IDToName(id), v);
         public float GetFloat(string n) => Get(n, 0f);
@@ -37,10 +35,6 @@ namespace UnityEngine
         public void SetColor(int id, Color v) => SetColor(Shader.IDToName(id), v);
         public Color GetColor(string n) => Get(n, new Color(1f, 1f, 1f, 1f));
         public Color GetColor(int id) => GetColor(Shader.IDToName(id));
-        public void SetVector(string n, Vector4 v) => Set(n, v);
-        public void SetVector(int id, Vector4 v) => SetVector(Shader.IDToName(id), v);
-        public Vector4 GetVector(string n) => Get(n, default(Vector4));
-        public Vector4 GetVector(int id) => GetVector(Shader.IDToName(id));
         public void SetTexture(string n, Texture v) => Set(n, v);
         public void SetTexture(int id, Texture v) => SetTexture(Shader.IDToName(id), v);
         public Texture GetTexture(string n) => Get<Texture>(n, null);
