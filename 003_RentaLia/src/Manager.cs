@@ -8,8 +8,8 @@ using Random = UnityEngine.Random;
 
 /// <summary>
 /// The level controller, one per level. Start builds the level (game mode, saved board, towers,
-/// special blocks, the chapter's music, wind), waits while IsWarmingUp for the bodies to settle, then starts the goal,
-/// fills the crew and raises onLevelStart. Then it runs the shot loop: the next crew member waits
+/// special blocks, the chapter's music, wind), waits while IsWarmingUp for the bodies to settle,
+/// then starts the goal, fills the crew and raises onLevelStart. Then it runs the shot loop: the next crew member waits
 /// in the sling, a drag on the SlingDragArea pulls it back and the release throws it, or cancels
 /// the shot when released over the HUD's cancel area.
 /// </summary>

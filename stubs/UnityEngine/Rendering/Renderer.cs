@@ -68,11 +68,6 @@ namespace UnityEngine
     {
         Vector3[] m_positions = { Vector3.zero, Vector3.forward };
 
-        public int positionCount
-        {
-            get => m_positions.Length;
-            set { var p = new Vector3[value]; System.Array.Copy(m_positions, p, System.Math.Min(value, m_positions.Length)); m_positions = p; }
-        }
         public void SetPositions(Vector3[] positions) => System.Array.Copy(positions, m_positions, System.Math.Min(positions.Length, m_positions.Length));
         public int GetPositions(Vector3[] positions)
         {
