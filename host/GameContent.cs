@@ -978,6 +978,19 @@ namespace Host
             return w;
         }
 
+        /// An upgrades menu's description of the chosen stat, with its Upgrade button and price.
+        static StatDescription Description(GameObject parent, UnityAction purchase)
+        {
+            var desc = Add<StatDescription>(parent, "Description");
+            desc.titleLabel = Label(desc.gameObject, "Title");
+            desc.destriptionLabel = Label(desc.gameObject, "Description");
+            desc.statIcon = Add<Image>(desc.gameObject, "Icon");
+            var upgrade = Button(desc.gameObject, "Upgrade", purchase).gameObject;
+            desc.priceLabel = Label(upgrade, "Price");
+            desc.priceIcon = Add<AutoImage>(upgrade, "Price Icon");
+            return desc;
+        }
+
         static void BuildCrewMenu()
         {
             var go = Menu("Crew Upgrades", "menu-crew-upgrades");
@@ -1007,13 +1020,7 @@ namespace Host
             stats.powerStat = Stat(stats.statsBase, "Power");
             stats.specialStat = Stat(stats.statsBase, "Special");
             Child(stats.powerStat.gameObject, "Button");
-            var desc = stats.statDescription = Add<StatDescription>(stats.gameObject, "Description");
-            desc.titleLabel = Label(desc.gameObject, "Title");
-            desc.destriptionLabel = Label(desc.gameObject, "Description");
-            desc.statIcon = Add<Image>(desc.gameObject, "Icon");
-            var upgrade = Button(desc.gameObject, "Upgrade", stats.PurchaseUpgrade).gameObject;
-            desc.priceLabel = Label(upgrade, "Price");
-            desc.priceIcon = Add<AutoImage>(upgrade, "Price Icon");
+            stats.statDescription = Description(stats.gameObject, stats.PurchaseUpgrade);
             stats.highlightMoveTime = 0.2f;
             stats.silhouetteMaterial = new Material((Shader)null);
             stats.upgradeSound = Sound("upgrade");
@@ -1246,13 +1253,7 @@ namespace Host
             stats.statsHighlight = Add<Image>(stats.gameObject, "Highlight");
             stats.windStat = Stat(stats.gameObject, "Wind");
             stats.frequencyStat = Stat(stats.gameObject, "Frequency");
-            var desc = stats.statDescription = Add<StatDescription>(stats.gameObject, "Description");
-            desc.titleLabel = Label(desc.gameObject, "Title");
-            desc.destriptionLabel = Label(desc.gameObject, "Description");
-            desc.statIcon = Add<Image>(desc.gameObject, "Icon");
-            var upgrade = Button(desc.gameObject, "Upgrade", stats.PurchaseUpgrade).gameObject;
-            desc.priceLabel = Label(upgrade, "Price");
-            desc.priceIcon = Add<AutoImage>(upgrade, "Price Icon");
+            stats.statDescription = Description(stats.gameObject, stats.PurchaseUpgrade);
             stats.upgradeSound = Sound("upgrade");
             stats.windImage = Art("wind");
             stats.questionMarksTerm = "???";
