@@ -185,7 +185,8 @@ namespace Host
         static Price Cost(int amount, string currencyId) => new Price { amount = amount, currencyRef = Ref(currencyId) };
 
         /// Stands in for the animation events of an Animator's clips: when a parameter turns on (or, with none, once
-        /// the object has started) and the clip's time has passed at non-zero speed, the method is sent to the object.
+        /// the object has started) and the clip's time has passed at non-zero speed (in the animator's update mode's
+        /// time), the method is sent to the object.
         public class AnimationEvents : MonoBehaviour
         {
             [Serializable]
@@ -201,7 +202,8 @@ namespace Host
                 {
                     if (e.parameter != null && !anim.GetBool(e.parameter)) { m_done.Remove(e); m_running.Remove(e); continue; }
                     if (m_done.Contains(e) || anim.speed == 0f) continue;
-                    float t = m_running.TryGetValue(e, out var v) ? v + Time.deltaTime : 0f;
+                    float dt = anim.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
+                    float t = m_running.TryGetValue(e, out var v) ? v + dt : 0f;
                     if (t < e.time) { m_running[e] = t; continue; }
                     m_running.Remove(e);
                     if (e.trigger) anim.ResetTrigger(e.parameter); else m_done.Add(e);
@@ -553,7 +555,9 @@ namespace Host
             // Level 1-5 is the upgrade tutorial's level, its Level Data named as the HUD looks for it.
             var data = new GameObject(index == 5 ? new GoToUpgradeTutorial().tutorialLevelName : "Level Data").AddComponent<LevelData>();
             data.levelDataObjectRef = level.GetComponent<UniqueID>();
-            Tower("Tower", 0f, 3, 4);
+            // Level 1-10 is scripted for gold: to a player with no stars on it, it shows twelve gold blocks on a wider tower.
+            if (index == 10) data.gameObject.AddComponent<GoldTutorialHandling>();
+            Tower("Tower", 0f, index == 10 ? 4 : 3, 4);
             // Level 1-7 holds a second tower: an explosive block at its foot, glass on top.
             if (index == 7) Tower("Tower B", 3f, 3, 2, (i, y) => y == 1 ? s_glass : i == 1 ? s_explosive : s_wood);
             if (index == 2)
@@ -725,6 +729,13 @@ namespace Host
             cam.AddComponent<Camera>();
             cam.AddComponent<CamShaker>();
             cam.transform.position = new Vector3(0f, 2f, 0f);
+            // The view mode's orbit around the towers; its animator's event turns the camera back.
+            var orbiter = cam.AddComponent<CamOrbiter>();
+            orbiter.enabled = false;
+            orbiter.target = new GameObject("Camera Target").transform;
+            orbiter.target.position = new Vector3(0f, 0f, 10f);
+            Anim(cam, "Restore");
+            Events(cam, ("Restore", true, "RestoreRotation"));
 
 
             new GameObject("FPS Tracker").AddComponent<FPSTracker>();
@@ -751,6 +762,7 @@ namespace Host
             var hudGo = Child(canvas, "HUD");
             Anim(hudGo, "HUD Show");
             var hud = hudGo.AddComponent<HUD>();
+            Events(hudGo, ("HUD Show", false, "ShowRateGame"));
             hud.crewSelect = Add<CrewSelect>(hudGo, "Crew");
             hud.crewSelect.currentCrewIcon = Add<AutoImage>(hud.crewSelect.gameObject, "Icon");
             hud.crewSelect.remainingLabel = Label(hud.crewSelect.gameObject, "Remaining");
@@ -770,6 +782,7 @@ namespace Host
             var unlockGo = Child(canvas, "Crew Unlock Anim");
             Anim(unlockGo, "Unlock");
             hud.crewUnlockAnim = unlockGo.AddComponent<CrewUnlockAnim>();
+            Events(unlockGo, ("Trigger", false, "MidAnim"), ("Trigger", true, "Done"));
             hud.crewUnlockAnim.crewUnlockSpawn = Child(unlockGo, "Spawn").transform;
             hud.crewUnlockAnim.characterSpeed = Enumerable.Repeat(1f, Enum.GetNames(typeof(PlayerThrowable.BallType)).Length).ToArray();
             hud.windIndicator = Add<WindIndicator>(hudGo, "Wind");
@@ -821,7 +834,24 @@ namespace Host
             sling.canvas = slingCanvas.GetComponent<Canvas>();
             sling.reloadSound = Sound("reload");
 
-            new GameObject("Manager").AddComponent<Manager>();
+            var manager = new GameObject("Manager").AddComponent<Manager>();
+            manager.levelStats = manager.gameObject.AddComponent<LevelStats>();
+
+            // The view mode: the camera button counts the entry, saves the camera and lets a drag orbit it instead of
+            // aiming; the way back stops the orbit and turns the camera back.
+            var viewButton = Button(hudGo, "Camera", orbiter.SaveCamState);
+            var back = Button(hudGo, "View Back", null);
+            back.onClick.AddPersistentListener<string>(orbiter.GetComponent<Animator>().SetTrigger, "Restore");
+            back.gameObject.SetActive(false);
+            var setOrbiting = (UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityAction<bool>), orbiter, "set_enabled");
+            viewButton.onClick.AddPersistentListener(manager.levelStats.enteredViewMode);
+            foreach (var (button, viewing) in new[] { (viewButton, true), (back, false) })
+            {
+                button.onClick.AddPersistentListener(setOrbiting, viewing);
+                button.onClick.AddPersistentListener(drag.SetActive, !viewing);
+                button.onClick.AddPersistentListener(viewButton.gameObject.SetActive, !viewing);
+                button.onClick.AddPersistentListener(back.gameObject.SetActive, viewing);
+            }
         }
 
         // ---- menus (bundle "menus") ----
@@ -1047,6 +1077,7 @@ namespace Host
 
             var offline = Content<OffLinePopup>("Offline", "popup-offline");
             offline.popupImage = Art("offline");
+            Button(offline.gameObject, "Cancel", offline.Cancel);
             var intro = Content<OffLinePopup>("Break Box Intro", "popup-break-box-intro");
             intro.popupImage = Art("break box intro");
             var dlc = Content<DLCUpdatePopup>("DLC Update", "popup-dlc-update");
@@ -1081,7 +1112,8 @@ namespace Host
             Content<PurchaseFailed>("Purchase Failed", "popup-purchase-failed");
             var showAd = Content<ShowAdPopup>("Show Ad", "popup-show-ad");
             showAd.popupImage = Art("show ad");
-            Button(showAd.gameObject, "Confirm", showAd.Confirm);
+            Button(showAd.gameObject, "Yes", showAd.OnChoiceYes);
+            Button(showAd.gameObject, "No", showAd.OnChoiceNo);
         }
 
         /// A refill popup's ad offer: a Watch button that shows the placement.
@@ -1395,6 +1427,8 @@ namespace Host
             Anim(energyTimer.gameObject, "Show");
             energyTimer.timerLabel = Label(energyTimer.gameObject, "Time");
             Button(canvas, "Options Button", manager.ShowOptions);
+            Button(canvas, "Shade", machine.ShadeClicked).transform.SetAsFirstSibling();
+            Button(canvas, "Connection Error", manager.OnConnectionErrorIconTouch);
             Button(canvas, "Back Button", machine.BackButton);
             var tooltipGo = Prefab(null, "Tooltip", null);
             Anim(tooltipGo, "In");
@@ -1477,6 +1511,9 @@ namespace Host
             var pauseGo = HudPrefab("Pause");
             Overlay(pauseGo);
             var pause = pauseGo.AddComponent<Pause>();
+            // Its animations play while time is paused.
+            pauseGo.GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
+            Events(pauseGo, ("Out", true, "OnClose"));
             var pauseButtons = Child(pauseGo, "Buttons");
             Button(pauseButtons, "Resume", pause.Close);
             pause.retryEnergyLabel = EnergyButton(Child(pauseButtons, "ReplayLayout"), "Replay", pause.Restart);
@@ -1503,6 +1540,7 @@ namespace Host
             var vicGo = HudPrefab("Victory");
             Overlay(vicGo);
             var vic = vicGo.AddComponent<Victory>();
+            Events(vicGo, (null, false, "ScoreIn"), (null, false, "InAnimDone"), ("Energy Stream", true, "EnergyStreamDone"), ("Coins Stream", true, "CoinsStreamDone"));
             vic.scoreRoller = Add<ValueRoller>(vicGo, "Score");
             vic.scoreRoller.valueLabel = Label(vic.scoreRoller.gameObject, "Value");
             vic.stars = Stars(Child(vicGo, "Stars"));
@@ -1543,6 +1581,7 @@ namespace Host
             var streamGo = Prefab(null, "Crew Stream", null);
             Anim(streamGo, "Stream");
             var stream = streamGo.AddComponent<CrewStream>();
+            Events(streamGo, (null, false, "CrewStreamMid"), (null, false, "CrewStreamDone"));
             stream.splineDrawer = Add<SplineDrawer>(streamGo, "Trail");
             stream.splineFollower = Add<SplineFollow>(streamGo, "Head");
             stream.icon = Add<AutoImage>(stream.splineFollower.gameObject, "Icon");
@@ -1595,6 +1634,9 @@ namespace Host
             var effectGo = Prefab("levelcommon", "Energy Use Effect", "effect-energy-use");
             effectGo.AddComponent<Camera>();
             var effect = effectGo.AddComponent<EnergyUseEffect>();
+            // It plays while a paused level restarts.
+            Anim(effectGo, "Effect").updateMode = AnimatorUpdateMode.UnscaledTime;
+            Events(effectGo, (null, false, "UseEnergy"), (null, false, "Burst"), (null, false, "EffectDone"));
             var textGo = Prefab(null, "Energy Text", null);
             textGo.AddComponent<Text>();
             effect.text = textGo.AddComponent<AnimatedText>();

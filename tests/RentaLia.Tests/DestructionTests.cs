@@ -228,12 +228,8 @@ namespace RentaLia.Tests
                 Assert.True(Game.RunUntil(anim.IsAnimActive, 10), "the unlock never played");
                 Assert.NotNull(m.hud.popupObj.GetComponent<CrewUnlock>());
                 Assert.DoesNotContain(anim.crewUnlockSpawn.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Lucky Vortex"));
-                anim.Done();
-                Assert.True(Game.RunUntil(anim.IsAnimActive, 10), "the lucky unlock never played");
-                Assert.Contains(anim.crewUnlockSpawn.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Lucky Vortex"));
-                anim.Done();
-                Engine.Run(2);
-                Assert.True(m.hud.popupObj == null, "the popups are closed");
+                Assert.True(Game.RunUntil(() => anim.crewUnlockSpawn.GetComponentsInChildren<Transform>().Any(t => t.name.StartsWith("Lucky Vortex")), 300), "the lucky unlock never played");
+                Assert.True(Game.RunUntil(() => m.hud.popupObj == null, 300), "the popups never closed");
             }
         }
 

@@ -203,7 +203,7 @@ namespace RentaLia.Tests
         }
 
         [Fact]
-        public void TheFreeBreakBoxIsAddedOncePerServerDay()
+        public void TheFreeBreakBoxIsAddedOncePerServerDayWhenItsAdIsAccepted()
         {
             using (var game = Game.Boot())
             {
@@ -213,6 +213,14 @@ namespace RentaLia.Tests
                 var button = menus.GetComponentInChildren<FreeBreakBoxTimer>().ButtonPlayBreakBox;
                 Assert.True(Game.RunUntil(() => button.enabled), "the free box stayed locked");
                 var collect = button.gameObject;
+
+                Click(collect);
+                ShowAdPopup ad = null;
+                Assert.True(Game.RunUntil(() => (ad = menus.GetComponentInChildren<ShowAdPopup>()) != null), "the ad popup never opened");
+                Click(Find(ad.gameObject, "No"));
+                Assert.True(Game.RunUntil(() => menus.GetComponentInChildren<ShowAdPopup>() == null), "No left the ad popup open");
+                Assert.Equal(0, BreakBoxCurrency.GetAmount(BreakBoxCurrency.RarityTier.Rarity.COMMON));
+                Assert.Empty(AndroidAdMediator.ShownPlacements);
 
                 CollectThroughTheAd(menus, collect);
                 Assert.True(Game.RunUntil(() => BreakBoxCurrency.GetAmount(BreakBoxCurrency.RarityTier.Rarity.COMMON) == 1), "no box after the ad");
@@ -319,7 +327,7 @@ namespace RentaLia.Tests
             Click(collect);
             ShowAdPopup ad = null;
             Assert.True(Game.RunUntil(() => (ad = menus.GetComponentInChildren<ShowAdPopup>()) != null), "the ad popup never opened");
-            Click(Find(ad.gameObject, "Confirm"));
+            Click(Find(ad.gameObject, "Yes"));
         }
 
     }

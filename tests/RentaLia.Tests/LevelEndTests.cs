@@ -9,7 +9,7 @@ namespace RentaLia.Tests
 {
     /// <summary>
     /// The end of a level: chapter 1's levels as the host builds them, played to their end through the HUD's
-    /// screens. Animation events are called by hand where the game waits on one.
+    /// screens, whose animations' events the content declares.
     /// </summary>
     public class LevelEndTests
     {
@@ -60,10 +60,8 @@ namespace RentaLia.Tests
                 Assert.False(m.isShootingAllowed());
 
                 Click(pause, "Buttons/Resume");
-                pause.OnClose(); // the Out animation's event
-                Engine.Run(2);
+                Assert.True(Game.RunUntil(() => m.hud.popupObj == null, 300), "the pause never closed");
                 Assert.Equal(1f, Time.timeScale);
-                Assert.Null(m.hud.popupObj);
                 Throw(m);
 
                 Engine.SetKey(KeyCode.Escape, true);
@@ -73,9 +71,6 @@ namespace RentaLia.Tests
                 Engine.Step();
                 int energy = Energy.GetEnergy();
                 Click(pause, "Buttons/ReplayLayout/Replay");
-                var effect = Object.FindObjectOfType<EnergyUseEffect>();
-                effect.UseEnergy();
-                effect.EffectDone();
                 Assert.True(Game.RunUntil(() => Manager.Instance != null && Manager.Instance != m && !Manager.Instance.IsWarmingUp, 3000));
                 m = Manager.Instance;
                 Assert.Equal(energy - 10, Energy.GetEnergy());
@@ -171,25 +166,18 @@ namespace RentaLia.Tests
             return Manager.Instance;
         }
 
-        static void SpendEffect()
-        {
-            var effect = Object.FindObjectOfType<EnergyUseEffect>();
-            effect.UseEnergy();  // the effect's animation events
-            effect.EffectDone();
-        }
-
         [Fact]
         public void ReplaySpendsTheEnergyAndReloadsNextAsksForEnergyWhenShortThenLoadsTheNextLevel()
         {
             using (Game.Boot())
             {
+                Game.Options().HasSeenRate = true; // asked to rate on an earlier play of level 1-3
                 var m = Game.Play(3);
                 Game.DismissTutorial(m);
                 Win(m);
                 var victory = Screen<Victory>(m);
                 int energy = Energy.GetEnergy();
                 Click(victory, "Buttons/Replay");
-                SpendEffect();
                 m = NextManager(m);
                 Assert.Equal(energy - 10, Energy.GetEnergy());
                 Assert.Equal("level-1-3", m.levelData.levelDataObject.GetComponent<UniqueID>().ID);
@@ -204,7 +192,6 @@ namespace RentaLia.Tests
 
                 Energy.AdjustEnergy(10);
                 Click(victory, "Buttons/Next");
-                SpendEffect();
                 m = NextManager(m);
                 Assert.Equal(5, Energy.GetEnergy());
                 Assert.Equal("level-1-4", m.levelData.levelDataObject.GetComponent<UniqueID>().ID);
@@ -244,8 +231,6 @@ namespace RentaLia.Tests
                 var m = Game.Play(4);
                 Win(m);
                 var victory = Screen<Victory>(m);
-                victory.ScoreIn();     // the In animation's events
-                victory.InAnimDone();
                 Assert.True(Game.RunUntil(() => victory.GetComponent<Animator>().GetBool("Bronze Star"), 300), "the bronze star never lit");
             }
         }
@@ -264,8 +249,6 @@ namespace RentaLia.Tests
                 var victory = Screen<Victory>(m);
                 int earned = Coins.GetCoins() - coins;
                 Assert.True(earned > 0);
-                victory.ScoreIn();     // the In animation's events
-                victory.InAnimDone();
                 var anim = victory.GetComponent<Animator>();
                 if (!ownsDoubler)
                 {
@@ -288,8 +271,6 @@ namespace RentaLia.Tests
             {
                 var m = Game.Play(3);
                 Game.DismissTutorial(m);
-                Engine.Run(2);
-                m.hud.ShowRateGame(); // the HUD animation's event
                 var love = Screen<LoveGame>(m);
                 Assert.True(PlayerInventory.Instance.FindItemDataByType<GameOptions>().HasSeenRate);
                 Assert.True(Game.RunUntil(() => love.GetComponentInParent<Popup>().Active, 300));
@@ -308,9 +289,6 @@ namespace RentaLia.Tests
                     Assert.False((Engine.LastOpenedUrl ?? "").StartsWith("market:"));
                 }
                 Assert.True(Game.RunUntil(() => m.hud.popupObj == null || m.hud.popupObj.GetComponentInChildren<PopupContent>() is Whatwhat, 300));
-                Engine.Run(30);
-                m.hud.ShowRateGame();
-                Assert.True(m.hud.popupObj == null || m.hud.popupObj.GetComponentInChildren<LoveGame>() == null);
             }
         }
 

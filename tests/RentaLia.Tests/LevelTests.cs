@@ -33,6 +33,19 @@ namespace RentaLia.Tests
             foreach (var ball in Balls()) ball.GetComponent<Rigidbody>().Sleep();
         }
 
+        /// What the game logs from here on.
+        static List<string> Log()
+        {
+            var log = new List<string>();
+            var previous = Engine.LogHandler;
+            Engine.LogHandler = (t, msg) => { log.Add(msg); previous(t, msg); };
+            return log;
+        }
+
+        /// The data of the one metrics event of that name the game logged as sent.
+        static Newtonsoft.Json.Linq.JObject Sent(List<string> log, string eventName) =>
+            Newtonsoft.Json.Linq.JObject.Parse(Assert.Single(log, l => l.StartsWith("Send Metrics: " + eventName + " ")).Substring(("Send Metrics: " + eventName + " ").Length));
+
         static void DropInScoreArea(Manager m, Component thing) =>
             Physics.DispatchTrigger(m.scoreArea.GetComponent<Collider>(), thing.GetComponent<Collider>());
 
@@ -143,6 +156,7 @@ namespace RentaLia.Tests
         {
             using (Game.Boot())
             {
+                Game.Options().HasSeenRate = true; // asked to rate on an earlier play of level 1-3
                 var m = Game.Play(3);
                 Game.DismissTutorial(m);
                 Assert.True(m.hud.GetComponent<Animator>().GetBool("Wind Show"));
@@ -215,13 +229,65 @@ namespace RentaLia.Tests
         }
 
         [Fact]
+        public void TheScriptedGoldLevelShowsTwelveGoldBlocksToAPlayerWithNoStarsOnIt()
+        {
+            using (Game.Boot())
+            {
+                // The gold block and crew capsule level 1-6 unlocks.
+                foreach (var id in new[] { "block-gold", "block-crew-capsule" })
+                    PlayerInventory.Instance.AddItem(DataManager.Instance.LoadObjectSYNC<PlayerBlock>(Id(id)).gameObject, 1);
+                Game.Play(10);
+                Assert.Equal(12, Object.FindObjectsOfType<GoldBlock>().Length);
+                Assert.Single(Object.FindObjectsOfType<CrewCapsule>());
+            }
+        }
+
+        /// A finger on the level outside the HUD, as the engine's input reads it: down at the first point, a frame at
+        /// each next one, then up.
+        static void Touch(params Vector2[] path)
+        {
+            Engine.SetKey(KeyCode.Mouse0, true);
+            foreach (var point in path)
+            {
+                Input.mousePosition = point;
+                Engine.Step();
+            }
+            Engine.SetKey(KeyCode.Mouse0, false);
+            Engine.Step();
+        }
+
+        [Fact]
+        public void InViewModeADragOrbitsTheCameraInsteadOfAimingAndTheWayBackTurnsItBack()
+        {
+            using (Game.Boot())
+            {
+                var log = Log();
+                var m = Game.Play(4);
+                var cam = Camera.main.transform;
+                float yaw = cam.eulerAngles.y;
+                var aim = Object.FindObjectOfType<SlingDragArea>().gameObject;
+
+                Click(Find(m.hud.gameObject, "Camera"));
+                Assert.False(UIInput.Reachable(aim));
+                // The orbit waits out a press under way when it starts: the drag after a first touch turns the camera.
+                Touch(Press);
+                Touch(Press, Press + new Vector2(200f, 0f));
+                Assert.True(Mathf.Abs(Mathf.DeltaAngle(cam.eulerAngles.y, yaw)) > 5f, "the drag never orbited the camera");
+
+                Click(Find(m.hud.gameObject, "View Back"));
+                Assert.True(RunUntil(() => Mathf.Abs(Mathf.DeltaAngle(cam.eulerAngles.y, yaw)) < 0.1f, 300), "the camera never turned back");
+                Assert.True(Shoot(Press - new Vector2(0f, 300f)));
+                m.QuitGame(true);
+                Assert.Equal(1, (int)Sent(log, "level_quit")["entered_view_mode"]);
+            }
+        }
+
+        [Fact]
         public void LevelStatsRecordShotsFirstHitAndResultAndSendTheLevelEvent()
         {
             using (Game.Boot())
             {
-                var log = new List<string>();
-                var previous = Engine.LogHandler;
-                Engine.LogHandler = (t, msg) => { log.Add(msg); previous(t, msg); };
+                var log = Log();
                 var m = Game.Play(4);
                 Assert.True(Shoot(Press - new Vector2(0f, 300f)));
                 var block = Object.FindObjectsOfType<DestructibleTowerBlock>().First();
@@ -231,8 +297,7 @@ namespace RentaLia.Tests
                 Assert.True(Game.RunUntil(() => m.gameMode.GetGameGoalProgress().GameOver, 300));
                 m.QuitGame(true);
 
-                var sent = Assert.Single(log, l => l.StartsWith("Send Metrics: level_failed "));
-                var data = Newtonsoft.Json.Linq.JObject.Parse(sent.Substring("Send Metrics: level_failed ".Length));
+                var data = Sent(log, "level_failed");
                 var shots = (Newtonsoft.Json.Linq.JArray)data["shots"];
                 Assert.Equal(3, shots.Count);
                 Assert.Equal("DEFAULT", (string)shots[0]["ball_type"]);

@@ -24,7 +24,7 @@ namespace RentaLia.Tests
         }
 
         [Fact]
-        public void LaterLaunchOpensChapterSelectInTheMenus()
+        public void LaterLaunchOpensChapterSelectInTheMenusAndTheShadeClosesIt()
         {
             using (var game = Game.Boot())
             {
@@ -32,6 +32,9 @@ namespace RentaLia.Tests
                 Assert.Equal("Chapter Select", menus.menuStateMachine.currentMenu.name);
                 Assert.False(SceneLoader.Instance.IsLoadingScenesCurrently);
                 Assert.False(Loaded(Host.GameContent.IntroScene));
+
+                Click(Find(menus.gameObject, "Shade"));
+                Assert.True(Game.RunUntil(() => menus.menuStateMachine.currentMenu == null), "the shade left the menu open");
             }
         }
 
@@ -151,7 +154,7 @@ namespace RentaLia.Tests
         }
 
         [Fact]
-        public void TappingTheEnergyBarWithUntrustedServerTimeOpensTheOfflinePopup()
+        public void TappingTheEnergyBarWithUntrustedServerTimeOpensTheOfflinePopupCancelClosesItTheErrorIconReopensIt()
         {
             using (var game = Game.Boot())
             {
@@ -161,8 +164,14 @@ namespace RentaLia.Tests
                 game.Server.Dispose();
                 GlobalTimer.DebugTimeOffset = 10;
                 Click(Find(menus.gameObject, "Energy"));
-                Assert.True(Game.RunUntil(() => menus.GetComponentInChildren<OffLinePopup>() != null), "the offline popup never opened");
+                OffLinePopup offline = null;
+                Assert.True(Game.RunUntil(() => (offline = menus.GetComponentInChildren<OffLinePopup>()) != null), "the offline popup never opened");
                 Assert.Null(menus.GetComponentInChildren<RefillEnergy>());
+
+                Click(Find(offline.gameObject, "Cancel"));
+                Assert.True(Game.RunUntil(() => menus.GetComponentInChildren<OffLinePopup>() == null), "Cancel left the offline popup open");
+                Click(Find(menus.gameObject, "Connection Error"));
+                Assert.True(Game.RunUntil(() => menus.GetComponentInChildren<OffLinePopup>() != null), "the connection-error icon opened nothing");
             }
         }
 
