@@ -112,6 +112,18 @@ namespace RentaLia.Tests
             return Manager.Instance;
         }
 
+        /// Collects what the game logs while in use.
+        public sealed class Logs : IDisposable
+        {
+            readonly Action<LogType, string> previous = Engine.LogHandler;
+            readonly System.Collections.Generic.List<string> lines = new System.Collections.Generic.List<string>();
+
+            public Logs() => Engine.LogHandler = (t, m) => { lock (lines) lines.Add(m); previous?.Invoke(t, m); };
+            public bool Has(string text) { lock (lines) return lines.Any(l => l.Contains(text)); }
+            public string[] Lines { get { lock (lines) return lines.ToArray(); } }
+            public void Dispose() => Engine.LogHandler = previous;
+        }
+
         public void Dispose()
         {
             Engine.Reset();

@@ -214,15 +214,12 @@ namespace RentaLia.Tests
                 Assert.True(Game.RunUntil(() => button.enabled), "the free box stayed locked");
                 var collect = button.gameObject;
 
-                Click(collect);
-                ShowAdPopup ad = null;
-                Assert.True(Game.RunUntil(() => (ad = menus.GetComponentInChildren<ShowAdPopup>()) != null), "the ad popup never opened");
-                Click(Find(ad.gameObject, "No"));
+                AnswerTheAd(menus, collect, "No");
                 Assert.True(Game.RunUntil(() => menus.GetComponentInChildren<ShowAdPopup>() == null), "No left the ad popup open");
                 Assert.Equal(0, BreakBoxCurrency.GetAmount(BreakBoxCurrency.RarityTier.Rarity.COMMON));
                 Assert.Empty(AndroidAdMediator.ShownPlacements);
 
-                CollectThroughTheAd(menus, collect);
+                AnswerTheAd(menus, collect, "Yes");
                 Assert.True(Game.RunUntil(() => BreakBoxCurrency.GetAmount(BreakBoxCurrency.RarityTier.Rarity.COMMON) == 1), "no box after the ad");
                 Click(collect);
                 Game.RunUntil(() => false, 60);
@@ -231,7 +228,7 @@ namespace RentaLia.Tests
 
                 GlobalTimer.DebugTimeOffset = 24 * 60;
                 Assert.True(Game.RunUntil(() => WCGameServer.Instance.IsTimeStateOk, 1800), "the server time never synced again");
-                CollectThroughTheAd(menus, collect);
+                AnswerTheAd(menus, collect, "Yes");
                 Assert.True(Game.RunUntil(() => BreakBoxCurrency.GetAmount(BreakBoxCurrency.RarityTier.Rarity.COMMON) == 2), "no box the next day");
             }
         }
@@ -321,13 +318,13 @@ namespace RentaLia.Tests
 
         static StorePanel Panel(MenuManager menus) => menus.GetComponentInChildren<StorePanel>();
 
-        /// The collect button asks to watch an ad; confirming shows it (the ad stand-in shows then dismisses it).
-        static void CollectThroughTheAd(MenuManager menus, GameObject collect)
+        /// The collect button asks to watch an ad; Yes shows it (the ad stand-in shows then dismisses it), No declines.
+        static void AnswerTheAd(MenuManager menus, GameObject collect, string answer)
         {
             Click(collect);
             ShowAdPopup ad = null;
             Assert.True(Game.RunUntil(() => (ad = menus.GetComponentInChildren<ShowAdPopup>()) != null), "the ad popup never opened");
-            Click(Find(ad.gameObject, "Yes"));
+            Click(Find(ad.gameObject, answer));
         }
 
     }

@@ -33,18 +33,9 @@ namespace RentaLia.Tests
             foreach (var ball in Balls()) ball.GetComponent<Rigidbody>().Sleep();
         }
 
-        /// What the game logs from here on.
-        static List<string> Log()
-        {
-            var log = new List<string>();
-            var previous = Engine.LogHandler;
-            Engine.LogHandler = (t, msg) => { log.Add(msg); previous(t, msg); };
-            return log;
-        }
-
         /// The data of the one metrics event of that name the game logged as sent.
-        static Newtonsoft.Json.Linq.JObject Sent(List<string> log, string eventName) =>
-            Newtonsoft.Json.Linq.JObject.Parse(Assert.Single(log, l => l.StartsWith("Send Metrics: " + eventName + " ")).Substring(("Send Metrics: " + eventName + " ").Length));
+        static Newtonsoft.Json.Linq.JObject Sent(Logs log, string eventName) =>
+            Newtonsoft.Json.Linq.JObject.Parse(Assert.Single(log.Lines, l => l.StartsWith("Send Metrics: " + eventName + " ")).Substring(("Send Metrics: " + eventName + " ").Length));
 
         static void DropInScoreArea(Manager m, Component thing) =>
             Physics.DispatchTrigger(m.scoreArea.GetComponent<Collider>(), thing.GetComponent<Collider>());
@@ -260,8 +251,8 @@ namespace RentaLia.Tests
         public void InViewModeADragOrbitsTheCameraInsteadOfAimingAndTheWayBackTurnsItBack()
         {
             using (Game.Boot())
+            using (var log = new Logs())
             {
-                var log = Log();
                 var m = Game.Play(4);
                 var cam = Camera.main.transform;
                 float yaw = cam.eulerAngles.y;
@@ -286,8 +277,8 @@ namespace RentaLia.Tests
         public void LevelStatsRecordShotsFirstHitAndResultAndSendTheLevelEvent()
         {
             using (Game.Boot())
+            using (var log = new Logs())
             {
-                var log = Log();
                 var m = Game.Play(4);
                 Assert.True(Shoot(Press - new Vector2(0f, 300f)));
                 var block = Object.FindObjectsOfType<DestructibleTowerBlock>().First();

@@ -249,16 +249,5 @@ namespace RentaLia.Tests
         /// The notifications SOLVEDEXNotificationManager has saved as queued.
         static List<JObject> SavedNotifications() =>
             ((JArray)JObject.Parse(File.ReadAllText(NotificationsFile()))["ns"]).Select(n => (JObject)n["obj"]).ToList();
-
-        /// Collects what the game logs while in use.
-        sealed class Logs : IDisposable
-        {
-            readonly Action<LogType, string> previous = Engine.LogHandler;
-            readonly List<string> lines = new List<string>();
-
-            public Logs() => Engine.LogHandler = (t, m) => { lock (lines) lines.Add(m); previous?.Invoke(t, m); };
-            public bool Has(string text) { lock (lines) return lines.Any(l => l.Contains(text)); }
-            public void Dispose() => Engine.LogHandler = previous;
-        }
     }
 }
