@@ -265,9 +265,9 @@ public class AuthClientPlugin : MonoBehaviour
     // called from unity plugin when there's an error
     void OnError(string param)
     {
-        // The code comes first and must parse as an int, or Int32.Parse throws. A message
-        // containing commas is cut at its first comma.
-        string[] split = param.Split(',');
+        // The code comes first and must parse as an int, or Int32.Parse throws. The message is
+        // the whole rest, commas included.
+        string[] split = param.Split(new char[] { ',' }, 2);
         int errorCode = Int32.Parse(split[0]);
         string errorMessage = split[1];
         if (OnLoginError != null)

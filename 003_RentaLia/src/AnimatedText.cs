@@ -30,6 +30,7 @@ public class AnimatedText : MonoBehaviour {
 		this.endColor = new Color (color.r, color.g, color.b, 0);
 
 		t.text = text;
+		t.font = font;
 
 		timeAlive = 0;
 

@@ -56,8 +56,11 @@ public class AnimatedTextureUVs : MonoBehaviour
                 timeSinceFlip = 0;
             }
 
-            // A negative scale mirrors the tile on that axis.
+            // A negative scale mirrors the tile on that axis, so the offset moves to the tile's
+            // far edge to keep sampling the same cell.
             Vector2 scale = new Vector2(_size.x * flipH, _size.y * flipV);
+            if (flipH < 0) offset.x += _size.x;
+            if (flipV < 0) offset.y += _size.y;
 
             _myRenderer.material.SetTextureOffset("_MainTex", offset);
             _myRenderer.material.SetTextureScale("_MainTex", scale);

@@ -274,9 +274,9 @@ public class AudioManager : MonoBehaviour
 		AudioSource source = gameObject.AddComponent<AudioSource>();
 		source.loop = true;
 		source.volume = 0;
-		// Mute follows musicOn only. ignoreListenerVolume keeps music independent of the SoundOn
-		// listener volume.
-		source.mute = !musicOn;
+		// Muted whenever either MusicOn or AudioOn is off. ignoreListenerVolume keeps music
+		// independent of the SoundOn listener volume.
+		source.mute = !musicOn || !audioOn;
         source.ignoreListenerVolume = true;
 
         return source;
@@ -294,8 +294,8 @@ public class AudioManager : MonoBehaviour
 	{
 		faders.Add(new Fader{
 			source = currentSong,
-			startVolume = 0,
-			targetVolume = musicVolume,
+			startVolume = currentSong.volume,
+			targetVolume = 0,
 			fadeTime = fadeTime,
 			fadeTimer = fadeTime,
 			delayTime = 0
@@ -333,7 +333,7 @@ public class AudioManager : MonoBehaviour
 	IEnumerator DestroyWhenDone(AudioSource source)
 	{
 		// Waits the clip's length in real time, then removes the component.
-		yield return new WaitForSecondsRealtime(source.clip.length);
+		yield return new WaitForSecondsRealtime(source.clip == null ? 0 : source.clip.length);
 		Destroy(source);
 	}
 }

@@ -67,9 +67,8 @@ public class BigBreakBoxTimer : MonoBehaviour
 
     
     bool CanCollect() {
-        // Only the Minutes component is checked, so a wait of whole hours with zero minutes also
-        // passes, as does any negative span whose minute part is zero.
-        return breakBoxData.TimeToNewDailyCharactersReady.Minutes == 0;
+        // The wait is clamped at zero once the batch is ready.
+        return breakBoxData.TimeToNewDailyCharactersReady.Ticks == 0;
     }
         
 
@@ -148,8 +147,8 @@ public class BigBreakBoxTimer : MonoBehaviour
     string DaysLeftText()
     {
         TimeSpan ts = breakBoxData.TimeLeft;
-        // Above one day it shows whole days with a localized suffix; at one day or less it drops
-        // to hh:mm:ss built from Hours only, so exactly one day and 3 hours shows as 03:00:00.
+        // From two days up it shows whole days with a localized suffix; below that it drops to
+        // hh:mm:ss with the hours in total, so one day and 3 hours shows as 27:00:00.
         if (ts.Days > 1)
         {
             return ts.Days + " " + I2.Loc.LocalizationManager.GetTermTranslation("BREAKBOX_DAYSLEFT");
@@ -157,7 +156,7 @@ public class BigBreakBoxTimer : MonoBehaviour
         else
         {
          
-            return ts.Hours.ToString("00") + ":" + ts.Minutes.ToString("00") + ":" + ts.Seconds.ToString("00");
+            return ((int)ts.TotalHours).ToString("00") + ":" + ts.Minutes.ToString("00") + ":" + ts.Seconds.ToString("00");
         }
     }
   

@@ -22,10 +22,12 @@ public abstract class BlockMaterialScript: MonoBehaviour
 	
 	private void OnCollisionEnter(Collision collision)
 	{
-		// Start may not have set rBody yet, so it is fetched here on demand.
+		// Start may not have run yet, so the components are fetched here on demand.
 		if(!rBody)
 		{
 			rBody = GetComponent<Rigidbody>();
+			blockMat = GetComponent<BlockMaterial>();
+			block = GetComponent<Block>();
 		}
 
 		float rigidBodyMass = rBody.mass;

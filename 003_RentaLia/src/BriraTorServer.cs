@@ -286,6 +286,7 @@ public class BriraTorServer : MonoBehaviour
                 AuthClientPlugin.Instance.OnLoginCancelled -= cancelFunc;
                 AuthClientPlugin.Instance.OnFinished       -= finishFunc;
                 
+                return a;
             }).Catch(e =>
             {
                 Debug.Log("QQQQQQQQQQQQ LoadAuthAccount 3b");
@@ -294,6 +295,7 @@ public class BriraTorServer : MonoBehaviour
                 AuthClientPlugin.Instance.OnLoginError     -= failFunc;
                 AuthClientPlugin.Instance.OnLoginCancelled -= cancelFunc;
                 AuthClientPlugin.Instance.OnFinished       -= finishFunc;
+                throw e;
             });
         }
         

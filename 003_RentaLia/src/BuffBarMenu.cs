@@ -202,22 +202,21 @@ public class BuffBarMenu : MonoBehaviour
             activeRewards[i].transform.SetSiblingIndex(sliblingIdx); //We do this again, as sorting the list changes the order of objects under the parent but the prefab just created in init isn't updated to the correct place.
             sliblingIdx++;
 
-            // A group closes when the power-up changes or at the last entry. The last entry is
-            // only added here if it joins a group of two or more; a lone trailing entry is never
-            // added.
+            // A group closes when the power-up changes or at the last entry. The last entry joins
+            // the group first when it shares its power-up.
             if ((prevItem != null && prevItem.powerUp != activeRewards[i].powerUp) || i == activeRewards.Count - 1)
             {
+                if (i == activeRewards.Count - 1 && prevItem != null && prevItem.powerUp == activeRewards[i].powerUp)
+                {
+                    duplicateItems.Add(activeRewards[i]);
+                }
+
                 if (duplicateItems.Count < 2) //we don't have multiples, we don't need to worry.
                 {
                     duplicateItems.Clear();
                 }
                 else
                 {
-                    if (i == activeRewards.Count - 1)
-                    {
-                        duplicateItems.Add(activeRewards[i]);
-                    }
-
                     TimedPowerupAggregateEntry go = Instantiate(aggregatePrefab, listSpawnPoint);
                     go.Init(this, duplicateItems);
                     // The aggregate takes the slot of the group's first member, and the sibling

@@ -36,7 +36,8 @@ public class CamShaker : MonoBehaviour
 
     public void EndShake(bool considerCompleted)
     {
-        for (int i = 0; i < tweeners.Count; ++i)
+        // Walks backwards: a completed tween removes itself from the list while it is killed.
+        for (int i = tweeners.Count - 1; i >= 0; --i)
         {
             tweeners[i].Kill(considerCompleted);
         }

@@ -317,8 +317,8 @@ public class ChapterSwipeArea : DragHandler
             // commit here is enough; the leftover carries into the next step.
             if (Mathf.Abs(dragDistance + dragSpeed) >= dragUnit)
             {
-                CalculateDrag(1 * Mathf.Sign(dragDistance));
-                dragSpeed = (dragDistance + dragSpeed) - (dragUnit * Mathf.Sign(dragDistance));
+                CalculateDrag(1 * Mathf.Sign(dragDistance + dragSpeed));
+                dragSpeed = (dragDistance + dragSpeed) - (dragUnit * Mathf.Sign(dragDistance + dragSpeed));
                 dragDistance = 0;
             }
 

@@ -44,11 +44,11 @@ public class DestructibleObject : MonoBehaviour
 
 	public void DestroyFromBall(PlayerBall ball, float impactForce)
 	{
-		// Ball hits are dropped entirely here, even above impactThreshold; hits from other objects
-		// still go on to the threshold test.
+		// With ignorePlayerball, ball hits are dropped entirely, even above impactThreshold; with
+		// destroyFromOnlyPlayerProjectile, hits from other objects are.
 		if (ignorePlayerball && ball!=null)
 			return;
-		if (destroyFromOnlyPlayerProjectile && ball!=null)
+		if (destroyFromOnlyPlayerProjectile && ball==null)
 			return;
 		if (ball != null && alwaysDestroyFromCharacterHit) {
 			SendDestroyMessage(DestructionSource.BALL, null);

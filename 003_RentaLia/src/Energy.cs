@@ -105,9 +105,9 @@ public class Energy : CurrencyBase
 			
 			int energyToWait = GetMaxAmount() - GetAmount();
 			// With 4 missing and 3 minutes each, the notification is scheduled 12 minutes after
-			// the timer start.
+			// the timer start, counted from now; a start still waiting for server time is now.
 			DateTime nextEnergy = energyTimer.startDateTime.AddMinutes(energyToWait * minutesPerEnergy);
-			WCNotifications.ScheduleEnergyNotification(nextEnergy - energyTimer.startDateTime);
+			WCNotifications.ScheduleEnergyNotification(nextEnergy - (energyTimer.Active() ? energyTimer.Now() : energyTimer.startDateTime));
 		}
 		else
 		{
@@ -205,14 +205,15 @@ public class Energy : CurrencyBase
 		
 		if(energyTimer.Active() && maxAmount > 0 && WCGameServer.Instance.IsTimeStateOk)
 		{
-            float minutesPassed = energyTimer.Minutes();
             int energyToAdd = energyTimer.Minutes() / minutesPerEnergy;
+            // Only the minutes of whole energies are used up, so the rest counts toward the next.
+            float minutesPassed = energyToAdd * minutesPerEnergy;
             // QuickEnergy counts seconds instead of minutes, so each minutesPerEnergy seconds give
             // one energy.
             if (SecurePlayerPrefs.GetInt("QuickEnergy", 0) == 1)
             {
-                minutesPassed = energyTimer.Seconds() / 60.0f;
                 energyToAdd = energyTimer.Seconds() / minutesPerEnergy;
+                minutesPassed = energyToAdd * minutesPerEnergy / 60.0f;
             }
             
 			if(energyToAdd > 0)

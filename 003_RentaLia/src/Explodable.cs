@@ -45,11 +45,10 @@ public class Explodable : BlockMaterialScript
 
 		if (forceBeingApplied > triggerThreshold)
 		{			
-			// Set even when testOnly is true, so a test call still uses up the single explosion.
-			hasExploded = true;
-			
+			// Only a real impact uses up the single explosion; a test call leaves it.
 			if (!testOnly)
 			{
+				hasExploded = true;
 				Manager.Instance.explosionSpawn.SpawnExplosion(effectDelay, this);
 			}
 

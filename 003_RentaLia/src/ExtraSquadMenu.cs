@@ -21,7 +21,7 @@ public class ExtraSquadMenu : MonoBehaviour {
     IEnumerator Start()
     {
         anim = GetComponent<Animator>();
-        yield return !PlayerInventory.Instance.hasInventoryBeenLoaded;
+        yield return new WaitUntil(() => PlayerInventory.Instance.hasInventoryBeenLoaded);
         Refresh();
     }
 

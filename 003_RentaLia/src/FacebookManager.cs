@@ -225,10 +225,10 @@ public class FacebookManager : MonoBehaviour
     {
         Debug.Log( "POST HIGH SCORE: " + chapter + " " + level + " " + highscore );
 
-        // Delegates are combined with +=, so two calls before the chain completes queue Login
-        // twice and two shares.
-        postInitialize += Login;
-        postLogin += () =>
+        // Assigned rather than combined, so a share left queued by a failed or cancelled login is
+        // replaced and not sent twice.
+        postInitialize = Login;
+        postLogin = () =>
         {
             var form = new Dictionary<string, string>();
             form["contentTitle"] = LocalizationManager.GetTermTranslation( shareTitleTerm );

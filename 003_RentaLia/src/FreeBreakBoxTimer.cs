@@ -49,23 +49,23 @@ public class FreeBreakBoxTimer : MonoBehaviour
 
     void buildBreakBoxAnimation()
     {
+        // The common or uncommon image is picked on every claim, so an upgrade bought since the
+        // sequence was built shows at once.
+        if (!HasDailyBreakBoxUpgrade())
+        {
+            TreasureAnimImageCommon.SetActive(true);
+            TreasureAnimImageUncommon.SetActive(false);
+        }
+        else
+        {
+            TreasureAnimImageCommon.SetActive(false);
+            TreasureAnimImageUncommon.SetActive(true);
+        }
+
         if (seqBreakBoxAnimation == null)
         {
             seqBreakBoxAnimation = DOTween.Sequence();
             Sequence seq = seqBreakBoxAnimation;
-
-            // The common or uncommon image is picked only when the sequence is first built, so
-            // later upgrades do not change it.
-            if (!HasDailyBreakBoxUpgrade())
-            {
-                TreasureAnimImageCommon.SetActive(true);
-                TreasureAnimImageUncommon.SetActive(false);
-            }
-            else
-            {
-                TreasureAnimImageCommon.SetActive(false);
-                TreasureAnimImageUncommon.SetActive(true);
-            }
 
             seq.Append(CollectingFreeBreakBoxObj.transform.Find("bg").transform.DOScale(new Vector3(1,1,1), .001f)); 
             seq.Append(CollectingFreeBreakBoxObj.GetComponent<RectTransform>().DOScale(new Vector3(0,0,0), .001f)); //hide the animation
@@ -127,9 +127,9 @@ public class FreeBreakBoxTimer : MonoBehaviour
 
     bool CanCollect()
     {
-        // Only the day of year is compared, so a claim on the same day number of an earlier year
-        // still blocks collecting today.
-        return !(breakBoxData.StateTimeLastCollected.DayOfYear == MyNow.DayOfYear);  //if the saved day of year, is today's day of year, it can't be collected. Day of year, because you can go to a different next month and have the same day
+        // The whole date is compared, so a claim on the same day of another month or year does
+        // not block collecting today.
+        return !(breakBoxData.StateTimeLastCollected.Date == MyNow.Date);  //if the saved date is today's date, it can't be collected
     }
     public void UIOnCollect()
     {

@@ -21,8 +21,8 @@ public class GameLevelBreakBoxModel : MonoBehaviour
 
     public void Init(GameObject modelPrefab, GameObject hiLightPrefab)
     {
-        // destroy all children
-        for (int i = 0; i < childAnchor.childCount; ++i)
+        // destroy all children, last first, as DestroyImmediate shrinks childCount at once
+        for (int i = childAnchor.childCount - 1; i >= 0; --i)
         {
             if (Application.isPlaying)
             {
@@ -42,7 +42,7 @@ public class GameLevelBreakBoxModel : MonoBehaviour
         }
         else
         {
-            boxModel = null;
+            boxModel = Instantiate(modelPrefab) as GameObject;
         }
 
         // Full height is twice the mesh half-extent. An extent of 0.5 gives a height of 1.

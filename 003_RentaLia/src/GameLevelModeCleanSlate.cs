@@ -56,7 +56,7 @@ public class GameLevelModeCleanSlate : GameLevelMode
         }
 
         // Win
-        if (!goalProgress.GameOver && goalProgress.progressTowardGoalPercentage > percentageToWin / 100f)
+        if (!goalProgress.GameOver && goalProgress.progressTowardGoalPercentage >= percentageToWin / 100f)
         {
             LevelComplete(true, true);
         }

@@ -72,7 +72,8 @@ public class GameMetrics : MonoBehaviour
       Debug.Log("Init Game Metrics");
       string gameId = "wrecking_crew";
 
-      // These calls need the Android player.
+      // These calls need the Android player; elsewhere gameId keeps its default.
+      if (Application.platform == RuntimePlatform.Android)
       using (var UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
       {
          using (var currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
@@ -80,6 +81,7 @@ public class GameMetrics : MonoBehaviour
          {
             AndroidJavaClass packageManagerClass = new AndroidJavaClass("android.content.pm.PackageManager");
             var flags = packageManagerClass.GetStatic<int>("GET_META_DATA");
+            packageManagerClass.Dispose();
             using (var applicationInfo =
                packageManager.Call<AndroidJavaObject>("getApplicationInfo", "com.example.wreckingcrew", flags))
             using (var sourceBundle = applicationInfo.Get<AndroidJavaObject>("metaData"))
@@ -268,6 +270,7 @@ public class GameMetrics : MonoBehaviour
       byte[] levelHash = md5Hash.ComputeHash(
          Encoding.UTF8.GetBytes(DateTime.Now + "" + levelDataCurrentLevel.chapter + "_" +
                                 levelDataCurrentLevel.level));
+      md5Hash.Dispose();
 
       var sb = new StringBuilder();
       for (int i = 0; i < levelHash.Length; i++)

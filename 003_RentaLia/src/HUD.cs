@@ -80,9 +80,9 @@ public class HUD : MonoBehaviour
 
 	public bool isPopupActive()
 	{
-		if (popupObj == null)
+		if (popupObj != null)
 		{
-			return false;
+			return true;
 		}
 
 		return queuedPopup.Count > 0;
@@ -408,10 +408,11 @@ public class HUD : MonoBehaviour
 	public void PresentWind()
 	{
 		var hudAnim = GetComponent<Animator>();
+		bool presentWind = hudAnim.GetBool("Present Wind");
 		hudAnim.SetBool("Present Wind", false);
 		hudAnim.SetBool("Wind Show", true);
 
-		if (hudAnim.GetBool("Present Wind"))
+		if (presentWind)
 		{
 			GetComponentInParent<TouchScreen>().Screen(true, "Present Wind");
 		}

@@ -56,7 +56,7 @@ public class LevelData : MonoBehaviour
                     PlayerBlock pb = DataManager.Instance.LoadObjectSYNC<PlayerBlock>(((BlockUnlockTutorial)obj).blockRef);
                     // Grants a single block only when the player has none, so existing counts are
                     // not changed.
-                    if (PlayerInventory.Instance.GetItemAmount(pb.gameObject) <= 0) {
+                    if (PlayerInventory.Instance && PlayerInventory.Instance.GetItemAmount(pb.gameObject) <= 0) {
                         PlayerInventory.Instance.AddItem(pb.gameObject, 1);
                     }
                 }
@@ -67,7 +67,7 @@ public class LevelData : MonoBehaviour
         {
             // Takes the first WindResistance ID. This throws if none exist.
             WindResistance windResistance = DataManager.Instance.LoadObjectSYNC <WindResistance>(DataManager.Instance.GetIDsByType<WindResistance>()[0]);
-            if (!PlayerInventory.Instance.HasItem(windResistance.gameObject)) {
+            if (PlayerInventory.Instance && !PlayerInventory.Instance.HasItem(windResistance.gameObject)) {
                 PlayerInventory.Instance.AddItem(windResistance.gameObject, 1);
             }
         }

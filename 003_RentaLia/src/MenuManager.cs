@@ -295,13 +295,7 @@ public class MenuManager : MonoBehaviour
 
     public void ShowBreakBoxPurchasePopup(Bundle bundle, GameObject breakBoxInventoryPurchase)
     {
-        GameObject popup = (GameObject)Instantiate(DataManager.Instance.LoadObjectSYNC(popupRef, false), transform, false);
-        Popup popupData = popup.GetComponent<Popup>();
-        BigBreakBoxGetMoreShotsPopup noShots = popupData.InitPrefab<BigBreakBoxGetMoreShotsPopup>(BigBreakBoxGetMoreShotsPopupRef);
-
-        popupData.popupImage.SetSprite(noShots.popupImage);
-
-        popupData.Options(true, true);
+        ShowPrePurchasePopup(bundle, breakBoxInventoryPurchase);
     }
 
     public void DLCUpdateShow()

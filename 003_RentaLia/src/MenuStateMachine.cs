@@ -66,16 +66,17 @@ public class MenuStateMachine : MonoBehaviour
     {
         if (menuPrefabs == null)
         {
-            menuPrefabs = new Dictionary<string, GameObject>();
+            var prefabs = new Dictionary<string, GameObject>();
             for (int iMenu = 0; iMenu < menuNames.Count; iMenu++)
             {
                 var request = DataManager.Instance.LoadObject(menuRefIDs[iMenu], false);
                 yield return request;
 
-                // The dictionary exists before loading ends, so WaitLoadPrefab waits for the
-                // requested name's entry.
-                menuPrefabs[menuNames[iMenu]] = (GameObject)request.Obj;
+                prefabs[menuNames[iMenu]] = (GameObject)request.Obj;
             }
+            // Published only once complete, so a preload cut short by a reload leaves no partial
+            // cache behind.
+            menuPrefabs = prefabs;
         }
     }
 

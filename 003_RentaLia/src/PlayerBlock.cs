@@ -38,7 +38,7 @@ public class PlayerBlock : MonoBehaviour
         int fu = frequencyUpgrade;
         // Each owned power-up counts as one extra level, so the total can exceed upgradeMax and
         // the frequency can go past frequencyMax.
-        if (usePowerUps && blockImagesRef.ID != null)
+        if (usePowerUps && powerUpRef.ID != null)
         {
             fu += PlayerInventory.Instance.GetItemAmount(powerUpRef);
         }

@@ -62,15 +62,18 @@ public class PlayerInventory : ItemInventory
     }
 
 
+    // Both save only an inventory that has been loaded, so an unloaded one never overwrites the
+    // stored save.
     void OnApplicationQuit()
     {
-        SaveInventory();
+        if (hasInventoryBeenLoaded)
+            SaveInventory();
     }
 
     void OnApplicationPause(bool pauseStatus)
     {
         // Saves only when the app goes into the background, not when it resumes.
-        if (pauseStatus)
+        if (pauseStatus && hasInventoryBeenLoaded)
             SaveInventory();
     }
     
@@ -252,8 +255,9 @@ public class PlayerInventory : ItemInventory
     /// <param name="inventory">cant use this, need to use PlayerInventory.Instance everywhere</param>
     public void LoadInventory(PlayerInventory inventory, string json)
     {
-        // Any exception is logged and swallowed, and hasInventoryBeenLoaded is still set to true.
-        // If the failure happens before the Items.Clear below, the previous items are kept.
+        // Any exception is logged and swallowed, and hasInventoryBeenLoaded is set only when the
+        // load succeeds. If the failure happens before the Items.Clear below, the previous items
+        // are kept.
         try
         {
             List<PlayerInventoryItem> tempItems = new List<PlayerInventoryItem>();
@@ -311,7 +315,11 @@ public class PlayerInventory : ItemInventory
                 }
             }
 
-            // populate inventory
+            // populate inventory; the replaced items' instances go with them
+            foreach (var oldItem in inventory.Items)
+            {
+                Destroy(oldItem.ItemType);
+            }
             inventory.Items.Clear();
             inventory.Items.AddRange(tempItems);
             inventory.ID2Item.Clear();
@@ -339,6 +347,8 @@ public class PlayerInventory : ItemInventory
                     }
                     if (cleanMeOut) {
                         tempItems.RemoveAt(i);
+                        inventory.Items.Remove(item);
+                        Destroy(item.ItemType);
                     }
                 }
                 // remove old prefs
@@ -350,7 +360,8 @@ public class PlayerInventory : ItemInventory
             foreach (PlayerInventoryItem invItem in tempItems)
             {
                 // Dictionary.Add throws on a duplicate ID. The catch below then handles it, which
-                // leaves the map partly filled and sends no post-load messages.
+                // leaves the map partly filled, sends no post-load messages and leaves the
+                // inventory not loaded.
                 inventory.ID2Item.Add(invItem.ItemType.GetComponent<UniqueID>().ID, invItem);
             }
 
@@ -359,12 +370,12 @@ public class PlayerInventory : ItemInventory
                 // Sent only after ID2Item is complete, so a receiver can look up other items.
                 invenItem.ItemType.SendMessage("OnInventoryItemPostLoad", SendMessageOptions.DontRequireReceiver);
             }
+            hasInventoryBeenLoaded = true;
         }
         catch (Exception e)
         {
             Debug.Log("Exception loading inventory " + e.ToString() + " stack=\n" + e.StackTrace);
         }
-        hasInventoryBeenLoaded = true;
     }
 
     public void LoadInventory(PlayerInventory inventory)

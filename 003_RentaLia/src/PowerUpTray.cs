@@ -89,9 +89,9 @@ public class PowerUpTray : MonoBehaviour
 
 			if(!hit)
 			{
-				// ToggleCollapseList may remove entries from unCollapsed, so the count is re-read
-				// on each pass.
-				for(int i = 0; i < unCollapsed.Count; i++) {
+				// ToggleCollapseList may remove entries from unCollapsed, so the list is walked
+				// from its end.
+				for(int i = unCollapsed.Count - 1; i >= 0; i--) {
 					unCollapsed[i].SendMessage("ToggleCollapseList", SendMessageOptions.DontRequireReceiver);
 				}
 			}

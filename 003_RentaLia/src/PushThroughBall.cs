@@ -27,10 +27,7 @@ public class PushThroughBall : PlayerBall
 	{
 		base.Start();
 		towerBlockLayerMask = LayerMask.GetMask("TowerBlock");
-		if (destroyParticles == null)
-		{
-			hasImpactParticles = false;
-		}
+		hasImpactParticles = destroyParticles != null;
 	}
 
     protected override void OnDestroy()

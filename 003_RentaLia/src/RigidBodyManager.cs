@@ -365,19 +365,21 @@ public class RigidBodyManager : MonoBehaviour, DestructibleStructure.IBlockDestr
 		PhysicsPlayback p1,p2;
 
 		ComponentCacher.GetPhysicsPlayback( ComponentCacher.UnityObj2ID(r1.gameObject), out p1);
-		ComponentCacher.GetPhysicsPlayback( ComponentCacher.UnityObj2ID(r2.gameObject), out p2);
+		ComponentCacher.GetPhysicsPlayback( ComponentCacher.UnityObj2ID(collision.gameObject), out p2);
 		
 		float impactForce;
 		float m1 = r1.mass;
-		float m2 = r2.mass;
+		// A static collider has no Rigidbody and does not move, so r1's own mass stands in for it.
+		float m2 = r2 ? r2.mass : m1;
+		Vector3 v2 = p2 ? p2.lastVelocity : Vector3.zero;
 		float diffM = m2 - m1;
 		float totM = m1 + m2;
-		float v1x = (p2.lastVelocity.x * diffM + 2f * m1 * p1.lastVelocity.x) / totM;
-		float v1y = (p2.lastVelocity.y * diffM + 2f * m1 * p1.lastVelocity.y) / totM;
-		float v1z = (p2.lastVelocity.z * diffM + 2f * m1 * p1.lastVelocity.z) / totM;
-		float diff1x = v1x - p2.lastVelocity.x;
-		float diff1y = v1y - p2.lastVelocity.y;
-		float diff1z = v1z - p2.lastVelocity.z;
+		float v1x = (v2.x * diffM + 2f * m1 * p1.lastVelocity.x) / totM;
+		float v1y = (v2.y * diffM + 2f * m1 * p1.lastVelocity.y) / totM;
+		float v1z = (v2.z * diffM + 2f * m1 * p1.lastVelocity.z) / totM;
+		float diff1x = v1x - v2.x;
+		float diff1y = v1y - v2.y;
+		float diff1z = v1z - v2.z;
 		
 		impactForce = (diff1x * -x + diff1y * -y + diff1z * -z) * m2;
 		return impactForce;
@@ -385,7 +387,7 @@ public class RigidBodyManager : MonoBehaviour, DestructibleStructure.IBlockDestr
 
 	/// <summary>
 	/// Finds or claims a slot for r1, then a pair slot for r2, and keeps the largest impact force.
-	/// It then delivers all pending data to listeners and resets the count.
+	/// ProcessOnCollisions delivers the gathered data once after the physics step.
 	/// </summary>
 	public void AddOnCollisionEnterEvent (Rigidbody r1, Rigidbody r2, Collider c1, Collider c2, Vector3 hitNormal, Vector3 hitPt, Vector3 impulse, Vector3 relativeVel){
 		int r1val = -1;
@@ -472,15 +474,6 @@ public class RigidBodyManager : MonoBehaviour, DestructibleStructure.IBlockDestr
 		if (onCollisionsAll [r1val].collisions [r2val].impulseSum.x < impactForce) {
 			onCollisionsAll [r1val].collisions [r2val].impulseSum.x = impactForce;
 		}
-
-		// Compute and send...each frame
-		for (int i = 0; i < onCollisionsAllCount; ++i) {
-			IOnCollision dObj;
-			if (collisionListeners.TryGetValue (onCollisionsAll [i].instanceIDA, out dObj)) {
-				dObj.OnCollision (onCollisionsAll [i]);
-			}
-		}
-		onCollisionsAllCount = 0;
 	}
 
 	/// <summary>

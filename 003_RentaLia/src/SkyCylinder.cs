@@ -79,6 +79,7 @@ public class SkyCylinder : MonoBehaviour
 
             // Creates only the missing children. Repeated init calls reuse the existing objects
             // and meshes rather than adding more.
+            var keptChildren = meshGO.Count;
             while (meshGO.Count < Config.Textures.Count)
             {
                 var child = new GameObject();
@@ -103,6 +104,19 @@ public class SkyCylinder : MonoBehaviour
                 chRender.receiveShadows = false;
 
                 meshGO.Add(child);
+            }
+
+            // Children kept from an earlier build take the current config's material and texture,
+            // and any beyond its textures are hidden.
+            for (var i = 0; i < keptChildren; i++)
+            {
+                meshGO[i].SetActive(i < Config.Textures.Count);
+                if (i < Config.Textures.Count)
+                {
+                    var chRender = meshGO[i].GetComponent<MeshRenderer>();
+                    chRender.sharedMaterial = new Material(Config.Material);
+                    chRender.sharedMaterial.mainTexture = Config.Textures[i];
+                }
             }
 
             var r = Radius;

@@ -39,7 +39,7 @@ public class SplineDrawer : Graphic {
 			Vector3 tan = spline.GetTangentToSpline (start + t);
 
 			// The width factor is clamped to 0..1 as t nears startTime across the falloff span.
-			Vector3 offset = Vector3.Cross (tan, Vector3.forward) * scale * Mathf.Clamp (1 - (startTime - t) / falloff, 0, 1);
+			Vector3 offset = Vector3.Cross (tan, Vector3.forward) * scale * Mathf.Clamp (1 - (startTime - (start + t)) / falloff, 0, 1);
 
 			vertex.position = pos + (offset * width);
 			vh.AddVert (vertex);

@@ -17,6 +17,7 @@ public class StorePanel : MonoBehaviour, IPanelComponent
 
 	GameObject overlay;
 	Bundle bundle;
+	float topDescBaseHeight;
 	
 	/// <summary>
 	/// parameters[0] must be a Bundle. Always returns true.
@@ -26,20 +27,23 @@ public class StorePanel : MonoBehaviour, IPanelComponent
 		bundle = (Bundle)parameters[0];
 		
 		background.SetSprite(bundle.background);
-		// The panel is reused across bundles, so a description hidden by an earlier bundle must be
-		// shown again first.
-		topDescLabel.transform.parent.gameObject.SetActive(true);
 		
 		if(topDescLabel)
 		{
+			// The panel is reused across bundles, so a description hidden by an earlier bundle must
+			// be shown again first.
+			topDescLabel.transform.parent.gameObject.SetActive(true);
+
 			if(bundle.TopDescText) 
 				topDescLabel.text = LocalizationManager.GetTermTranslation(bundle.TopDescText.Term);
 			else 
 				topDescLabel.transform.parent.gameObject.SetActive(false);
 
-			// This adds 20 units per extra row on top of the current height. For example, 2 rows
-			// add 40.
-			topDescLabel.transform.parent.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, topDescLabel.transform.parent.GetComponent<RectTransform>().rect.height + bundle.TopDescTextExtraRows * 20);
+			// This adds 20 units per extra row to the height the box had before any rows were
+			// added, so a reused panel does not grow again. For example, 2 rows add 40.
+			if (topDescBaseHeight == 0)
+				topDescBaseHeight = topDescLabel.transform.parent.GetComponent<RectTransform>().rect.height;
+			topDescLabel.transform.parent.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, topDescBaseHeight + bundle.TopDescTextExtraRows * 20);
 		}
 
 		// Only the first reward is displayed, and only when its currency has an icon.

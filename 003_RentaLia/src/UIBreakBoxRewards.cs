@@ -53,13 +53,13 @@ public class UIBreakBoxRewardCard : MonoBehaviour
         AudioManager.Instance.PlaySound(flipClip, 0f);
 
         // The card shrinks in X to zero, swaps to its face, then grows back to 1. At speed 15 each
-        // half takes about 1/15 of a second of scaled time.
+        // half takes about 1/15 of a second of real time, so it also runs while the game is paused.
         float xScale = 1f;
         float speed = 15f;
         bool done = false;
         while (!done)
         {
-            xScale -= speed*Time.deltaTime;
+            xScale -= speed*Time.unscaledDeltaTime;
             if (xScale<= 0f)
             {
                 xScale = 0f;
@@ -74,7 +74,7 @@ public class UIBreakBoxRewardCard : MonoBehaviour
         done = false;
         while (!done)
         {
-            xScale += speed * Time.deltaTime;
+            xScale += speed * Time.unscaledDeltaTime;
             if (xScale >= 1f)
             {
                 xScale = 1f;

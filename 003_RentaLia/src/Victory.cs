@@ -119,7 +119,7 @@ public class Victory : MonoBehaviour {
 			if (item.ItemType.GetComponent<Coins>() != null) {
 				coinsGained = obtainedInventory.GetItemAmount(item.ItemType);
 			} else if (item.ItemType.GetComponent<Energy>() != null) {
-				coinsGained = obtainedInventory.GetItemAmount(item.ItemType);
+				energyEarned += obtainedInventory.GetItemAmount(item.ItemType);
 			} else {
 				BreakBoxCurrency breakBox = item.ItemType.GetComponent<BreakBoxCurrency>();
 				if(breakBox != null) {

@@ -75,10 +75,10 @@ public class WCGameServer : MonoBehaviour
             }
             else
             {
-                // The parsed value goes straight into the DateTime constructor as ticks, but
-                // SaveState writes ToBinary, which for Local or Utc kinds sets flag bits. Any
-                // change to one side has to stay matched to the other.
-                LastKnownServerTime = new System.DateTime(Int64.Parse(testString));			// start at zero time, if server does not give a date then allow plays by default start of game zero time
+                // SaveState writes ToBinary, which for Local or Utc kinds sets flag bits, so the
+                // value is read back with FromBinary. Any change to one side has to stay matched to
+                // the other.
+                LastKnownServerTime = System.DateTime.FromBinary(Int64.Parse(testString));			// start at zero time, if server does not give a date then allow plays by default start of game zero time
             }
         }
         //==============================
@@ -92,7 +92,7 @@ public class WCGameServer : MonoBehaviour
             }
             else
             {
-                LastLocalTimeGotServerTime = new System.DateTime(Int64.Parse(testString));		// this is the local time when we last got server time, its saved locally so when the game is restarted if does not need to get a server time
+                LastLocalTimeGotServerTime = System.DateTime.FromBinary(Int64.Parse(testString));		// this is the local time when we last got server time, its saved locally so when the game is restarted if does not need to get a server time
             }
         }
         //==============================
@@ -522,12 +522,13 @@ public class WCGameServer : MonoBehaviour
 			
             PlayerInventory.Instance.SaveInventory(jsonStateStringBuilder);
             string sjson = jsonStateStringBuilder.ToString();
-            if (sjson != lastJsonSaveState)
+            // While an immediate command is busy the inner call would skip sending, so the state
+            // is left unmarked and sent by the next attempt.
+            if (sjson != lastJsonSaveState && !briraTorServer.commandQueue.IsPerformingImmediateCommand)
             {
                 Debug.Log("SEND SERVER STATE NOW");
                 SavePlayerState(sjson);
-                // Marked as sent even when the inner call skipped sending, so an unchanged state
-                // isn't retried.
+                // Marked as sent, so an unchanged state isn't sent again.
                 lastJsonSaveState = sjson;
                 lastTimePlayerStateSaved = DateTime.UtcNow;
                 jsonStateStringBuilder.Remove(0, jsonStateStringBuilder.Length);

@@ -45,6 +45,30 @@ namespace RentaLia.Tests
             }
         }
 
+        /// A save from the first version loses its levels and keeps the rest; a save that can't be read is not written over at quit.
+        [Fact]
+        public void BootDropsTheLevelsOfAFirstVersionSaveAndQuitKeepsASaveItCouldNotRead()
+        {
+            using (var game = Game.Content())
+            {
+                SecPlayerPrefs.SecurePlayerPrefs.SetString("PlayerInventory",
+                    "{\"version\":1,\"items\":[{\"amount\":1,\"ID\":\"level-1-3\"},{\"amount\":300,\"ID\":\"coins\"}]}");
+                Host.GameContent.Boot();
+                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the title screen never got ready");
+                Assert.Equal(300, Coins.GetCoins());
+                Assert.DoesNotContain(PlayerInventory.Instance.Items, i => i.ItemType.GetComponent<UniqueID>().ID == "level-1-3");
+
+                // The next start finds the coins saved twice: the load fails, and quitting leaves the save as it was.
+                const string twice = "{\"version\":2,\"items\":[{\"amount\":300,\"ID\":\"coins\"},{\"amount\":5,\"ID\":\"coins\"}]}";
+                SecPlayerPrefs.SecurePlayerPrefs.SetString("PlayerInventory", twice);
+                Host.GameContent.Build(game.Server.Url);
+                Host.GameContent.Boot();
+                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the second start never got ready");
+                Engine.Quit();
+                Assert.Equal(twice, SecPlayerPrefs.SecurePlayerPrefs.GetString("PlayerInventory", ""));
+            }
+        }
+
         static string StorePrice(string bundleId) =>
             DataManager.Instance.LoadObjectSYNC<Bundle>(new UniqueIDRef { ID = bundleId }).GetLocalizedPrice();
     }

@@ -167,6 +167,12 @@ namespace RentaLia.Tests
                 var menus = ToMenus();
                 var data = BigBox();
                 data.AvailableCharacters = 0; // today's two spent
+                // Two hours (and half a minute) before the next two: the timer counts down, nothing to collect yet.
+                var timer = menus.GetComponentInChildren<BigBreakBoxTimer>();
+                data.NewDailyCharacterLastTime = WCGameServer.Instance.CurentEstimatedServerTime - new System.TimeSpan(21, 59, 30);
+                Engine.Run(1);
+                Assert.False(timer.LabelCollectNow.gameObject.activeSelf);
+                Assert.StartsWith("02:00:", timer.LabelTimer.text);
                 GlobalTimer.DebugTimeOffset = 24 * 60;
                 Assert.True(Game.RunUntil(() => WCGameServer.Instance.IsTimeStateOk, 1800), "the server time never synced again");
                 var m = Enter(() => Click(menus.GetComponentInChildren<BigBreakBoxTimer>().ButtonPlayBreakBox.gameObject));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using RentaLia.Client.Commands;
 using Xunit;
 
@@ -18,6 +19,22 @@ namespace RentaLia.Tests
 
             Assert.IsType<CommandGetServerTime>(back.Dequeue());
             Assert.Equal("abc", Assert.IsType<CommandSavePlayerState>(back.Dequeue()).playerSaveState);
+        }
+
+        [Fact]
+        public void ABatchSayingExternalStatesArrivedHandsTheirListToTheProcessor()
+        {
+            var batch = new MemoryStream();
+            using (var writer = new BinaryWriter(batch))
+            {
+                writer.Write(ExternalStateReceivedNotification.NotificationCode);
+                writer.Write("{\"serializedExternalStates\":\"" + Convert.ToBase64String(BitConverter.GetBytes(0)) + "\"}");
+            }
+            using (var logs = new Game.Logs())
+            {
+                CommandQueue.ProcessNotifications(1, Convert.ToBase64String(batch.ToArray()), new GameContext(new ExternalStateProcessor()));
+                Assert.False(logs.Has("Error processing notifications"));
+            }
         }
     }
 }

@@ -126,6 +126,24 @@ namespace RentaLia.Tests
         }
 
         [Fact]
+        public void PushThroughBallSetsOffAnExplosiveBlockInItsPath()
+        {
+            var tower = Scene().Tower(Vector3.zero, 8, 5, 1, (x, y, z) => x == 0 && y == 1 ? Explosive : Wood);
+            Cell(tower, 0, 1).gameObject.AddComponent<Explodable>().radius = 2f;
+            Engine.Run(10);
+            var ball = Ball<PushThroughBall>(PlayerThrowable.BallType.PUSH_THROUGH, new Vector3(-0.3f, 0.5f, 0f),
+                b => b.throwable.gameObject.AddComponent<BallDampenStat>());
+            ball.GetComponent<Rigidbody>().velocity = new Vector3(20f, 0f, 0f);
+            Engine.Run(2);
+
+            Hit(ball, Cell(tower, 0, 1), new Vector3(-20f, 0f, 0f));
+            Engine.Run(2);
+
+            // The blast reaches the top row, which the ball's push leaves alone.
+            Assert.Contains(Object.FindObjectsOfType<LooseBlock>(), b => b.transform.position.y >= 2f);
+        }
+
+        [Fact]
         public void EachCrewMemberThrowsTheBallOfItsKindAndTheClusterSplitsALifetimeAfterTheThrow()
         {
             using (Game.Boot())
@@ -260,6 +278,47 @@ namespace RentaLia.Tests
                 Assert.True(m.hud.BreakBoxIcon.BreakBoxIcon.activeSelf, "the HUD shows the box found");
                 Assert.Same(tier.rarity.hudIcon, m.hud.BreakBoxIcon.BreakBoxIcon.GetComponent<UnityEngine.UI.Image>().sprite);
             }
+        }
+
+        [Fact]
+        public void ATowerFallingOntoTheGroundBreaksTheBlockItLandsOn()
+        {
+            using var logs = new Game.Logs();
+            var tower = Scene().Tower(new Vector3(0f, 1f, 0f), 3, 2, 1);
+            Engine.Run(10);
+            // The ground is a static collider: no Rigidbody.
+            var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+            ground.size = new Vector3(20f, 1f, 20f);
+            ground.transform.position = new Vector3(0f, 0.25f, 0f);
+            tower.GetComponent<PhysicsPlayback>().lastVelocity = new Vector3(0f, -20f, 0f);
+
+            var landing = Cell(tower, 1, 0);
+            Physics.DispatchCollision(landing.boxColl, ground, landing.transform.position + Vector3.down * 0.25f, new Vector3(0f, 20f, 0f));
+            Engine.Run(2);
+
+            Assert.DoesNotContain(logs.Lines, l => l.Contains("Exception"));
+            Assert.True(tower.objectsInStruct < 6, "the landing broke nothing");
+        }
+
+        [Fact]
+        public void AnObjectOnlyTheCrewCanBreakIgnoresOtherHardHits()
+        {
+            var tower = Scene().Tower(Vector3.zero, 1, 1, 1);
+            var crate = new GameObject("Crate");
+            crate.transform.position = new Vector3(3f, 0f, 0f);
+            crate.AddComponent<Rigidbody>();
+            var target = crate.AddComponent<BoxCollider>();
+            var destructible = crate.AddComponent<DestructibleObject>();
+            destructible.destroyFromOnlyPlayerProjectile = true;
+            destructible.impactThreshold = 1f;
+            var sources = new List<DestructibleObject.DestructionSource>();
+            destructible.onForceRecieve += (source, blast) => sources.Add(source);
+
+            Physics.DispatchCollision(Cell(tower, 0, 0).boxColl, target, crate.transform.position, new Vector3(-30f, 0f, 0f));
+            Assert.Empty(sources);
+            var ball = Ball<PlayerBall>(PlayerThrowable.BallType.DEFAULT, new Vector3(2.5f, 0f, 0f));
+            Physics.DispatchCollision(ball.GetComponent<Collider>(), target, crate.transform.position, new Vector3(-30f, 0f, 0f));
+            Assert.Equal(new[] { DestructibleObject.DestructionSource.BALL }, sources);
         }
 
         [Fact]

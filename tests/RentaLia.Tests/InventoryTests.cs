@@ -186,6 +186,8 @@ namespace RentaLia.Tests
 
                 GlobalTimer.DebugTimeOffset = 7;
                 Assert.True(Game.RunUntil(() => Energy.GetEnergy() == 17, 1800), "two intervals gave no energy");
+                GlobalTimer.DebugTimeOffset = 9; // the minute left over counts toward the third
+                Assert.True(Game.RunUntil(() => Energy.GetEnergy() == 18, 1800), "the minute left over was lost");
                 GlobalTimer.DebugTimeOffset = 7 + 60;
                 Assert.True(Game.RunUntil(() => Energy.GetEnergy() == 20, 1800), "energy never came back to the max");
                 Game.RunUntil(() => false, 30);
@@ -265,18 +267,21 @@ namespace RentaLia.Tests
                 Assert.True(squad.nextSquad.gameObject.activeSelf);
                 Assert.Equal(Host.GameContent.Crew[1].icon, squad.nextSquad.icon.sprite);
 
-                // Two more boosts: the bar groups the three behind one entry, and its button opens the list.
-                PlayerInventory.Instance.AddItem((GameObject)DataManager.Instance.LoadObjectSYNC(Id("power-up-power")), 2);
+                // One more boost and a wind boost: the bar groups the two power boosts behind one entry, and its button opens the list.
+                PlayerInventory.Instance.AddItem((GameObject)DataManager.Instance.LoadObjectSYNC(Id("power-up-power")), 1);
+                PlayerInventory.Instance.AddItem((GameObject)DataManager.Instance.LoadObjectSYNC(Id("power-up-wind")), 1);
                 buffs.Refresh();
                 Game.RunUntil(() => false, 2);
-                Assert.Single(buffs.listSpawnPoint.GetComponentsInChildren<TimedPowerupAggregateEntry>());
+                var group = Assert.Single(buffs.listSpawnPoint.GetComponentsInChildren<TimedPowerupAggregateEntry>());
+                Assert.Equal(2, group.GetComponentsInChildren<TimedPowerupEntry>().Length);
+                Assert.Equal(3, buffs.listSpawnPoint.GetComponentsInChildren<TimedPowerupEntry>().Length);
                 Click(Find(buffs.gameObject, "Buffs"));
                 Assert.False(buffs.collapsed);
 
                 Assert.True(Game.RunUntil(() => PlayerInventory.Instance.FindItem(Id("power-up-power")) == null, 1200), "the power-up never expired");
                 buffs.Refresh();
                 Game.RunUntil(() => false, 2);
-                Assert.Empty(buffs.listSpawnPoint.GetComponentsInChildren<TimedPowerupEntry>());
+                Assert.Single(buffs.listSpawnPoint.GetComponentsInChildren<TimedPowerupEntry>()); // the wind boost lasts
                 Assert.Equal(1, PlayerInventory.Instance.GetItemAmount(Id("extra-ball-driller")));
             }
         }

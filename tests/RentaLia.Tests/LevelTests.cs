@@ -97,22 +97,23 @@ namespace RentaLia.Tests
         }
 
         [Fact]
-        public void CleanSlateGoalRisesWithDestroyedBlocksAndPastTheTargetTheLevelIsWonWithStars()
+        public void CleanSlateGoalRisesWithDestroyedBlocksAndAtTheTargetTheLevelIsWonWithStars()
         {
             using (Game.Boot())
             {
                 var m = Game.Play(4);
-                var blocks = Object.FindObjectsOfType<DestructibleTowerBlock>().Take(7).ToArray();
-                foreach (var block in blocks.Take(6)) DropInScoreArea(m, block);
+                var blocks = Object.FindObjectsOfType<DestructibleTowerBlock>().Take(6).ToArray();
+                foreach (var block in blocks.Take(5)) DropInScoreArea(m, block);
                 var progress = m.gameMode.GetGameGoalProgress();
-                Assert.Equal(6, progress.goalValue);
-                Assert.Equal(50, m.hud.goal.GetComponentInChildren<PercentGoal>().GetComponent<ValueRoller>().Value);
+                Assert.Equal(5, progress.goalValue);
+                Assert.Equal(41, m.hud.goal.GetComponentInChildren<PercentGoal>().GetComponent<ValueRoller>().Value);
                 Assert.False(progress.GameOver);
 
-                DropInScoreArea(m, blocks[6]);
+                // The sixth of twelve blocks reaches the 50% target exactly.
+                DropInScoreArea(m, blocks[5]);
                 Assert.True(progress.playerWon);
-                // 7 blocks (14 points) plus three unthrown crew at 500 each: past the three-star score.
-                Assert.Equal(14 + 3 * 500, progress.GetTotalScore());
+                // 6 blocks (12 points) plus three unthrown crew at 500 each: past the three-star score.
+                Assert.Equal(12 + 3 * 500, progress.GetTotalScore());
                 Assert.Equal(3, progress.starsAchieved);
                 Assert.True(progress.starsEarnedByScore);
                 Assert.True(Game.RunUntil(() => m.hud.popupObj != null && m.hud.popupObj.GetComponent<Victory>() != null, 120));

@@ -163,12 +163,15 @@ namespace RentaLia.Tests
                 Assert.Equal(2, logins.Count);
                 Assert.True(wc.IsConnected);
 
-                // Refused again after the renewal: no second retry, the post fails.
+                // Refused again after the renewal: no second retry, the post fails and the batch's promises are rejected.
                 string saved = game.Server.GetSavedState(id);
                 PlayerInventory.Instance.AddItem(gold, 10);
                 game.Server.RefuseTokens = 2;
+                bool rejected = false;
+                wc.GetComponent<BriraTorServer>().commandQueue.Execute(new CommandGetServerTime()).Promise.Catch(e => rejected = true);
                 wc.SavePlayerState();
                 Assert.True(RunPaced(() => !wc.IsConnected), "the refused save did not end in the connection error");
+                Assert.True(rejected, "the refused command was left waiting");
                 Assert.Equal(3, logins.Count);
                 Assert.Equal(0, game.Server.RefuseTokens);
                 Assert.Equal(saved, game.Server.GetSavedState(id));

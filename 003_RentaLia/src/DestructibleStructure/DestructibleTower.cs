@@ -335,7 +335,8 @@ namespace DestructibleStructure
             }
 
             // The mesh is built right away only when this component adds its own generator.
-            if (GetComponent<DestructibleTowerMeshGen2>() == null)
+            meshGenerator = GetComponent<DestructibleTowerMeshGen2>();
+            if (meshGenerator == null)
             {
                 meshGenerator = gameObject.AddComponent<DestructibleTowerMeshGen2>();                    
                 meshGenerator.RegenerateMesh();
@@ -597,6 +598,7 @@ namespace DestructibleStructure
                     if (previousStability[block.listindex] == 1000.0f && gridIndex2BlockIndex[neighboursGridIndex[DIRECTION_DOWN]] != -1)
                     {  
 			            activeDirections |= 1 << DIRECTION_DOWN;                           
+			            ++neighbourCount;
             	    }
                     else
                     {       
@@ -1102,8 +1104,9 @@ namespace DestructibleStructure
                 }
             }
 
-            // If every block on the layer is grouped, the block at gridPos is loosened instead.
-            if (!allowBreakOff)
+            // If every block on the layer is grouped, the block at gridPos, if still there, is
+            // loosened instead.
+            if (!allowBreakOff && GetBlock(gridPos) != null)
             {
                 BreakAway(GetBlock(gridPos), gameObject );
             }
@@ -1777,7 +1780,7 @@ namespace DestructibleStructure
 
 
             PlayerBall playerBall;
-            if (ComponentCacher.GetPlayerBall(ComponentCacher.UnityObj2ID(collision.rigidbody.gameObject), out playerBall))
+            if (ComponentCacher.GetPlayerBall(ComponentCacher.UnityObj2ID(collision.gameObject), out playerBall))
             {
                 // we were hit by a ball
                 float impactForce = RigidBodyManager.ComputeBallImpactForce(rBody, collision);
@@ -1788,7 +1791,7 @@ namespace DestructibleStructure
                 float impactForce = RigidBodyManager.ComputeImpactForce(rBody, collision);                
                 DestructibleTower colliderTower;
                 // Tower on Tower impact - smarter rules
-                if (ComponentCacher.GetDestructibleTower(ComponentCacher.UnityObj2ID(collision.rigidbody.gameObject), out colliderTower) && !colliderTower.isPlatform)
+                if (ComponentCacher.GetDestructibleTower(ComponentCacher.UnityObj2ID(collision.gameObject), out colliderTower) && !colliderTower.isPlatform)
                 {
                     HandleTowerCollision(collision.relativeVelocity, impactForce, collision.contacts[0].thisCollider, collision.collider);
                 }

@@ -154,7 +154,7 @@ namespace LevelSerializer {
                 transfrom.SetTransfromProperties(block.transform);
                 blockMat.SetMaterialProperties(block.GetComponent<BlockMaterial>());
                 block.Init();
-                block.rBody.isKinematic = false;
+                block.rBody.isKinematic = true;
                 Manager.Instance.makeNonKinematicAfterLoad.Add(block.rBody);
             }
             BlockMatSerializationFields blockMat;

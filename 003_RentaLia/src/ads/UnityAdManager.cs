@@ -208,8 +208,8 @@ namespace ads
             try
             {
                 // Every bridge method follows this pattern. FindClass returns a local reference
-                // and NewLocalRef makes a second one. Both are deleted only after the call, so the
-                // class stays valid while it runs.
+                // and NewLocalRef makes a second one. Both, and the argument strings, are deleted
+                // only after the call, so they stay valid while it runs.
                 IntPtr androidBridgeClass = AndroidJNI.FindClass ("com/rentalia/ads/SOLVEDEXMediator");
                 IntPtr androidBridge = AndroidJNI.NewLocalRef (androidBridgeClass);
                 // The descriptor must match the Java declaration exactly, or no method ID is
@@ -226,6 +226,8 @@ namespace ads
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
+                AndroidJNI.DeleteLocalRef (args[1].l);
             }
             catch (Exception e)
             {
@@ -250,6 +252,7 @@ namespace ads
                 json = AndroidJNI.CallStaticStringMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
             }
             catch (Exception e)
             {
@@ -278,6 +281,7 @@ namespace ads
                 }
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
             }
             catch (Exception e)
             {
@@ -304,6 +308,7 @@ namespace ads
                 }
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
             }
             catch (Exception e)
             {
@@ -326,6 +331,7 @@ namespace ads
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[1].l);
             }
             catch (Exception e)
             {
@@ -346,6 +352,7 @@ namespace ads
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[1].l);
             }
             catch (Exception e)
             {
@@ -388,6 +395,8 @@ namespace ads
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
+                AndroidJNI.DeleteLocalRef (args[1].l);
             }
             catch (Exception e)
             {
@@ -411,6 +420,8 @@ namespace ads
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
+                AndroidJNI.DeleteLocalRef (args[1].l);
             }
             catch (Exception e)
             {
@@ -432,6 +443,8 @@ namespace ads
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
+                AndroidJNI.DeleteLocalRef (args[1].l);
             }
             catch (Exception e)
             {
@@ -445,12 +458,13 @@ namespace ads
             {
                 IntPtr androidBridgeClass = AndroidJNI.FindClass ("com/rentalia/ads/SOLVEDEXNewsFlash");
                 IntPtr androidBridge = AndroidJNI.NewLocalRef (androidBridgeClass);
-                IntPtr methodPointer = AndroidJNI.GetStaticMethodID (androidBridge, "showNewsFlash", "(Ljava/lang/String;I)V");
+                IntPtr methodPointer = AndroidJNI.GetStaticMethodID (androidBridge, "showNewsFlash", "(Ljava/lang/String;)V");
                 jvalue[] args = new jvalue[1];
                 args[0].l = AndroidJNI.NewStringUTF(placement);
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
             }
             catch (Exception e)
             {
@@ -471,6 +485,7 @@ namespace ads
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
             }
             catch (Exception e)
             {
@@ -493,6 +508,7 @@ namespace ads
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
             }
             catch (Exception e)
             {
@@ -514,6 +530,7 @@ namespace ads
                 bool result = AndroidJNI.CallStaticBooleanMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
 
                 return result;
             }
@@ -538,6 +555,7 @@ namespace ads
                 bool result = AndroidJNI.CallStaticBooleanMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
 
                 return result;
             }
@@ -563,6 +581,8 @@ namespace ads
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
+                AndroidJNI.DeleteLocalRef (args[1].l);
             }
             catch (Exception e)
             {
@@ -583,6 +603,8 @@ namespace ads
                 AndroidJNI.CallStaticVoidMethod(androidBridge, methodPointer, args);
                 AndroidJNI.DeleteLocalRef (androidBridgeClass);
                 AndroidJNI.DeleteLocalRef (androidBridge);
+                AndroidJNI.DeleteLocalRef (args[0].l);
+                AndroidJNI.DeleteLocalRef (args[1].l);
             }
             catch (Exception e)
             {

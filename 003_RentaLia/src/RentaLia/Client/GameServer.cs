@@ -73,7 +73,7 @@ namespace RentaLia.Client
             AuthClientPlugin.Instance.SilentLogin ();
 
             // Handlers are removed on both paths so repeated renewals don't pile up handlers on
-            // the plugin singleton.
+            // the plugin singleton. A failed login is passed on to the caller.
             return promise.Then(() =>
             {
                 //remove events here
@@ -88,6 +88,7 @@ namespace RentaLia.Client
                 AuthClientPlugin.Instance.OnLoginError -= failFunc;
                 AuthClientPlugin.Instance.OnLoginCancelled -= cancelFunc;
                 AuthClientPlugin.Instance.OnFinished -= finishFunc;
+                throw e;
             });
         }
 

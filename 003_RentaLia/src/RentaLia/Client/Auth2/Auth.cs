@@ -10,7 +10,7 @@ namespace RentaLia.Client.Auth2
 	{
 		static Auth()
 		{
-			URL    = "http://auth2-dev2.example";
+			URL    = "https://auth2-dev2.example";
 			GameID = 14;
 		}
 		

@@ -395,6 +395,7 @@ namespace RentaLia.Client.Commands
                   var error = new Exception("Not all commands were processed!");
                   RejectPromiseQueue(sentPromises, error);
                   finishFailedProcessing(error);
+                  return;
                }
 
                // All seems well.
@@ -454,7 +455,9 @@ namespace RentaLia.Client.Commands
 
       private void finishFailedProcessing(Exception e)
       {
-         // Pending commands were already applied locally; they are dropped without being sent.
+         // The sent batch was not processed, so its promises are rejected too. Pending commands
+         // were already applied locally; they are dropped without being sent.
+         RejectPromiseQueue(sentPromises, e);
          pendingCommands.Clear();
          RejectPromiseQueue(pendingPromises, e);
 

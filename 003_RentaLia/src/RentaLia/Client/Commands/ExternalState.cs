@@ -7,7 +7,9 @@ namespace RentaLia.Client.Commands
     public abstract class ExternalState : ICodedSerializable
     {
         public abstract int Code { get; }
+        [JsonProperty]
         public ulong id { get; private set; }
+        [JsonProperty]
         public DateTime? processedTime { get; private set; }
 
         protected ExternalState()

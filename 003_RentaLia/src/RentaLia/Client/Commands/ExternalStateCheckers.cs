@@ -38,10 +38,7 @@ namespace RentaLia.Client.Commands
     {
         public const int NotificationCode = -1;
 
-        /// <summary>
-        /// Has no JsonProperty attribute, unlike the fields of the processed notification, but has
-        /// a private setter.
-        /// </summary>
+        [JsonProperty]
         public string serializedExternalStates { get; private set; }
 
         public ExternalStateReceivedNotification()
