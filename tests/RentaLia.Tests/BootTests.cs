@@ -35,10 +35,7 @@ namespace RentaLia.Tests
         {
             using (var game = Game.Content())
             {
-                SecPlayerPrefs.SecurePlayerPrefs.SetString("PlayerInventory",
-                    "{\"version\":2,\"items\":[{\"amount\":1,\"ID\":\"level-1-3\"}]}");
-                Host.GameContent.Boot();
-                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the title screen never got ready");
+                BootWith("{\"version\":2,\"items\":[{\"amount\":1,\"ID\":\"level-1-3\"}]}");
                 var owned = Host.GameContent.Levels.Select(l => PlayerInventory.Instance.HasItem(l.gameObject));
                 Assert.Equal(new[] { true, true, true }, owned.Take(3));
                 Assert.DoesNotContain(true, owned.Skip(3));
@@ -51,22 +48,25 @@ namespace RentaLia.Tests
         {
             using (var game = Game.Content())
             {
-                SecPlayerPrefs.SecurePlayerPrefs.SetString("PlayerInventory",
-                    "{\"version\":1,\"items\":[{\"amount\":1,\"ID\":\"level-1-3\"},{\"amount\":300,\"ID\":\"coins\"}]}");
-                Host.GameContent.Boot();
-                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the title screen never got ready");
+                BootWith("{\"version\":1,\"items\":[{\"amount\":1,\"ID\":\"level-1-3\"},{\"amount\":300,\"ID\":\"coins\"}]}");
                 Assert.Equal(300, Coins.GetCoins());
                 Assert.DoesNotContain(PlayerInventory.Instance.Items, i => i.ItemType.GetComponent<UniqueID>().ID == "level-1-3");
 
                 // The next start finds the coins saved twice: the load fails, and quitting leaves the save as it was.
                 const string twice = "{\"version\":2,\"items\":[{\"amount\":300,\"ID\":\"coins\"},{\"amount\":5,\"ID\":\"coins\"}]}";
-                SecPlayerPrefs.SecurePlayerPrefs.SetString("PlayerInventory", twice);
                 Host.GameContent.Build(game.Server.Url);
-                Host.GameContent.Boot();
-                Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the second start never got ready");
+                BootWith(twice);
                 Engine.Quit();
                 Assert.Equal(twice, SecPlayerPrefs.SecurePlayerPrefs.GetString("PlayerInventory", ""));
             }
+        }
+
+        /// Boots the built content with this inventory save on the device, to the ready title screen.
+        static void BootWith(string save)
+        {
+            SecPlayerPrefs.SecurePlayerPrefs.SetString("PlayerInventory", save);
+            Host.GameContent.Boot();
+            Assert.True(Game.RunUntil(Host.GameContent.TitleReady, 6000), "the title screen never got ready");
         }
 
         static string StorePrice(string bundleId) =>
