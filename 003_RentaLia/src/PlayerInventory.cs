@@ -315,13 +315,12 @@ public class PlayerInventory : ItemInventory
                 }
             }
 
-            // populate inventory; the replaced items' instances go with them
+            // the replaced items go, with their instances
             foreach (var oldItem in inventory.Items)
             {
                 Destroy(oldItem.ItemType);
             }
             inventory.Items.Clear();
-            inventory.Items.AddRange(tempItems);
             inventory.ID2Item.Clear();
 
             // Version-1 saves drop every level and chapter item and delete obsolete preference
@@ -347,7 +346,6 @@ public class PlayerInventory : ItemInventory
                     }
                     if (cleanMeOut) {
                         tempItems.RemoveAt(i);
-                        inventory.Items.Remove(item);
                         Destroy(item.ItemType);
                     }
                 }
@@ -356,6 +354,9 @@ public class PlayerInventory : ItemInventory
                 SecurePlayerPrefs.DeleteKey("EvicModeUnlocked_event");
                 SecurePlayerPrefs.DeleteKey("CurrentLevel");
             }
+
+            // populate inventory
+            inventory.Items.AddRange(tempItems);
 
             foreach (PlayerInventoryItem invItem in tempItems)
             {

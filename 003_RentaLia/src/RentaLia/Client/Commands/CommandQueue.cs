@@ -393,7 +393,6 @@ namespace RentaLia.Client.Commands
                if (sentPromises.Count > 0)
                {
                   var error = new Exception("Not all commands were processed!");
-                  RejectPromiseQueue(sentPromises, error);
                   finishFailedProcessing(error);
                   return;
                }
